@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Carries no fields or behaviour.
+/// </summary>
+public class CreditsFormatter : MonoBehaviour
+{
+
+}
