@@ -1,3 +1,5 @@
+// Callers name the curves EasingType, unqualified.
+global using EasingType = Easing.EasingType;
 using UnityEngine;
 
 public class Easing
