@@ -121,7 +121,7 @@ public class AreaOfEffectAttack : Attack
                     // 1.5 = 15.
                     HitTarget(t.character,m_attacker.damage * m_properties.damage);
                 }
-                if(m_properties.pushSpeed > 0 && t.character.side == Character.Side.PET)
+                if(m_properties.pushSpeed > 0 && t.character.side == Character.Side.PLAYER)
                 {
                     // Pushes pets straight away from the locator, at pushSpeed whatever their
                     // distance.

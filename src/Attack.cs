@@ -86,7 +86,7 @@ public abstract class Attack
 
         // Pets cache more instances of each effect than other sides do, likely because pet attacks
         // fire more effects at once.
-        if(m_attacker != null && m_attacker.side == Character.Side.PET)
+        if(m_attacker != null && m_attacker.side == Character.Side.PLAYER)
         {
             VisualEffectManager.Instance.Cache(props.startVisualEffect, 1, false, 1);
             VisualEffectManager.Instance.Cache(props.activeVisualEffect, 1, false, 1);
@@ -209,7 +209,7 @@ public abstract class Attack
 
         // By default a pet attacks enemies and every other side attacks pets; with no attacker the
         // mask is the enemy layer.
-        return m_attacker.side == Character.Side.PET ? 1 << m_enemyLayer : 1 << m_petLayer;
+        return m_attacker.side == Character.Side.PLAYER ? 1 << m_enemyLayer : 1 << m_petLayer;
     }
 
     public static Type ParseType(string s)

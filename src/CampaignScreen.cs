@@ -359,7 +359,7 @@ public class CampaignScreen : MenuScreen
     /// </summary>
     private void Refresh() {
 		// Focus on the max unlocked level in the selected region if region has already been unlocked or region's first level otherwise
-        if(Profile.Instance.campaign.GetRegionStatus(LevelManager.Instance.campaign.currentRegion.id) != CampaignProfileData.ElementStatus.LOCKED) {
+        if(Profile.Instance.campaign.GetRegionStatus(LevelManager.Instance.campaign.currentRegion.id) != ProfileCampaign.Status.LOCKED) {
             // Profile region data is keyed by region id. For an unlocked region, the map focuses
             // the furthest level the player can play.
             LevelManager.Instance.campaign.SetLevel(Profile.Instance.campaign.regions[LevelManager.Instance.campaign.currentRegion.id].maxUnlockedLevel);

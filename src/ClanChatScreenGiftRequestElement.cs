@@ -121,7 +121,7 @@ public class ClanChatScreenGiftRequestElement : ClanChatScreenElement {
 		m_message = message as ClanChatGiftRequestMessage;
 
 		// Make sure everything is correct
-		if(m_message == null || m_message.request == null || m_message.request.status != ClanGiftRequest.Status.PENDING || m_message.request.endDate < OnlineTimeManager.Instance.GetTime()) {
+		if(m_message == null || m_message.request == null || m_message.request.status != ClanGiftRequest.Status.OPEN || m_message.request.endDate < OnlineTimeManager.Instance.GetTime()) {
             // An invalid, finished or already expired request never becomes visible. DONE disables
             // the object and asks the owner to re-lay out.
             SetState(State.DONE);
@@ -233,7 +233,7 @@ public class ClanChatScreenGiftRequestElement : ClanChatScreenElement {
 				if(m_message.request.endDate < OnlineTimeManager.Instance.GetTime()) {
 					m_message.request.status = ClanGiftRequest.Status.EXPIRED;
 					SetState(State.ANIMATING_CLOSING);
-				} else if(m_message.request.status != ClanGiftRequest.Status.PENDING) {
+				} else if(m_message.request.status != ClanGiftRequest.Status.OPEN) {
 					// Request is not pending anymore, trigger closing animation
 					SetState(State.ANIMATING_CLOSING);
 				}
@@ -263,7 +263,7 @@ public class ClanChatScreenGiftRequestElement : ClanChatScreenElement {
 				if(m_timer >= STATE_DURATION[(int)m_state]) {
 					// If the update that started this animation also completed the request, the
 					// bar finishes filling first and the entry closes afterwards.
-					if(m_message.request.status == ClanGiftRequest.Status.PENDING) {
+					if(m_message.request.status == ClanGiftRequest.Status.OPEN) {
 						SetState(State.IDLE);
 					} else {
 						// Refresh also rewrites the fill from the clamped progress, so the bar
@@ -468,7 +468,7 @@ public class ClanChatScreenGiftRequestElement : ClanChatScreenElement {
 	/// </summary>
 	private void RefreshButton() {
 		// Hide if it's my message or a not-pending one
-		if(m_mode == Mode.SELF || m_message.request.status != ClanGiftRequest.Status.PENDING) {
+		if(m_mode == Mode.SELF || m_message.request.status != ClanGiftRequest.Status.OPEN) {
 			m_contributeButton.gameObject.SetActive(false);
 		}
 

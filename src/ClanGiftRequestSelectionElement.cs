@@ -144,7 +144,7 @@ public class ClanGiftRequestSelectionElement : MonoBehaviour
 
 	private void OnClick()
 	{
-		EventManager.Instance.PostEvent(SELECTION_SOUND_ID, EventAction.PlaySound, base.gameObject);
+		Fabric.EventManager.Instance.PostEvent(SELECTION_SOUND_ID, EventAction.PlaySound, base.gameObject);
 		if (m_clickCallback != null)
 		{
 			m_clickCallback(this);

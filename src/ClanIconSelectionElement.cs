@@ -117,7 +117,7 @@ public class ClanIconSelectionElement : MonoBehaviour
 
 	private void OnButtonClicked()
 	{
-		EventManager.Instance.PostEvent(SELECTION_SOUND_ID, EventAction.PlaySound, base.gameObject);
+		Fabric.EventManager.Instance.PostEvent(SELECTION_SOUND_ID, EventAction.PlaySound, base.gameObject);
 		if (m_clickCallback != null)
 		{
 			m_clickCallback(this);

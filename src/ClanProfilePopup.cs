@@ -358,7 +358,7 @@ public class ClanProfilePopup : PopupBase
 				// Player is not a member, check for show join button.
 				SetState(State.WAITING_FOR_PLAYER_MEMBERSHIP_DATA);
 			} // End of if().
-			else if(playerInClan.role != ClanMemberRole.ADMIN)
+			else if(playerInClan.role != ClanMember.Role.ADMIN)
 			{
 				// Do not show edit.
 				m_editButton.transform.parent.gameObject.SetActive(false);

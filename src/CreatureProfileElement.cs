@@ -288,16 +288,16 @@ public class CreatureProfileElement : MonoBehaviour
 		// Page 1 of 3
 		//
 		
-		m_elementalBackground.color = MenuDefinitions.ELEMENTAL_COLORS[(int)m_petProperties.elementalType];
-		m_elementalIcon.spriteName = MenuDefinitions.ELEMENTAL_SPRITES_LARGE[(int)m_petProperties.elementalType];
+		m_elementalBackground.color = MenuDefinitions.ELEMENTAL_COLORS[m_petProperties.elementalType];
+		m_elementalIcon.spriteName = MenuDefinitions.ELEMENTAL_SPRITES_LARGE[m_petProperties.elementalType];
 		
-		if (string.IsNullOrEmpty(MenuDefinitions.PET_CATEGORY_ICONS[(int)m_petProperties.category]) )
+		if (string.IsNullOrEmpty(MenuDefinitions.PET_CATEGORY_ICONS[m_petProperties.category]) )
 		{
 			m_categoryIcon.gameObject.SetActive(false);
 		}
 		else
 		{
-			m_categoryIcon.spriteName = MenuDefinitions.PET_CATEGORY_ICONS[(int)m_petProperties.category];
+			m_categoryIcon.spriteName = MenuDefinitions.PET_CATEGORY_ICONS[m_petProperties.category];
 			m_categoryIcon.gameObject.SetActive(true);
 		}
 		

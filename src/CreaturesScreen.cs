@@ -334,7 +334,7 @@ public class CreaturesScreen : MenuScreen
 		if (m_state == State.IDLE)
 		{
 			int invalidTeamIndex = -1;
-			if (Profile.Instance.teams.AreTeamsValid(out invalidTeamIndex))
+			if (Profile.Instance.teams.AreTeamsValid(ref invalidTeamIndex))
 			{
 				// An empty current team is replaced with the first valid one before leaving, so
 				// the game never keeps an empty team selected.
@@ -632,7 +632,7 @@ public class CreaturesScreen : MenuScreen
 		if (!canceled)
 		{
 			int invalidTeam = -1;
-			if (!Profile.Instance.teams.AreTeamsValid(out invalidTeam))
+			if (!Profile.Instance.teams.AreTeamsValid(ref invalidTeam))
 			{
 				// Jumps to the invalid team that AreTeamsValid reported so the player can fix it
 				// on screen.

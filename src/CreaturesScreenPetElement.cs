@@ -127,7 +127,7 @@ public class CreaturesScreenPetElement : MonoBehaviour
 			m_animation.Show(m_petProperties, ANIMATION_LAYER_VALUE[m_slotIndex], 1.55f, slot.IsIntroBonusActive(), !async);
 			m_draggableOriginalLayerValue = m_animation.layerValue;
 			
-			m_elementalIcon.spriteName = MenuDefinitions.ELEMENTAL_SPRITES_SMALL[(int)m_petProperties.elementalType];
+			m_elementalIcon.spriteName = MenuDefinitions.ELEMENTAL_SPRITES_SMALL[m_petProperties.elementalType];
 			
 			m_introIndicator.gameObject.SetActive(slot.IsIntroBonusActive());
 			

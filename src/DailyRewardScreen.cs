@@ -76,7 +76,7 @@ public class DailyRewardScreen : MenuScreen {
 		m_rewardResult.Init();
 
 		// Create a dailyReward element for each reward
-		m_rewardElements = new DailyRewardScreenElement[BonusesManager.Instance.GetDailyRewardsCount()];
+		m_rewardElements = new DailyRewardScreenElement[BonusesManager.Instance.dailyRewards.Length];
 		for(int i = 0; i < m_rewardElements.Length; i++) {
 			// Elements are created once here; DONE destroys them, so showing the screen again
 			// after DONE would touch a null array.
@@ -90,7 +90,7 @@ public class DailyRewardScreen : MenuScreen {
 		m_overlayAlpha = m_overlay.alpha;
 	}	
 
-    protected override void OnShow(string _param) {
+    protected override void OnShow(string[] _param) {
 		// Hide the top bar and the map (has to hide this BEFORE the fade-in effect)
 		TopBar.Instance.Hide();
 		// Must run before FADING_IN starts, otherwise the map and top bar stay visible under the

@@ -14,7 +14,7 @@ public class DataEditorMainScreen : MenuScreen
 	{
 	}
 	
-	protected override void OnShow(string param)
+	protected override void OnShow(string[] param)
 	{
 	}
 	
@@ -41,7 +41,7 @@ public class DataEditorMainScreen : MenuScreen
 			
 		case "ButtonPets" : 
 		{
-			m_menuManager.SetScreen("DataEditorPetsScreen", null, false);
+			m_menuManager.SetScreen("DataEditorPetsScreen", false);
 		}
 		break;
 		}

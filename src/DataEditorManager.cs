@@ -8,8 +8,7 @@ public class DataEditorManager : MonoBehaviour
 	{
 		Time.timeScale = 0;
 		
-		if ( !Profile.Instance.ready )
-			Profile.Instance.Init(true, false);
+		Profile.Instance.Init();
 
 		DontDestroyOnLoad(gameObject);
 		Application.targetFrameRate = 60;

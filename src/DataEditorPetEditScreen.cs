@@ -650,9 +650,9 @@ public class DataEditorPetEditScreen : MenuScreen
 	/// <summary>
 	/// Every popup starts hidden through alpha 0. The resources area is not refreshed here.
 	/// </summary>
-	protected override void OnShow(string param)
+	protected override void OnShow(string[] param)
 	{
-		m_editedPet = PetManager.Instance.GetProperties(param);
+		m_editedPet = PetManager.Instance.GetProperties(param[0]);
 		m_petId.text = m_editedPet.id;
 		// Popups are hidden by alpha rather than deactivation, so their widgets stay bound and
 		// keep their values between shows.

@@ -81,7 +81,7 @@ public class DataEditorPetsScreen : MenuScreen
 		m_nameSearchInput = Utils.FindGameObject(transform, "SearchByNameArea").GetComponentInChildren<UIInput>();
 	}
 
-	protected override void OnShow(string param)
+	protected override void OnShow(string[] param)
 	{
 		ResetScroll();
 		SetItems();

@@ -13,7 +13,7 @@ public class EnemyProperties
 	private string 						m_path 						= string.Empty; // To identify the properties.
 	
 	private string						m_id						= string.Empty;
-	private Enemy.Type 					m_type 						= Enemy.Type.UNKNOWN;
+	private Enemy.Type 					m_type 						= Enemy.Type.NORMAL;
 	private Character.ElementalType 	m_elementalType				= Character.ElementalType.NONE;
 	private int							m_attackTotal				= 1;
 	private string						m_petID						= string.Empty;

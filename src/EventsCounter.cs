@@ -102,11 +102,11 @@ public class EventsCounter : MonoBehaviour {
 		
 		// Get all uncompleted eventsNotifications
 		int eventsCount = 0;
-        // Only events that are both active in the schedule and AVAILABLE in the profile are
-        // counted; completed or locked slots are skipped.
+        // Only events that are both active in the schedule and not COMPLETED in the profile are
+        // counted.
         foreach (ScheduleManager.Entry entry in ScheduleManager.Instance.activeEvents)
         {
-            if (Profile.Instance.scheduledEvents.GetEventStatus(entry.id) == EventData.EventSlotStatus.AVAILABLE)
+            if (Profile.Instance.scheduledEvents.GetEventStatus(entry.id) != ProfileScheduledEvents.EventEntry.Status.COMPLETED)
             {
                 eventsCount += 1;
             }

@@ -136,22 +136,22 @@ public class EvolutionScreen : MenuScreen {
 	private bool m_petEvolved;
 
 	protected override void OnInit() {
-		Utils.BindComponent(out m_diagramsScrollView, "DiagramScrollView", transform);
-		Utils.BindComponent(out m_diagramContainerGrid, "DiagramContainerGrid", transform);
+		Utils.BindComponent(ref m_diagramsScrollView, "DiagramScrollView", transform);
+		Utils.BindComponent(ref m_diagramContainerGrid, "DiagramContainerGrid", transform);
 
-		Utils.BindComponent(out m_levelLabel, "CurrentLevelLabel", transform);
-		Utils.BindComponent(out m_maxLevelIcon, "MaxLevelIcon", transform);
-		Utils.BindComponent(out m_maxLevelReachedCheckMark, "MaxLevelCheckIcon", transform);
-		Utils.BindComponent(out m_titleLabel, "Title", transform);
-		Utils.BindGameObject(out m_frameContainer, "FrameContainer", transform);
+		Utils.BindComponent(ref m_levelLabel, "CurrentLevelLabel", transform);
+		Utils.BindComponent(ref m_maxLevelIcon, "MaxLevelIcon", transform);
+		Utils.BindComponent(ref m_maxLevelReachedCheckMark, "MaxLevelCheckIcon", transform);
+		Utils.BindComponent(ref m_titleLabel, "Title", transform);
+		Utils.BindGameObject(ref m_frameContainer, "FrameContainer", transform);
 
-		Utils.BindComponent(out m_requiredMaterialsGrid, "RequiredMaterialsGrid", transform);
-		Utils.BindComponent(out m_evolveButton, "EvolveButton", transform);
-		Utils.BindComponent(out m_evolvePriceLabel, "PriceLabel", m_evolveButton.transform);
-		Utils.BindGameObject(out m_evolvePriceContainer, "PriceContainer", m_evolveButton.transform);
-		Utils.BindGameObject(out m_evolveFreeContainer, "FreeContainer", m_evolveButton.transform);
+		Utils.BindComponent(ref m_requiredMaterialsGrid, "RequiredMaterialsGrid", transform);
+		Utils.BindComponent(ref m_evolveButton, "EvolveButton", transform);
+		Utils.BindComponent(ref m_evolvePriceLabel, "PriceLabel", m_evolveButton.transform);
+		Utils.BindGameObject(ref m_evolvePriceContainer, "PriceContainer", m_evolveButton.transform);
+		Utils.BindGameObject(ref m_evolveFreeContainer, "FreeContainer", m_evolveButton.transform);
 
-		Utils.BindComponent(out m_introTimer, "IntroTimerContainer", transform);
+		Utils.BindComponent(ref m_introTimer, "IntroTimerContainer", transform);
 
 		// Required materials
 		m_requiredMaterialElements = new EvolutionScreenRequiredMaterial[MAX_REQUIRED_MATERIALS];

@@ -14,12 +14,12 @@ public class FabricUtils
 
         bool retVal = false;
 #if UNITY_WP8 || UNITY_METRO
-        IEnumerator<Fabric.EventManager.ActiveEvent> activeEventIter = EventManager.Instance._activeEvents.GetEnumerator();
+        IEnumerator<Fabric.EventManager.ActiveEvent> activeEventIter = Fabric.EventManager.Instance._activeEvents.GetEnumerator();
         while(activeEventIter.MoveNext())
         {
             var activeEvent = activeEventIter.Current;
 #else  
-        foreach (var activeEvent in EventManager.Instance._activeEvents)
+        foreach (var activeEvent in Fabric.EventManager.Instance._activeEvents)
         {
 #endif
             if (activeEvent._eventName == id)

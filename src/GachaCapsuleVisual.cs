@@ -400,7 +400,7 @@ public class GachaCapsuleVisual : MonoBehaviour
                 {
                     m_animation.Play("move");
                     // Raised once per launch, on entering FLYING.
-                    EventManager.RaiseOnGachaCapsuleLaunched();
+                    EventManager.RaiseOnGachaMachineActivated();
                 }
                 break;
             case State.IMAPCT:

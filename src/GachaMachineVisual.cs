@@ -330,7 +330,7 @@ public class GachaMachineVisual : MonoBehaviour
 					PetProperties pet = PetManager.Instance.GetProperties(Profile.Instance.roster.GetSlot(GachaManager.Instance.lastResults[0].rosterSlotID).petID);
 
 					// RARE or higher plays the premium spin; anything lower plays the regular one.
-					if(pet.rarity >= PetProperties.Rarity.RARE)
+					if(pet.rarity >= Pet.Rarity.RARE)
 					{
 						m_machineBackground.Play("spin premium");
 						m_machineForeground.Play("spin premium");

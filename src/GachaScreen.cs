@@ -258,7 +258,7 @@ public class GachaScreen : MenuScreen
 					m_currentRewardIndex = 0;
 
 					// Single reward, jump to Pet Reward spotlight
-					if ( GachaManager.Instance.currentMode == GachaMachine.Mode.SINGLE )
+					if ( GachaManager.Instance.currentMode == GachaManager.Mode.SINGLE )
 					{
 						// Time to reward rendering
 						SetState(State.PET_REWARD_SPOTLIGHT);
@@ -529,7 +529,7 @@ public class GachaScreen : MenuScreen
 			// The count sent is 1 for single mode and the configured multiple count otherwise,
 			// even when fewer results came back; the last flag is true for every source except
 			// PURCHASE.
-			EventManager.RaiseOnGachaUsed(GachaManager.Instance.currentMachine.id, GachaManager.Instance.currentMode == GachaMachine.Mode.SINGLE ? 1 : Config.Instance.GetValue<int>("GachaMultipleActivationCount"), m_source != Source.PURCHASE);
+			EventManager.RaiseOnGachaUsed(GachaManager.Instance.currentMachine.id, GachaManager.Instance.currentMode == GachaManager.Mode.SINGLE ? 1 : Config.Instance.GetValue<int>("GachaMultipleActivationCount"), m_source != Source.PURCHASE);
 		}
 	}
 

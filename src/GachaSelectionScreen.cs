@@ -73,22 +73,22 @@ public class GachaSelectionScreen : MenuScreen
 
 	protected override void OnInit()
 	{		
-		Utils.BindComponent( out m_titleLabel, "Title", transform );
-		Utils.BindTransform( out m_animationContainer, "AnimationContainer", transform );
+		Utils.BindComponent( ref m_titleLabel, "Title", transform );
+		Utils.BindTransform( ref m_animationContainer, "AnimationContainer", transform );
 		
-		Utils.BindComponent( out m_scrollPanel, "MachinesPanel", transform );
-		Utils.BindComponent( out m_scrollView, "MachinesPanel", transform );
-		Utils.BindComponent( out m_machinesGrid, "MachinesGrid", transform );
-		Utils.BindComponent( out m_navigationIndexLabel, "NavigationIndexLabel", transform );
+		Utils.BindComponent( ref m_scrollPanel, "MachinesPanel", transform );
+		Utils.BindComponent( ref m_scrollView, "MachinesPanel", transform );
+		Utils.BindComponent( ref m_machinesGrid, "MachinesGrid", transform );
+		Utils.BindComponent( ref m_navigationIndexLabel, "NavigationIndexLabel", transform );
 		
-		Utils.BindComponent( out m_nextPageButton, "NextButton", transform );
-		Utils.BindComponent( out m_prevPageButton, "PrevButton", transform );
+		Utils.BindComponent( ref m_nextPageButton, "NextButton", transform );
+		Utils.BindComponent( ref m_prevPageButton, "PrevButton", transform );
 		
-		Utils.BindGameObject( out m_nextPageHighlight, "NextHighlight", transform );
-		Utils.BindGameObject( out m_prevPageHighlight, "PrevHighlight", transform );
+		Utils.BindGameObject( ref m_nextPageHighlight, "NextHighlight", transform );
+		Utils.BindGameObject( ref m_prevPageHighlight, "PrevHighlight", transform );
 		
-		Utils.BindTransform( out m_rightSideButtonsAnimationContainer, "RightSideButtonsAnimationContainer", transform );
-		Utils.BindComponent( out m_gachaTokensCounterLabel, "GachaTokensCounterLabel", m_rightSideButtonsAnimationContainer.transform );
+		Utils.BindTransform( ref m_rightSideButtonsAnimationContainer, "RightSideButtonsAnimationContainer", transform );
+		Utils.BindComponent( ref m_gachaTokensCounterLabel, "GachaTokensCounterLabel", m_rightSideButtonsAnimationContainer.transform );
 		
 		m_centerOnChild = m_machinesGrid.GetComponent<UICenterOnChild>();
 		
@@ -293,7 +293,7 @@ public class GachaSelectionScreen : MenuScreen
 		}
 		
 		GachaManager.Instance.currentMachine = GachaManager.Instance.GetMachineProperties( element.gachaMachineID );
-		GachaManager.Instance.currentMode = multiple ? GachaManager.Mode.MULTIPLE : GachaManager.Mode.SINGLE;
+		GachaManager.Instance.currentMode = multiple ? GachaManager.Mode.MULTI : GachaManager.Mode.SINGLE;
 		
 		// Kept in a field because OnNoCreditsPopupClosed needs the price after the popup closes.
 		m_selectedActivationCost = cost;
@@ -314,7 +314,7 @@ public class GachaSelectionScreen : MenuScreen
 		}
 		else if ( element.costType == GachaMachineProperties.CostType.GACHA_TOKENS && Profile.Instance.player.gachaTokens < m_selectedActivationCost )
 		{
-			PopupManager.Instance.Show( "NoTokensPopup", null, null, false );
+			PopupManager.Instance.Show( "NoTokensPopup", null, (string[])null, false );
 		}
 		else
 		{			

@@ -25,7 +25,7 @@ public class GameConditionEvolutionTier : GameConditionEventListener {
 	/// <param name="_xml">XmlNode containing the condition's setup.</param>
 	public GameConditionEvolutionTier(XmlNode _xml) : base(_xml) {
 		VerifyAttributes(_xml, EXPECTED_ATTRIBUTES);
-		// The tier is cast straight to PetDefinition.Rarity, so the XML number must follow that
+		// The tier is cast straight to Pet.Rarity, so the XML number must follow that
 		// enum's order.
 		m_tier = XMLHelper.GetAttributeInt(_xml, "tier", 0);
 	}
@@ -59,7 +59,7 @@ public class GameConditionEvolutionTier : GameConditionEventListener {
 	/// <param name="currentPetId">The new pet.</param>
 	private void OnPetEvolved(string previousPetId, string currentPetId) {
 		// check if it's the tier we're looking for
-		if (PetManager.Instance.GetProperties(currentPetId).rarity == (PetDefinition.Rarity)m_tier) {
+		if (PetManager.Instance.GetProperties(currentPetId).rarity == (Pet.Rarity)m_tier) {
 			// Uses the one-shot latch: reported once per matching evolution.
 			m_matched = true;
 		}

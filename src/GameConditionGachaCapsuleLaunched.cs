@@ -21,18 +21,18 @@ public class GameConditionGachaCapsuleLaunched : GameConditionEventListener
 	protected override void RegisterListeners() {
 		// Must be undone in ReleaseListeners, otherwise the event keeps this condition alive and
 		// keeps setting it.
-		EventManager.OnGachaCapsuleLaunched += OnGachaCapsuleLaunched;
+		EventManager.OnGachaMachineActivated += OnGachaCapsuleLaunched;
 	}
 	
 	protected override void ReleaseListeners() {
-		EventManager.OnGachaCapsuleLaunched -= OnGachaCapsuleLaunched;
+		EventManager.OnGachaMachineActivated -= OnGachaCapsuleLaunched;
 	}
 	
 	// Callbacks
 	//------------------------------------------------------------------------------
 	private void OnGachaCapsuleLaunched() {
 		// We don't need to check anything else from the event, since we are assuming
-		// it only fires when we launch a capsule
+		// it only fires when we launch a capsule or activate a gacha machine
 		m_matched = true;
 	}
 }

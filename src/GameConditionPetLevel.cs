@@ -33,7 +33,7 @@ public class GameConditionPetLevel : GameConditionEventListener
 	
 	private void OnPetLevelIncreased(string petId) {
 		// Looks up the slot for the pet that levelled; the result is used without a null check.
-		RosterData.Slot slot = Profile.Instance.roster.GetSlotForPetID(petId, 0);
+		ProfileRoster.Slot slot = Profile.Instance.roster.GetSlotForPetID(petId, 0);
 		if(slot.level >= m_level) {
 			m_matched = true;
 		}

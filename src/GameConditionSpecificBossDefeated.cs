@@ -35,8 +35,8 @@ public class GameConditionSpecificBossDefeated : GameConditionEventListener
 	// EVENTS															//
 	//------------------------------------------------------------------//
 	private void OnEnemyDied(Enemy enemy) {
-		// Consider boss killed only on NORMAL mode
-		if(enemy.isBoss && enemy.id == m_id && LevelManager.Instance.mode == LevelManager.Mode.NORMAL) {
+		// Consider boss killed only on CAMPAIGN mode
+		if(enemy.isBoss && enemy.id == m_id && LevelManager.Instance.mode == LevelManager.Mode.CAMPAIGN) {
 			m_matched = true;
 		}
 	}

@@ -224,9 +224,9 @@ public class HUDBossHealthBar : MonoBehaviour {
 	}
 
 	private void OnLevelTurnEnded(Level level, Character.Side side) {
-		// The damage animation starts after the LEFT side's turn, when the boss has taken its
+		// The damage animation starts after the PLAYER side's turn, when the boss has taken its
 		// hits.
-		if(side == Character.Side.LEFT) {
+		if(side == Character.Side.PLAYER) {
 			if(m_bosses != null && m_state == State.IDLE) {
 				SetState(State.ANIMATING);
 			}

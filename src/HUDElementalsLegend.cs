@@ -100,8 +100,8 @@ public class HUDElementalsLegend : MonoBehaviour {
 	}
 	
 	private void OnLevelTurnStarted(Level level, Character.Side side, bool willAttack) {
-		// Only the LEFT side's turns start the aiming state.
-		if(side == Character.Side.LEFT) {
+		// Only the PLAYER side's turns start the aiming state.
+		if(side == Character.Side.PLAYER) {
 			SetState(State.AIMING);
 		}
 	}

@@ -134,7 +134,7 @@ public class HUDEnemyElementalIndicator : MonoBehaviour
 	private void OnLevelTurnStarted(Level level, Character.Side side, bool willAttack)
 	{
 		// Only friendly turns show the icon. Enemy turns leave the current state as it is.
-		if (side == Character.Side.FRIENDLY)
+		if (side == Character.Side.PLAYER)
 		{
 			this.SetState(HUDEnemyElementalIndicator.State.AIMING);
 		}

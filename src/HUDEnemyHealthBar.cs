@@ -190,7 +190,7 @@ public class HUDEnemyHealthBar : MonoBehaviour
 
 	private void OnLevelTurnStarted(Level level, Character.Side side, bool willAttack)
 	{
-		if (side == Character.Side.FRIENDLY)
+		if (side == Character.Side.PLAYER)
 		{
 			this.SetState(HUDEnemyHealthBar.State.AIMING);
 		}
@@ -199,7 +199,7 @@ public class HUDEnemyHealthBar : MonoBehaviour
 	private void OnLevelTurnEnded(Level level, Character.Side side)
 	{
 		// Runs only if HP changed since launch. A miss skips the drain and its sound.
-		if (side == Character.Side.FRIENDLY && this.m_enemy != null && this.m_enemy.gameObject.activeSelf && this.m_previousHitPoints != this.m_enemy.currentHitPoints)
+		if (side == Character.Side.PLAYER && this.m_enemy != null && this.m_enemy.gameObject.activeSelf && this.m_previousHitPoints != this.m_enemy.currentHitPoints)
 		{
 			this.SetState(HUDEnemyHealthBar.State.FADING_IN);
 		}

@@ -1,6 +1,4 @@
 using UnityEngine;
-using SimpleJSON;
-using FacebookNative;
 
 /// <summary>
 /// Shows the count of received gifts plus claimable system messages, capped at 99 on screen.
@@ -91,7 +89,7 @@ public class InboxCounter : MonoBehaviour
 		{
 			foreach(SystemMessageProperties message in SystemMessageManager.Instance.messages)
 			{
-				if(Profile.Instance.systemMessages.GetMessageStatus(message.id) == Profile.SystemMessages.Status.NOT_CLAIMED
+				if(Profile.Instance.systemMessages.GetMessageStatus(message.id) != ProfileSystemMessages.Status.CLAIMED
 				&& OnlineTimeManager.Instance.GetTime() >= message.startDate
 				&& OnlineTimeManager.Instance.GetTime() < message.endDate)
 				{

@@ -141,7 +141,7 @@ public class InboxSendGiftTab : InboxTabBase
 	
 	private void SendGiftsToSelectedFriends()
 	{
-		PopupManager.Instance.Show("SendGiftTypePopup", OnGiftTypePopupClosed, null);
+		PopupManager.Instance.Show("SendGiftTypePopup", OnGiftTypePopupClosed, (string[])null);
 	}
 	
 	private void OnFriendsUpdated(Dictionary<string, FacebookFriend> friends)
@@ -189,8 +189,8 @@ public class InboxSendGiftTab : InboxTabBase
 		{
 			// Only the stamina and gacha token choices send anything; any other value or a cancel
 			// does nothing.
-			if (param[0] == RewardType.STAMINA.ToString() ||
-			    param[0] == RewardType.GACHA_TOKENS.ToString())
+			if (param[0] == SendGiftTypePopup.GiftType.STAMINA.ToString() ||
+			    param[0] == SendGiftTypePopup.GiftType.GACHA_TOKENS.ToString())
 			{
 				FacebookGift.Type giftType = GetGiftTypeFromString(param[0]);
 				

@@ -44,8 +44,8 @@ public class InboxSystemMessagesTab : InboxTabBase
 		foreach(InboxSystemMessageElement element in m_messages)
 		{
 			// Only messages shown by the last Refresh are marked; a message added later stays
-			// UNSEEN until the tab is shown again.
-			if (Profile.Instance.systemMessages.GetMessageStatus(element.message.id) == ProfileSystemMessages.Status.UNSEEN)
+			// NEW until the tab is shown again.
+			if (Profile.Instance.systemMessages.GetMessageStatus(element.message.id) == ProfileSystemMessages.Status.NEW)
 			{
 				needsSave = true;
 

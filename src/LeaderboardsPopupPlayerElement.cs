@@ -60,7 +60,7 @@ public class LeaderboardsPopupPlayerElement : MonoBehaviour
 		return popup;
 	}
 
-	public void Show(SoloRaidLeaderboard.Entry entry, DisplayMode mode, ClickCallback clickCallback)
+	public void Show(SoloRaidLeaderboard.Entry entry, DisplayMode mode, ClickCallback clickCallback = null)
 	{
 		m_clickCallback = clickCallback;
 

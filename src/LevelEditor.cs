@@ -232,7 +232,7 @@ public class LevelEditor : MonoBehaviour
         m_previewMode = PreviewMode.NONE;
         // The game is paused while editing. The previous scale is kept so Close can restore it.
         Time.timeScale = 0;
-        MenuManager.Instance.SetScreen("LevelEditorScreen", null, false);
+        MenuManager.Instance.SetScreen("LevelEditorScreen", (string[])null, false);
     }
 
     public void Close()

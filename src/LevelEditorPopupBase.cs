@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public abstract class LevelEditorPopupBase : MonoBehaviour
 {
-	public delegate void ClosedCallback(bool canceled, string[] param);
+	public delegate void ClosedCallback(bool canceled, params string[] param);
 
 	protected ClosedCallback m_callback;
 

@@ -31,13 +31,13 @@ public class LevelEditorPopupValidationError : LevelEditorPopupBase
 			case LevelEditorError.Type.ENTITY_OVERLAP:
 				// Any entity type other than ENEMY is labelled as a pet locator.
 				message = string.Format("{0} [b]{1}[/b] overlaps another entity.",
-					(error.entityType == LevelEditorCachedEntityData.Type.ENEMY)? "Enemy" : "Pet Locator",
+					(error.entityType == LevelEditorEntity.Type.ENEMY)? "Enemy" : "Pet Locator",
 					error.entityID);
 				break;
 
 			case LevelEditorError.Type.ENTITY_OUT_OF_BOUNDS:
 				message = string.Format("{0} [b]{1}[/b] is outside the arena's bounds.",
-					(error.entityType == LevelEditorCachedEntityData.Type.ENEMY)? "Enemy" : "Pet Locator",
+					(error.entityType == LevelEditorEntity.Type.ENEMY)? "Enemy" : "Pet Locator",
 					error.entityID);
 				break;
 

@@ -3,7 +3,6 @@ using System.Globalization;
 
 using UnityEngine;
 
-using Jackal;
 
 /// <summary>
 /// Editor screen that mirrors LevelEditor state in NGUI. It keeps one UI element per placed enemy,

@@ -106,11 +106,11 @@ public class LevelEditorTabLevel : MenuTab
             case "WavePrevButton":
             {
                 // Wave paging reloads the same mode, region and level at a neighbouring index and
-                // skips the undo stack, so paging is not an undoable edit.
+                // Load clears the undo stack, so paging is not an undoable edit.
                 LevelEditor.Instance.Load(LevelEditor.Instance.currentMode,
                     LevelEditor.Instance.currentRegionID,
                     LevelEditor.Instance.currentLevelID,
-                    LevelEditor.Instance.currentWaveIndex - 1, force:false, skipUndo:true);
+                    LevelEditor.Instance.currentWaveIndex - 1, false, true);
             } break;
 
             case "WaveNextButton":
@@ -118,7 +118,7 @@ public class LevelEditorTabLevel : MenuTab
                 LevelEditor.Instance.Load(LevelEditor.Instance.currentMode,
                     LevelEditor.Instance.currentRegionID,
                     LevelEditor.Instance.currentLevelID,
-                    LevelEditor.Instance.currentWaveIndex + 1, force: false, skipUndo: true);
+                    LevelEditor.Instance.currentWaveIndex + 1, false, true);
             } break;
 
             case "WaveAddButton":
@@ -136,7 +136,7 @@ public class LevelEditorTabLevel : MenuTab
                     LevelEditor.Instance.Load(LevelEditor.Instance.currentMode,
                         LevelEditor.Instance.currentRegionID,
                         LevelEditor.Instance.currentLevelID,
-                        LevelEditor.Instance.currentLevelProperties.waves.Length - 1, force: false, skipUndo: true);
+                        LevelEditor.Instance.currentLevelProperties.waves.Length - 1, false, true);
                 }
 
             } break;

@@ -806,7 +806,7 @@ public class LoaderOffline : MonoBehaviour
 
 				Game.CreateFabric();
 
-				MenuManager.Instance.SetScreen("SplashScreen", null, false);
+				MenuManager.Instance.SetScreen("SplashScreen", (string[])null, false);
 
 				Application.runInBackground = false;
 				// Destroying this object ends its Update and OnGUI. runInBackground is restored

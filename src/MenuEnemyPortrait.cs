@@ -171,7 +171,7 @@ public class MenuEnemyPortrait : MonoBehaviour {
 			m_elementalIcon.spriteName = MenuDefinitions.ELEMENTAL_SPRITES_SMALL[props.elementalType];
 
 			// Boss/mini-boss indicator - hide for minions
-			if(props.type == Enemy.Type.MINION) {
+			if(props.type == Enemy.Type.NORMAL) {
 				m_bossIndicator.gameObject.SetActive(false);
 
 				// Hide all rarity stars

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.IO;
-using Dragon;
-using SimpleJSON;
 
 [SelectionBase]
 public class MenuEventReward : MonoBehaviour
@@ -109,7 +107,7 @@ public class MenuEventReward : MonoBehaviour
 
 	void ShowExplicit(RewardDisplayProperties display, float goldMultiplier = 1f)
 	{
-		if(display.type == RewardDisplayProperties.Type.PET)
+		if(display.type == RewardDisplayProperties.Type.SPECIFIC_PET)
 		{
 			m_petRewardContainer.SetActive(true);
 			m_nonPetRewardContainer.SetActive(false);

@@ -129,7 +129,7 @@ public class MenuPetElement : MonoBehaviour
             m_petProperties = PetManager.Instance.GetProperties(slot.petID);
 
             // Initialize the animation
-            m_animation.Show(m_petProperties, false, ANIMATION_LAYER_VALUE[m_slotIndex], 1.55f, true);
+            m_animation.Show(m_petProperties, ANIMATION_LAYER_VALUE[m_slotIndex], 1.55f, false, true);
             // Remembered after Show so OnDragEnd can restore the layer that the drag raised.
             m_draggableOriginalLayerValue = m_animation.layerValue;
 

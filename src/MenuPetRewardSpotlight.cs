@@ -319,17 +319,17 @@ public class MenuPetRewardSpotlight : MonoBehaviour
 		}
 		if (animate)
 		{
-			// Gold or higher uses the gold effects, lower rarities use silver. The background
+			// SUPER or higher uses the gold effects, lower rarities use silver. The background
 			// effect is layered below the pet at 1000 and the foreground effect above it.
-			m_backgroundEffect = GAFAnimationHandler.Create((m_petProperties.rarity >= PetProperties.PetRarity.GOLD) ? "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Gold_Background" : "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Silver_Background", m_petAnimation.transform, OnAnimationSequenceOver, null, "Default", 990);
-			m_foregroundEffect = GAFAnimationHandler.Create((m_petProperties.rarity >= PetProperties.PetRarity.GOLD) ? "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Gold_Foreground" : "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Silver_Foreground", m_petAnimation.transform, OnAnimationSequenceOver, null, "Default", 1010);
+			m_backgroundEffect = GAFAnimationHandler.Create((m_petProperties.rarity >= Pet.Rarity.SUPER) ? "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Gold_Background" : "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Silver_Background", m_petAnimation.transform, OnAnimationSequenceOver, null, "Default", 990);
+			m_foregroundEffect = GAFAnimationHandler.Create((m_petProperties.rarity >= Pet.Rarity.SUPER) ? "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Gold_Foreground" : "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Silver_Foreground", m_petAnimation.transform, OnAnimationSequenceOver, null, "Default", 1010);
 			m_backgroundEffect.Play("results", false);
 			m_foregroundEffect.Play("results", false);
 		}
-		else if (m_petProperties.rarity >= PetProperties.PetRarity.GOLD)
+		else if (m_petProperties.rarity >= Pet.Rarity.SUPER)
 		{
 			m_backgroundEffect = GAFAnimationHandler.Create("Prefabs/UI/Spotlight/UI_Pet_Spotlight_Gold_Background", m_petAnimation.transform, OnAnimationSequenceOver, null, "Default", 990);
-			m_foregroundEffect = GAFAnimationHandler.Create((m_petProperties.rarity >= PetProperties.PetRarity.GOLD) ? "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Gold_Foreground" : "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Silver_Foreground", m_petAnimation.transform, OnAnimationSequenceOver, null, "Default", 1010);
+			m_foregroundEffect = GAFAnimationHandler.Create((m_petProperties.rarity >= Pet.Rarity.SUPER) ? "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Gold_Foreground" : "Prefabs/UI/Spotlight/UI_Pet_Spotlight_Silver_Foreground", m_petAnimation.transform, OnAnimationSequenceOver, null, "Default", 1010);
 			m_backgroundEffect.Play("idle", false);
 			m_foregroundEffect.Play("idle", false);
 		}

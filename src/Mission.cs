@@ -12,7 +12,8 @@ public class Mission {
         PENDING,
         ACTIVE,
         COMPLETED,
-        REWARD_CLAIMED
+        REWARD_CLAIMED,
+        UNDEFINED
     }
 
     private State m_state;

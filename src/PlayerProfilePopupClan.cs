@@ -18,13 +18,13 @@ public class PlayerProfilePopupClan : MonoBehaviour
 	
 	public void Init()
 	{
-		Utils.BindComponent(out m_clanIcon, "ClanIcon", transform);
+		Utils.BindComponent(ref m_clanIcon, "ClanIcon", transform);
 		
-		Utils.BindComponent(out m_clanNameLabel, "ClanNameLabel", transform);
+		Utils.BindComponent(ref m_clanNameLabel, "ClanNameLabel", transform);
 		
-		Utils.BindComponent(out m_clanIDLabel, "ClanIDLabel", transform);
+		Utils.BindComponent(ref m_clanIDLabel, "ClanIDLabel", transform);
 		
-		Utils.BindComponent(out m_clanRoleLabel, "ClanRoleLabel", transform);
+		Utils.BindComponent(ref m_clanRoleLabel, "ClanRoleLabel", transform);
 	}
 	
 	public void Show(bool isSelf, PlayerProfile profile)

@@ -20,23 +20,23 @@ public class PlayerProfilePopupPets : MonoBehaviour
 	
 	public void Init()
 	{
-		Utils.BindComponent(out m_criticalNameLabel, "CriticalNameLabel", transform);
-		Utils.BindTransform(out m_criticalPortraitContainer, "CriticalPortraitContainer", transform);
-		Utils.BindComponent(out m_criticalValueLabel, "CriticalValueLabel", transform);
+		Utils.BindComponent(ref m_criticalNameLabel, "CriticalNameLabel", transform);
+		Utils.BindTransform(ref m_criticalPortraitContainer, "CriticalPortraitContainer", transform);
+		Utils.BindComponent(ref m_criticalValueLabel, "CriticalValueLabel", transform);
 		
 		m_criticalPortrait = MenuGenericPetPortrait.Create(m_criticalPortraitContainer, MenuGenericPetPortrait.DisplayOptions.DEFAULT);
 		m_criticalPortrait.clickCallback = null;
 		
-		Utils.BindComponent(out m_damageNameLabel, "DamageNameLabel", transform);
-		Utils.BindTransform(out m_damagePortraitContainer, "DamagePortraitContainer", transform);
-		Utils.BindComponent(out m_damageValueLabel, "DamageValueLabel", transform);
+		Utils.BindComponent(ref m_damageNameLabel, "DamageNameLabel", transform);
+		Utils.BindTransform(ref m_damagePortraitContainer, "DamagePortraitContainer", transform);
+		Utils.BindComponent(ref m_damageValueLabel, "DamageValueLabel", transform);
 		
 		m_damagePortrait = MenuGenericPetPortrait.Create(m_damagePortraitContainer, MenuGenericPetPortrait.DisplayOptions.DEFAULT);
 		m_damagePortrait.clickCallback = null;
 		
-		Utils.BindComponent(out m_healthNameLabel, "HealthNameLabel", transform);
-		Utils.BindTransform(out m_healthPortraitContainer, "HealthPortraitContainer", transform);
-		Utils.BindComponent(out m_healthValueLabel, "HealthValueLabel", transform);
+		Utils.BindComponent(ref m_healthNameLabel, "HealthNameLabel", transform);
+		Utils.BindTransform(ref m_healthPortraitContainer, "HealthPortraitContainer", transform);
+		Utils.BindComponent(ref m_healthValueLabel, "HealthValueLabel", transform);
 		
 		m_healthPortrait = MenuGenericPetPortrait.Create(m_healthPortraitContainer, MenuGenericPetPortrait.DisplayOptions.DEFAULT);
 		m_healthPortrait.clickCallback = null;

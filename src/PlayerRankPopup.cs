@@ -29,7 +29,7 @@ public class PlayerRankPopup : PopupBase
     /// <summary>
     /// Rank is zero based and shown plus one; the last entry in ranks counts as max rank.
     /// </summary>
-    protected override void OnShow( string param )
+    protected override void OnShow( string[] param )
     {
         // Rank
         m_rankLabel.text = string.Format("{0}", Profile.Instance.player.rank + 1);

@@ -16,7 +16,7 @@ public abstract class PopupBase : MonoBehaviour
 	/// </summary>
 	/// <param name="_canceled">Whether the popup has been closed by the user or the operation has been canceled.</param>
 	/// <param name="_param">Optional parameter to be returned.</param>
-	public delegate void ClosedCallback(bool _canceled, string[] _param);
+	public delegate void ClosedCallback(bool _canceled, params string[] _param);
 
 	// Enums
 	/// <summary>

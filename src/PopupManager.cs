@@ -221,7 +221,7 @@ public class PopupManager : ManagerBase {
 	/// <param name="_callback">Function to be called once the popup is closed.</param>
 	/// <param name="_param">Optional string parameters to be returned on the callback and return the result of the popup.</param>
 	/// <param name="_resetNavigation">If <c>true</c>, discard all previous navigation. Useful when the called popup is the root of a menu.</param>
-	public void Show(string _name, PopupBase.ClosedCallback _callback, string[] _param, bool _resetNavigation) {
+	public void Show(string _name, PopupBase.ClosedCallback _callback, string[] _param, bool _resetNavigation = false) {
 		// Null check
 		if(string.IsNullOrEmpty(_name) || !m_popups.ContainsKey(_name)) {
 			// Names missing from the data file are ignored silently rather than created.

@@ -273,7 +273,7 @@ public class Projectile : MonoBehaviour
 			m_attack.locator = transform;
 		}
 
-		if( m_shooter.side == Character.Side.PROTAGONIST )
+		if( m_shooter.side == Character.Side.PLAYER )
 		{
 			if( target != null )
 			{

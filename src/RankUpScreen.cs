@@ -566,7 +566,7 @@ public class RankUpScreen : MenuScreen {
             case State.FADING_IN: {
                 MenuFader.Instance.FadeIn(STATE_DURATION[(int)m_state]);
                 // The stinger starts together with the fade-in, once per showing.
-                EventManager.Instance.PostEvent(SOUND_ID, EventAction.PlaySound);
+                Fabric.EventManager.Instance.PostEvent(SOUND_ID, EventAction.PlaySound);
             } break;
 
 			case State.THICK_RAYS_APPEARING: {
@@ -591,7 +591,7 @@ public class RankUpScreen : MenuScreen {
 
 			case State.TITLE_APPEARING: {
 				// Launch vo
-				EventManager.Instance.PostEvent("Sound/VO/RankUp", EventAction.PlaySound, gameObject);
+				Fabric.EventManager.Instance.PostEvent("Sound/VO/RankUp", EventAction.PlaySound, gameObject);
 
 				// Show title label, ready to scale
 				m_titleLabel.transform.localScale = Vector3.one * TITLE_APPEAR_ANIMATION_SCALE;
@@ -669,7 +669,7 @@ public class RankUpScreen : MenuScreen {
 			
 			case State.REWARD_ANIMATION: {
 				// Play sfx
-				EventManager.Instance.PostEvent("Sound/Menus/FeatureUnlocked", EventAction.PlaySound);
+				Fabric.EventManager.Instance.PostEvent("Sound/Menus/FeatureUnlocked", EventAction.PlaySound);
 
 				// Show next reward
 				m_animatingRewards[m_animatingRewardIndex].SetActive(true);
@@ -746,7 +746,7 @@ public class RankUpScreen : MenuScreen {
 				m_staminaContainer.transform.localScale = Vector3.one;
 
 				// Play sfx
-				EventManager.Instance.PostEvent(BUTTON_APPEAR_SOUND_EFFECT, EventAction.PlaySound, gameObject);
+				Fabric.EventManager.Instance.PostEvent(BUTTON_APPEAR_SOUND_EFFECT, EventAction.PlaySound, gameObject);
 
 				m_continueButton.gameObject.SetActive(true);
 			} break;
@@ -754,7 +754,7 @@ public class RankUpScreen : MenuScreen {
             case State.FADING_OUT: {
 
                 // Play sfx
-                EventManager.Instance.PostEvent("Sound/Menus/ScreenFlash", EventAction.PlaySound, gameObject);
+                Fabric.EventManager.Instance.PostEvent("Sound/Menus/ScreenFlash", EventAction.PlaySound, gameObject);
 
                 // Fade out popup
                 MenuFader.Instance.FadeOut(STATE_DURATION[(int)m_state]);

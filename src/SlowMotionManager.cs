@@ -450,7 +450,7 @@ public class SlowMotionManager : ManagerBase
 	{
 
 		// Only on valid state, if the attacker is on the player's side and if critical hit sequence is enabled
-		if(m_state != State.READY || attacker.side != Character.Side.RIGHT || !m_params.ContainsKey(Event.CRITICAL_HIT) || m_params[Event.CRITICAL_HIT] == null)
+		if(m_state != State.READY || attacker.side != Character.Side.PLAYER || !m_params.ContainsKey(Event.CRITICAL_HIT) || m_params[Event.CRITICAL_HIT] == null)
 			return;
 
 		m_currentParams = m_params[Event.CRITICAL_HIT];

@@ -398,7 +398,7 @@ public class SoloRaidsLevelElement : MonoBehaviour
 		EnemyProperties enemy2 = EnemyManager.Instance.GetProperties(id2);
 		if (enemy1 == null || enemy2 == null) { return 0; }
 		if (enemy1.type != enemy2.type) { return enemy1.type.CompareTo(enemy2.type); }
-		if (enemy1.type == EnemyProperties.Type.PET)
+		if (!string.IsNullOrEmpty(enemy1.petID))
 		{
 			PetProperties pet1 = PetManager.Instance.GetProperties(enemy1.petID);
 			PetProperties pet2 = PetManager.Instance.GetProperties(enemy2.petID);

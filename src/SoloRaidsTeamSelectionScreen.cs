@@ -98,7 +98,7 @@ public class SoloRaidsTeamSelectionScreen : MenuScreen
 
     protected override void OnInit()
     {
-        Utils.BindComponent<UIGrid>(out m_rosterGrid, "RosterPageGrid", transform);
+        Utils.BindComponent<UIGrid>(ref m_rosterGrid, "RosterPageGrid", transform);
         m_rosterCenterOnChild = m_rosterGrid.GetComponent<UICenterOnChild>();
 
         // Pages are created here for the current roster size; RefreshRoster adds more if the
@@ -113,7 +113,7 @@ public class SoloRaidsTeamSelectionScreen : MenuScreen
         m_rosterPageIndicator = GetComponentInChildren<RosterPageIndicator>();
         m_rosterPageIndicator.Init(m_rosterCenterOnChild, OnRosterPageIndicatorClicked);
 
-        Utils.BindComponent<UILabel>(out m_rosterCapacityLabel, "RosterCapacityLabel", transform);
+        Utils.BindComponent<UILabel>(ref m_rosterCapacityLabel, "RosterCapacityLabel", transform);
 
         m_emptyTeamSlots = new Dictionary<GameObject, int>();
         // Four team slots; the dictionary maps each slot's collider object (the drop target) to
@@ -121,13 +121,13 @@ public class SoloRaidsTeamSelectionScreen : MenuScreen
         for (int i = 0; i < 4; ++i)
         {
             GameObject emptySlot = null;
-            Utils.BindGameObject(out emptySlot, string.Format("EmptySlot{0}", i), transform);
+            Utils.BindGameObject(ref emptySlot, string.Format("EmptySlot{0}", i), transform);
             // Keyed by the child holding the BoxCollider, since that is the object a drop reports
             // as its target.
             m_emptyTeamSlots.Add(emptySlot.GetComponentInChildren<BoxCollider>().gameObject, i);
         }
 
-        Utils.BindComponent<UIGrid>(out m_teamGrid, "TeamSlotsGrid", transform);
+        Utils.BindComponent<UIGrid>(ref m_teamGrid, "TeamSlotsGrid", transform);
         m_teamElements = new MenuRosterPetPortrait[4];
         for (int i = 0; i < m_teamElements.Length; ++i)
         {
@@ -139,27 +139,27 @@ public class SoloRaidsTeamSelectionScreen : MenuScreen
         }
         m_teamGrid.repositionNow = true;
 
-        Utils.BindComponent<UILabel>(out m_totalTeamHitPointsLabel, "TotalTeamHitPointsLabel", transform);
-        Utils.BindComponent<UILabel>(out m_totalPowerLabel, "TotalTeamPowerLabel", transform);
+        Utils.BindComponent<UILabel>(ref m_totalTeamHitPointsLabel, "TotalTeamHitPointsLabel", transform);
+        Utils.BindComponent<UILabel>(ref m_totalPowerLabel, "TotalTeamPowerLabel", transform);
 
-        Utils.BindGameObject(out m_leaderSkillDisabledContainer, "LeaderSkillDisabledContainer", transform);
-        Utils.BindComponent<UILabel>(out m_leaderSkillDisabledLabel, "LeaderSkillDisabledLabel", m_leaderSkillDisabledContainer.transform);
+        Utils.BindGameObject(ref m_leaderSkillDisabledContainer, "LeaderSkillDisabledContainer", transform);
+        Utils.BindComponent<UILabel>(ref m_leaderSkillDisabledLabel, "LeaderSkillDisabledLabel", m_leaderSkillDisabledContainer.transform);
 
-        Utils.BindGameObject(out m_leaderSkillEnabledContainer, "LeaderSkillEnabledContainer", transform);
-        Utils.BindComponent<UILabel>(out m_leaderSkillEnabledLabel, "LeaderSkillEnabledLabel", m_leaderSkillEnabledContainer.transform);
-        Utils.BindComponent<UISprite>(out m_leaderSkillIcon, "LeaderSkillIcon", m_leaderSkillEnabledContainer.transform);
-        Utils.BindComponent<UILabel>(out m_leaderSkillTierLabel, "LeaderSkillTierLabel", m_leaderSkillEnabledContainer.transform);
+        Utils.BindGameObject(ref m_leaderSkillEnabledContainer, "LeaderSkillEnabledContainer", transform);
+        Utils.BindComponent<UILabel>(ref m_leaderSkillEnabledLabel, "LeaderSkillEnabledLabel", m_leaderSkillEnabledContainer.transform);
+        Utils.BindComponent<UISprite>(ref m_leaderSkillIcon, "LeaderSkillIcon", m_leaderSkillEnabledContainer.transform);
+        Utils.BindComponent<UILabel>(ref m_leaderSkillTierLabel, "LeaderSkillTierLabel", m_leaderSkillEnabledContainer.transform);
 
-        Utils.BindComponent<UIButton>(out m_fightButton, "FightButton", transform);
-        Utils.BindComponent<UILabel>(out m_recommendedPowerRatingValueLabel, "RecommendedPowerRatingValueLabel", transform);
-        Utils.BindComponent<UIGrid>(out m_elementalCountGrid, "ElementalCountGrid", transform);
+        Utils.BindComponent<UIButton>(ref m_fightButton, "FightButton", transform);
+        Utils.BindComponent<UILabel>(ref m_recommendedPowerRatingValueLabel, "RecommendedPowerRatingValueLabel", transform);
+        Utils.BindComponent<UIGrid>(ref m_elementalCountGrid, "ElementalCountGrid", transform);
         m_enemyCounterIcons = new UISprite[5];
         for (int i = 0; i < m_enemyCounterIcons.Length; ++i)
         {
-            Utils.BindComponent<UISprite>(out m_enemyCounterIcons[i], string.Format("EnemyCounterIcon{0}", i), m_elementalCountGrid.transform);
+            Utils.BindComponent<UISprite>(ref m_enemyCounterIcons[i], string.Format("EnemyCounterIcon{0}", i), m_elementalCountGrid.transform);
         }
 
-        Utils.BindTransform(out m_bottomElementsAnimationContainer, "BottomElementsAnimationContainer", transform);
+        Utils.BindTransform(ref m_bottomElementsAnimationContainer, "BottomElementsAnimationContainer", transform);
     }
 
     public void Update()

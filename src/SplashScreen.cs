@@ -73,7 +73,7 @@ private static Dictionary<string, int> ns;
 				// popups.
 				if (PopupManager.Instance != null && !PopupManager.Instance.showing)
 				{
-					PopupManager.Instance.Show("ExitConfirmationPopup", OnExitConfirmationPopupClosed, null, false);
+					PopupManager.Instance.Show("ExitConfirmationPopup", OnExitConfirmationPopupClosed, (string[])null, false);
 				}
 			}
 			

@@ -1,5 +1,5 @@
 using GameSparks.Core;
-using Rcs.Payment;
+using static Rcs.Payment;
 using System;
 using System.Collections.Generic;
 using System.Xml;

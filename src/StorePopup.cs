@@ -406,7 +406,7 @@ public class StorePopup : PopupBase
 		}
 
 		// Error?
-		if(result != StoreManager.PurchaseResult.OK
+		if(result != StoreManager.PurchaseResult.SUCCESS
 		|| items == null || items.Count <= 0 || items[0] == null) {
 			SetState(State.ERROR);
 		} else {

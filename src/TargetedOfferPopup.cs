@@ -215,7 +215,7 @@ public class TargetedOfferPopup : PopupBase
         }
 
 		// Error?
-		if(result != StoreManager.PurchaseResult.OK
+		if(result != StoreManager.PurchaseResult.SUCCESS
         || items == null || items.Count <= 0 || items[0] == null) {
             SetState(State.ERROR);
             return;

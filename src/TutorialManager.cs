@@ -151,13 +151,13 @@ public class TutorialManager : ManagerBase
 				ActivateSequence(kvp.Value);
 			}
 			// la sequence n'est pas active, on remplit la liste de sequence
-			else if (Profile.Instance.tutorials.GetStatus(kvp.Key) == ProfileTutorials.Status.INACTIVE && string.IsNullOrEmpty(kvp.Value.requiredSequenceID))
+			else if (Profile.Instance.tutorials.GetStatus(kvp.Key) == ProfileTutorials.Status.NONE && string.IsNullOrEmpty(kvp.Value.requiredSequenceID))
 			{
 				// Activation
 				ActivateSequence(kvp.Value);
 			}
 			// la sequence n'est pas active et la quete requise est terminé, on remplit la liste de sequence
-			else if (Profile.Instance.tutorials.GetStatus(kvp.Key) == ProfileTutorials.Status.INACTIVE && Profile.Instance.tutorials.GetStatus(kvp.Value.requiredSequenceID) == ProfileTutorials.Status.COMPLETE)
+			else if (Profile.Instance.tutorials.GetStatus(kvp.Key) == ProfileTutorials.Status.NONE && Profile.Instance.tutorials.GetStatus(kvp.Value.requiredSequenceID) == ProfileTutorials.Status.COMPLETE)
 			{
 				ActivateSequence(kvp.Value);
 			}
@@ -234,9 +234,9 @@ public class TutorialManager : ManagerBase
 				{
 					foreach (TutorialSequence sequenceRequise in m_requiredSequences[consumed[i].id])
 					{
-						// Only INACTIVE dependents start, so one that is already active or
+						// Only NONE dependents start, so one that is already active or
 						// complete is never restarted.
-						if (Profile.Instance.tutorials.GetStatus(sequenceRequise.id) == ProfileTutorials.Status.INACTIVE)
+						if (Profile.Instance.tutorials.GetStatus(sequenceRequise.id) == ProfileTutorials.Status.NONE)
 						{
 							ActivateSequence(sequenceRequise);
 						}

@@ -197,7 +197,7 @@ public class TutorialVisualElementClickIndicator : TutorialVisualElement
         
         // The tap sound is posted on this object once per FINGER_DOWN entry, once every 2.25s
         // cycle.
-        EventManager.Instance.PostEvent(TAP_SOUND_EFFECT, EventAction.PlaySound, gameObject);
+        Fabric.EventManager.Instance.PostEvent(TAP_SOUND_EFFECT, EventAction.PlaySound, gameObject);
         break;
       case State.FINGER_DOWN_DELAY:
         m_fingerUp.gameObject.SetActive(false);

@@ -126,7 +126,7 @@ public class UpgradeScreenPetPortrait : MenuRosterPetPortrait
 
 			case State.ANIMATING:
 				OSFManager.Instance.Play("osf-upgrade-selected-flash", transform.parent, transform.localPosition);
-				EventManager.Instance.PostEvent("Sound/Menus/ItemDisappear", EventAction.PlaySound, gameObject);
+				Fabric.EventManager.Instance.PostEvent("Sound/Menus/ItemDisappear", EventAction.PlaySound, gameObject);
 				break;
 
 			case State.DONE:			

@@ -148,7 +148,7 @@ public class VictoryScreen : MenuScreen
 				// Start playing the menu music - for whatever reason the FX engine forgets about it
 				if (!FabricUtils.IsAlreadyPlaying(MUSIC_EVENT_ID))
 				{
-					EventManager.Instance.PostEvent(MUSIC_EVENT_ID, EventAction.PlaySound);
+					Fabric.EventManager.Instance.PostEvent(MUSIC_EVENT_ID, EventAction.PlaySound);
 				}
 
 				// Reset all children!
@@ -685,7 +685,7 @@ public class VictoryScreen : MenuScreen
 			case State.SCORE_SLIDE_IDLE:
 			{
 				// Play button appear sfx
-				EventManager.Instance.PostEvent(BUTTON_APPEAR_SOUND_EFFECT, EventAction.PlaySound, this.gameObject);
+				Fabric.EventManager.Instance.PostEvent(BUTTON_APPEAR_SOUND_EFFECT, EventAction.PlaySound, this.gameObject);
 
 				// Show exit button
 				m_continueButton.gameObject.SetActive(true);
@@ -705,7 +705,7 @@ public class VictoryScreen : MenuScreen
 			case State.PROGRESS_SLIDE_IDLE:
 			{
 				// Play button appear sfx
-				EventManager.Instance.PostEvent(BUTTON_APPEAR_SOUND_EFFECT, EventAction.PlaySound, this.gameObject);
+				Fabric.EventManager.Instance.PostEvent(BUTTON_APPEAR_SOUND_EFFECT, EventAction.PlaySound, this.gameObject);
 
 				// Show exit button
 				m_continueButton.gameObject.SetActive(true);
@@ -726,7 +726,7 @@ public class VictoryScreen : MenuScreen
 			case State.EVO_MATERIALS_SLIDE_IDLE:
 			{
 				// Play button appear sfx
-				EventManager.Instance.PostEvent(BUTTON_APPEAR_SOUND_EFFECT, EventAction.PlaySound, this.gameObject);
+				Fabric.EventManager.Instance.PostEvent(BUTTON_APPEAR_SOUND_EFFECT, EventAction.PlaySound, this.gameObject);
 
 				// Show exit button
 				m_continueButton.gameObject.SetActive(true);
@@ -747,7 +747,7 @@ public class VictoryScreen : MenuScreen
 			case State.PETS_SLIDE_IDLE:
 			{
 				// Play button appear sfx
-				EventManager.Instance.PostEvent(BUTTON_APPEAR_SOUND_EFFECT, EventAction.PlaySound, this.gameObject);
+				Fabric.EventManager.Instance.PostEvent(BUTTON_APPEAR_SOUND_EFFECT, EventAction.PlaySound, this.gameObject);
 
 				// Show exit button
 				m_continueButton.gameObject.SetActive(true);

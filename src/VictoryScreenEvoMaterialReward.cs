@@ -194,7 +194,7 @@ public class VictoryScreenEvoMaterialReward : MonoBehaviour
 				break;
 
 			case State.ENTERING:
-				EventManager.Instance.PostEvent(ENTER_SOUND_EFFECT, EventAction.PlaySound, gameObject);
+				Fabric.EventManager.Instance.PostEvent(ENTER_SOUND_EFFECT, EventAction.PlaySound, gameObject);
 				break;
 
 			case State.IDLE:
@@ -203,7 +203,7 @@ public class VictoryScreenEvoMaterialReward : MonoBehaviour
 				break;
 
 			case State.EXITING:
-				EventManager.Instance.PostEvent(EXIT_SOUND_EFFECT, EventAction.PlaySound, gameObject);
+				Fabric.EventManager.Instance.PostEvent(EXIT_SOUND_EFFECT, EventAction.PlaySound, gameObject);
 				break;
 		}
 	}

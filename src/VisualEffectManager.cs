@@ -142,7 +142,7 @@ public sealed class VisualEffectManager : ManagerBase
 		return visualEffect;
 	}
 
-	public VisualEffect Cache(string id, int count, bool loadToGPU = false, int max = int.MaxValue)
+	public VisualEffect Cache(string id, int count = 1, bool loadToGPU = false, int max = int.MaxValue)
 	{
 		if (count <= 0 || m_properties == null || m_effects == null || string.IsNullOrEmpty(id) || !m_properties.ContainsKey(id))
 		{

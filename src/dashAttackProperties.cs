@@ -27,7 +27,7 @@ public class DashAttackProperties : AttackProperties
         base.Load(xml);
 
         // The type is forced to DASH whatever the XML says.
-        m_type = Type.DASH;
+        m_type = Attack.Type.DASH;
 
         m_flyingVisualEffect = XMLHelper.GetAttributeString(xml, "flyingVisualEffect", string.Empty);
         m_visualEffectScale = XMLHelper.GetAttributeFloat(xml, "visualEffectScale", 1.0f);
