@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameSparks.RT;
 using GameSparks.Core;
 using GameSparks.Api.Messages;
 using GameSparks.Api.Responses;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using GameSparks.RT;
 using GameSparks.Core;
 using GameSparks.Api.Messages;
 using GameSparks.Api.Responses;

@@ -1,4 +1,4 @@
-// Stand-in for the GameSparks SDK's Unity side (GameSparksUnity, GameSparksSettings, GameSparks.Platforms, GameSparks.RT).
+// Stand-in for the GameSparks SDK's Unity side (GameSparksUnity, GameSparksSettings, GameSparks.Platforms).
 using GameSparks.Core;
 using UnityEngine;
 
@@ -32,8 +32,4 @@ namespace GameSparks.Platforms
 			GSConnection.Pump(this);
 		}
 	}
-}
-
-namespace GameSparks.RT
-{
 }
