@@ -20,22 +20,24 @@ public static class GameStart
 	//======================================
 	// Initialization priorities
 	//======================================
-	// Managers start in ascending order. PopupManager (990) and MenuManager (1000) are in the
-	// UIRoot view and start last, once their screens and popups have every manager to read.
-	// Config: OnlineTimeManager reads the time zone; the loaders load it before any manager.
+	// Managers start in ascending order, one a frame. PopupManager (990) and MenuManager (1000) are
+	// set in the UIRoot view: they start last, and the screens they create read every manager.
+	// OnlineTimeManager reads only Config, which the loaders load first; the solo raids of
+	// LevelManager, StaminaManager, ScheduleManager, missions and offers read its time.
 	private const int PRIORITY_TIME = 0;
-	// Profile: StringManager reads the language, and Profile.Save reads StringManager's languages.
+	// StringManager reads the profile's language. Profile.Save reads its languages, and the store's
+	// items read its strings.
 	private const int PRIORITY_STRINGS = 10;
-	// Profile.Save skips while the "save-profile" gate is closed; TutorialManager reads gates.
+	// Profile.Save skips while the "save-profile" gate is closed; TutorialManager reads the gates.
 	private const int PRIORITY_GATES = 20;
-	// The managers that read only their own data.
+	// Managers that read only their own data.
 	private const int PRIORITY_DATA = 30;
-	// LevelManager's waves read EnemyManager; its solo raids read OnlineTimeManager.
+	// LevelManager's waves look up EnemyManager.
 	private const int PRIORITY_LEVELS = 40;
 	// RewardsManager reads LevelManager and PetManager, ScheduleManager reads LevelManager, and
-	// StarterPetManager reads PetManager and LeaderSkillManager and saves the profile.
+	// StarterPetManager reads PetManager and LeaderSkillManager, then saves the profile.
 	private const int PRIORITY_REWARDS = 50;
-	// Missions and targeted offers track conditions on all of the above.
+	// Missions and targeted offers watch conditions on all of the above.
 	private const int PRIORITY_PROGRESS = 60;
 	// Tutorial sequences run their conditions and actions every frame once initialized.
 	private const int PRIORITY_TUTORIALS = 70;
