@@ -50,23 +50,4 @@ namespace Rcs
 			Application.Post(() => onResponse(new Response(Application.NETWORK_MESSAGE)));
 		}
 	}
-
-	public class Friends
-	{
-		public enum GetFriendsError { ErrorNetworkFailure }
-		public enum IsConnectedError { ErrorNetworkFailure }
-	}
-
-	public class ServiceFriends
-	{
-		public void IsConnected(User.SocialNetwork network, Action<User.SocialNetwork, User.SocialNetworkProfile, User.SocialNetworkProfile> onConnected, Action<User.SocialNetwork, User.SocialNetworkProfile, User.SocialNetworkProfile, Friends.IsConnectedError> onError)
-		{
-			Application.Post(() => onError(network, null, null, Friends.IsConnectedError.ErrorNetworkFailure));
-		}
-
-		public void GetFriends(Action<Users> onSuccess, Action<Friends.GetFriendsError> onError)
-		{
-			Application.Post(() => onError(Friends.GetFriendsError.ErrorNetworkFailure));
-		}
-	}
 }

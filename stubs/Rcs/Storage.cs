@@ -26,17 +26,4 @@ namespace Rcs
 		}
 	}
 
-	public class ServiceStorage
-	{
-		public void Get(string key, Action<string, string> onSuccess, Action<string, Storage.ErrorCode> onError)
-		{
-			Application.Post(() => onError(key, Storage.ErrorCode.ErrorNetworkFailure));
-		}
-
-		/// <summary>The error callback gets the key, the error, the local value and the server's value (none here).</summary>
-		public void Set(string key, string value, Action<string> onSuccess, Action<string, Storage.ErrorCode, string, string> onError, Storage.UploadMode mode)
-		{
-			Application.Post(() => onError(key, Storage.ErrorCode.ErrorNetworkFailure, value, null));
-		}
-	}
 }
