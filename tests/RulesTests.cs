@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in and the game's singletons are static: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// In-process tests of the rules under the jobs that need no battle: names in the data, hashes
+/// that seed shared wave orders, and the saved profile.
+/// </summary>
+public class RulesTests
+{
+	[Fact]
+	public void NormalizedStringKeepsLowerCaseLettersAndDigits()
+	{
+		Assert.Equal("areaofeffect2", Utils.NormalizedString(" Area-Of_Effect 2 "));
+		Assert.Equal("", Utils.NormalizedString(null));
+	}
+
+	[Fact]
+	public void HashIsStableAndSeedsTheSameWaveOrder()
+	{
+		Assert.Equal(96354, Utils.GetHash("abc"));
+
+		LevelProperties level = new LevelProperties();
+		WaveProperties[] waves = new WaveProperties[8];
+		for(int i = 0; i < waves.Length; i++) waves[i] = new WaveProperties(new List<WaveEnemyProperties>(), null, new List<WavePickupProperties>(), false, i);
+		level.waves = waves;
+		level.randomWaves = waves.Length;
+		int seed = Utils.GetHash("20261213000000tier-1raid-1-1");
+
+		// Players of one event or raid share the seed (LevelLoader); in ONCE mode it alone gives the
+		// order, whatever was shuffled before.
+		level.randomMode = Level.RandomMode.ONCE;
+		level.ShuffleWaves(seed);
+		int[] first = Array.ConvertAll(level.waves, w => w.originalIndex);
+		Assert.NotEqual(new[] { 0, 1, 2, 3, 4, 5, 6, 7 }, first);
+
+		level.randomMode = Level.RandomMode.ALWAYS;
+		level.ShuffleWaves(seed);
+		level.randomMode = Level.RandomMode.ONCE;
+		level.ShuffleWaves(seed);
+		Assert.Equal(first, Array.ConvertAll(level.waves, w => w.originalIndex));
+	}
+
+	[Fact]
+	public void ProfileIsWrittenAndReadBack()
+	{
+		string dir = Directory.CreateTempSubdirectory("game-test-").FullName;
+		string oldDir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+		EngineHost.Reset();
+		GameObject game = new GameObject("Game");
+		try {
+			game.AddComponent<Config>().Load();
+			Profile profile = Profile.Instance;
+			profile.Init();
+			profile.player.gold = 1234;
+			profile.campaign.SetLevelStatus("region-1", "level-1-1", ProfileCampaign.Status.COMPLETED);
+			profile.Save();
+			Assert.True(File.Exists(dir + Profile.LOCAL_FILE_NAME));
+			// A later save sends only the changed section; the document keeps the others.
+			profile.player.gold = 99;
+			profile.Save();
+
+			profile.Init();
+			Assert.NotEqual(99, profile.player.gold);
+			profile.Load();
+			Assert.Equal(99, profile.player.gold);
+			Assert.Equal(ProfileCampaign.Status.COMPLETED, profile.campaign.GetLevelStatus("region-1", "level-1-1"));
+		} finally {
+			UnityEngine.Object.DestroyImmediate(game);
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", oldDir);
+			EngineHost.Reset();
+			Directory.Delete(dir, true);
+		}
+	}
+}
