@@ -9,7 +9,7 @@ using UnityEngine;
 ///   CURRENCIES_ONLY currencies (in battle, to pay a revive)
 /// Its children, bound by name: "TopBarBackButton" and "TopBarSettingsButton" (UIButton),
 /// "TopBarPlayerProfile" (TopBarPlayerProfile and a UIButton), "TopBarPlayerRank"
-/// (TopBarPlayerRank and a UIButton), and "TopBarCurrencies" (UIPanel) holding "TopBarGold",
+/// (TopBarPlayerRank), and "TopBarCurrencies" (UIPanel) holding "TopBarGold",
 /// "TopBarCredits" and "TopBarStamina", with the buttons "AddGoldButton" and "AddCreditsButton".
 /// The buttons work while allowInput is on; while a popup shows, its background covers the bar,
 /// all but the currencies when they are on top.
