@@ -222,6 +222,10 @@ public class TopBar : MonoBehaviour
 				PopupManager.Instance.Show("PlayerProfilePopup", null, "self");
 				break;
 
+			case PLAYER_RANK:
+				PopupManager.Instance.Show("PlayerRankPopup");
+				break;
+
 			case ADD_GOLD_BUTTON:
 			case ADD_CREDITS_BUTTON:
 				if(m_currencyButtonHandler != null) {

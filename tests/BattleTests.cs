@@ -184,6 +184,32 @@ public class BattleTests : IDisposable
 		Assert.True(drawn > 10);
 	}
 
+	[Fact]
+	public void RevivesCostOneMoreEachTimeUpToTheCapAndAFreeOneComesFirst()
+	{
+		// The config's ReviveBaseCost is 5; a new player's cap is 0.
+		Assert.False(Level.Instance.CanRevive());
+		Profile.Instance.player.reviveCap = 2;
+		Assert.True(Level.Instance.CanRevive());
+		Assert.Equal(5, Level.Instance.GetReviveCost());
+		Level.Instance.AcceptRevive();
+		Assert.Equal(6, Level.Instance.GetReviveCost());
+		Assert.Equal(1, Level.Instance.GetRevivesLeft());
+		Level.Instance.AcceptRevive();
+		Assert.False(Level.Instance.CanRevive());
+
+		// On a level with a free revive, it is taken first and the cap counts the paid ones after it.
+		Level.Instance.stats.Reset();
+		LevelManager.Instance.currentLevel.freeRevive = true;
+		Profile.Instance.player.reviveCap = 1;
+		Assert.Equal(0, Level.Instance.GetReviveCost());
+		Level.Instance.AcceptRevive();
+		Assert.True(Level.Instance.stats.freeReviveUsed);
+		Assert.Equal(5, Level.Instance.GetReviveCost());
+		Level.Instance.AcceptRevive();
+		Assert.False(Level.Instance.CanRevive());
+	}
+
 	static float DistanceToPath(Vector2 point, List<Vector3> path)
 	{
 		float best = float.MaxValue;
