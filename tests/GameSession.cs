@@ -9,13 +9,15 @@ using System.IO;
 public sealed class GameSession
 {
 	public readonly string dataDir = Directory.CreateTempSubdirectory("game-test-").FullName;
+	// The program run: the game's own start, or "OnlineStart.dll", the online test start.
+	public string program = "Game.dll";
 
 	public string output { get; private set; }
 	public string errors { get; private set; }
 
 	public string Run(string _commands, params string[] _args)
 	{
-		string game = Path.Combine(AppContext.BaseDirectory, "Game.dll");
+		string game = Path.Combine(AppContext.BaseDirectory, program);
 		ProcessStartInfo info = new ProcessStartInfo("dotnet") {
 			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
 		};

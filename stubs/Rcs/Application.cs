@@ -1,6 +1,9 @@
-// Stand-in for the Hatch SDK (Rcs): the SDK's start and its per-frame pump. No Hatch server can be reached from here.
+// Stand-in for the Hatch SDK (Rcs): the SDK's start and its per-frame pump. Where the device reports no network (this
+// machine), every service answers as an unreachable server does. Where it reports one, the services answer as a plain
+// working Hatch service: files from the folder ServerFiles names (set by the host that stands in for the service).
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Rcs
 {
@@ -15,11 +18,22 @@ namespace Rcs
 
 	/// <summary>
 	/// The SDK answers only from Update, on the main thread, which the game calls once a frame.
-	/// Every service here answers as an unreachable server does, through its error callback.
 	/// </summary>
 	public static class Application
 	{
 		public const string ServerProduction = "production";
+
+		/// <summary>The folder of the files that the service serves (downloads, catalogue, news); null serves none.</summary>
+		public static string ServerFiles;
+
+		internal static bool Reachable { get { return UnityEngine.Application.internetReachability != UnityEngine.NetworkReachability.NotReachable; } }
+
+		/// <summary>The path of a file that the service holds, null when it holds none by that name.</summary>
+		internal static string ServerFile(string name)
+		{
+			string path = ServerFiles == null || string.IsNullOrEmpty(name) ? null : Path.Combine(ServerFiles, name);
+			return path != null && File.Exists(path) ? path : null;
+		}
 
 		internal const int ERROR_NETWORK = -1;
 		internal const string NETWORK_MESSAGE = "Hatch server unreachable: no network connection";

@@ -1,4 +1,5 @@
-// Stand-in for the Hatch SDK (Rcs): the asset download service. The server can't be reached, so nothing is ever downloaded.
+// Stand-in for the Hatch SDK (Rcs): the asset download service. Unreachable, nothing is ever downloaded; reachable, a file
+// the service holds (Application.ServerFiles) is "downloaded" as its own path there, and a missing one fails.
 using System.Collections.Generic;
 
 namespace Rcs
@@ -12,6 +13,7 @@ namespace Rcs
 		public delegate void ProgressCallback(Dictionary<string, string> downloaded, List<string> loading, double totalToDownload, double nowDownloaded);
 
 		private IdentitySessionBase m_identity;
+		private Dictionary<string, string> m_downloaded = new Dictionary<string, string>();
 
 		public Assets(IdentitySessionBase identity)
 		{
@@ -21,13 +23,28 @@ namespace Rcs
 		public void Load(List<string> files, SuccessCallback onSuccess, ErrorCallback onError, ProgressCallback onProgress)
 		{
 			List<string> requested = new List<string>(files);
-			Application.Post(() => onError(requested, new List<string>(requested), ErrorCode.ErrorNetworkFailure, Application.NETWORK_MESSAGE));
+			List<string> missing = requested.FindAll(f => !Application.Reachable || Application.ServerFile(f) == null);
+			Application.Post(() =>
+			{
+				if (missing.Count > 0)
+				{
+					onError(requested, missing, ErrorCode.ErrorNetworkFailure, Application.Reachable ? "File not found on the server" : Application.NETWORK_MESSAGE);
+					return;
+				}
+				Dictionary<string, string> loaded = new Dictionary<string, string>();
+				foreach (string f in requested)
+				{
+					loaded[f] = m_downloaded[f] = Application.ServerFile(f);
+				}
+				onSuccess(loaded);
+			});
 		}
 
-		/// <summary>Local path of a downloaded file; empty, as none was downloaded.</summary>
+		/// <summary>Local path of a downloaded file; empty when it wasn't downloaded.</summary>
 		public string Get(string fileName)
 		{
-			return string.Empty;
+			string path;
+			return m_downloaded.TryGetValue(fileName, out path) ? path : string.Empty;
 		}
 	}
 }

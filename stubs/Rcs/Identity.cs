@@ -1,6 +1,9 @@
-// Stand-in for the Hatch SDK (Rcs): identity (sign-in) and user profiles. Sign-in can't be had here, so nobody is ever logged in.
+// Stand-in for the Hatch SDK (Rcs): identity (sign-in) and user profiles. Unreachable, nobody is ever logged in. Reachable,
+// the automatic login signs this device in as a guest, with an account id made on first use and kept in
+// persistentDataPath/hatch_account.txt; no social network is connected.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Rcs
 {
@@ -24,8 +27,9 @@ namespace Rcs
 		public enum StatusCode { UserNotAvailable, UserRegistered }
 
 		private IdentitySessionParameters m_parameters;
-		// The profile of nobody: no account, no connected networks.
+		// The profile of nobody until a login: no account, no connected networks.
 		private User m_user = new User(string.Empty, new SocialNetworkProfiles());
+		private StatusCode m_status = StatusCode.UserNotAvailable;
 
 		public Identity(IdentitySessionParameters parameters)
 		{
@@ -34,7 +38,22 @@ namespace Rcs
 
 		public void Login(LoginMethod method, Action onSuccess, Action<int, string> onError)
 		{
-			Application.Post(() => onError(Application.ERROR_NETWORK, Application.NETWORK_MESSAGE));
+			if (!Application.Reachable || method == LoginMethod.LoginFacebook)
+			{
+				Application.Post(() => onError(Application.ERROR_NETWORK, Application.Reachable ? "Facebook login failed" : Application.NETWORK_MESSAGE));
+				return;
+			}
+			Application.Post(() =>
+			{
+				string path = Path.Combine(UnityEngine.Application.persistentDataPath, "hatch_account.txt");
+				if (!File.Exists(path))
+				{
+					File.WriteAllText(path, Guid.NewGuid().ToString("N"));
+				}
+				m_user = new User(File.ReadAllText(path).Trim(), new SocialNetworkProfiles());
+				m_status = StatusCode.UserRegistered;
+				onSuccess();
+			});
 		}
 
 		public void LoginWithUi(LoginView view, Action onSuccess, Action<int, string> onError)
@@ -44,7 +63,7 @@ namespace Rcs
 
 		public StatusCode GetStatus()
 		{
-			return StatusCode.UserNotAvailable;
+			return m_status;
 		}
 
 		public User GetUserProfile()

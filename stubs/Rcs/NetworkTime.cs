@@ -1,4 +1,4 @@
-// Stand-in for the Hatch SDK (Rcs): server time. The server can't be reached, so every sync fails.
+// Stand-in for the Hatch SDK (Rcs): server time. Unreachable, every sync fails; reachable, the time is this machine's clock.
 namespace Rcs
 {
 	public class NetworkTime
@@ -15,6 +15,11 @@ namespace Rcs
 
 		public void Sync(SyncSuccessCallback onSuccess, SyncErrorCallback onError)
 		{
+			if (Application.Reachable)
+			{
+				Application.Post(() => onSuccess((ulong)System.DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
+				return;
+			}
 			Application.Post(() => onError(Application.ERROR_NETWORK, Application.NETWORK_MESSAGE));
 		}
 	}

@@ -1,4 +1,6 @@
-// Stand-in for the Hatch SDK (Rcs): payment (app-store billing). The store can't be reached: the catalog stays empty and no purchase is ever paid.
+// Stand-in for the Hatch SDK (Rcs): payment (app-store billing). Unreachable, the catalog stays empty. Reachable, the catalog
+// is the service's file Catalog.json (a list of {"id", "price", "clientData": {...}}). No purchase is ever paid: reachable,
+// the store answers that the payment was not made (canceled); the wallet holds no voucher.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -64,6 +66,7 @@ namespace Rcs
 
 		private IdentitySessionBase m_identity;
 		private CatalogBackend m_backend;
+		private List<Product> m_catalog = new List<Product>();
 
 		public Payment(IdentitySessionBase identity, CatalogBackend backend)
 		{
@@ -73,26 +76,51 @@ namespace Rcs
 
 		public void Initialize(Action<string> onSuccess, Action<ErrorCode, string> onError, Action<Info> onProgress)
 		{
-			Application.Post(() => onError(ErrorCode.ErrorNetworkFailure, Application.NETWORK_MESSAGE));
+			if (!Application.Reachable)
+			{
+				Application.Post(() => onError(ErrorCode.ErrorNetworkFailure, Application.NETWORK_MESSAGE));
+				return;
+			}
+			Application.Post(() =>
+			{
+				m_catalog = new List<Product>();
+				string path = Application.ServerFile("Catalog.json");
+				if (path != null)
+				{
+					using (JsonDocument document = JsonDocument.Parse(System.IO.File.ReadAllText(path)))
+					{
+						foreach (JsonElement p in document.RootElement.EnumerateArray())
+						{
+							m_catalog.Add(new Product(p.GetProperty("id").GetString(), p.GetProperty("price").GetString(), p.GetProperty("clientData").GetRawText()));
+						}
+					}
+				}
+				onSuccess("initialized");
+			});
 		}
 
-		/// <summary>The products fetched from the store; none, as it can't be reached.</summary>
+		/// <summary>The products fetched from the store at Initialize.</summary>
 		public List<Product> GetCatalog()
 		{
-			return new List<Product>();
+			return new List<Product>(m_catalog);
 		}
 
-		/// <summary>Never charges: the purchase fails as the store can't be reached.</summary>
+		/// <summary>Never charges: the purchase fails, unpaid (canceled), or as the store can't be reached.</summary>
 		public void PurchaseProduct(Product product, Action<Info> onSuccess, Action<ErrorCode, Info> onError, Action<Info> onProgress)
 		{
-			Application.Post(() => onError(ErrorCode.ErrorNetworkFailure, new Info()));
+			ErrorCode error = Application.Reachable ? ErrorCode.ErrorOperationCanceled : ErrorCode.ErrorNetworkFailure;
+			Application.Post(() => onError(error, new Info()));
 		}
 
 		public void FetchWallet(Action<string> onSuccess, Action<ErrorCode, string> onError = null)
 		{
 			Application.Post(() =>
 			{
-				if (onError != null)
+				if (Application.Reachable)
+				{
+					onSuccess("wallet");
+				}
+				else if (onError != null)
 				{
 					onError(ErrorCode.ErrorNetworkFailure, Application.NETWORK_MESSAGE);
 				}

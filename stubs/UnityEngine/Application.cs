@@ -16,8 +16,11 @@ namespace UnityEngine
 		static string s_dataPath, s_persistentDataPath;
 		internal static void Reset() { s_dataPath = null; s_persistentDataPath = null; }
 
+		// The device's data path (EngineHost.DeviceDataPath), else the Assets folder; Resources are read from Assets either way.
+		public static string dataPath => EngineHost.DeviceDataPath ?? assetsPath;
+
 		// <repo>/Assets: from GAME_ASSETS_DIR, else the first folder up from the program holding Assets/Resources.
-		public static string dataPath
+		internal static string assetsPath
 		{
 			get
 			{
@@ -43,7 +46,7 @@ namespace UnityEngine
 		}
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static SystemLanguage systemLanguage => SystemLanguage.English;
-		public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+		public static NetworkReachability internetReachability => EngineHost.DeviceReachability;
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
 		public static void OpenURL(string url) { }

@@ -21,6 +21,11 @@ namespace UnityEngine
 		public static Func<string> ShowHeader;
 
 		public static bool Quit { get; set; }
+
+		// What the device reports to the game. This machine: no network, and the data path is the Assets folder. Only a
+		// host's own call (a test start standing in for a device with the installed game) sets other values.
+		public static NetworkReachability DeviceReachability = NetworkReachability.NotReachable;
+		public static string DeviceDataPath;
 		static int s_errorCount;
 		public static int ErrorCount => s_errorCount;
 		internal static void CountError() => Interlocked.Increment(ref s_errorCount);

@@ -20,7 +20,7 @@ namespace UnityEngine
 			if (s_index == null)
 			{
 				s_index = new Dictionary<string, List<string>>();
-				string root = Path.Combine(Application.dataPath, "Resources");
+				string root = Path.Combine(Application.assetsPath, "Resources");
 				if (Directory.Exists(root))
 					foreach (string f in Directory.EnumerateFiles(root, "*", SearchOption.AllDirectories))
 					{
