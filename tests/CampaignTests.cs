@@ -20,11 +20,11 @@ public class CampaignTests
 		Assert.Equal("", game.errors);
 
 		// A second start reads the saved profile: the base screen, and level 1-2 open on the map.
-		string launchesThatMiss = string.Concat(Enumerable.Repeat("drag 360 600 360 720; wait 7; ", 12));
+		string launchesThatMiss = string.Concat(Enumerable.Repeat("drag 360 600 360 720; wait 7; ", 7));
 		string second = game.Run("wait 10; tap PlayButton; wait 4; tap CampaignButton; wait 4; tap level-1-2/UnlockedButton; wait 4; show; " +
-			"tap FightButton; wait 8; " + launchesThatMiss + "show; tap CloseButton; wait 3; show; tap ContinueButton; wait 5; show");
+			"tap FightButton; wait 8; " + launchesThatMiss + "show; tap ConfirmButton; wait 4; " + launchesThatMiss + "show; tap ContinueButton; wait 5; show");
 		Assert.Contains("screen: PreBattleScreen\nlabel: Level 1-2", second);
-		// The team fell with a revive to spare (the first level gave one): declined, the defeat popup.
+		// The team falls with the revive the first level gave, then again with none left.
 		Assert.Contains("popup: RevivePopup", second);
 		Assert.Contains("popup: DefeatPopup", second);
 		Assert.Contains("player-lost gameMode=campaign regionID=region-1 levelID=level-1-2", second);
