@@ -423,6 +423,11 @@ public class StoreManager : ManagerBase
                 HatchStoreManager.Instance.Refresh(OnGotItems);
             }
         }
+        else
+        {
+            // No Hatch store (the offline start): only the local items.
+            SetState(State.READY_OFFLINE);
+        }
     }
 
     private void OnGotItems(Dictionary<string, StoreItem> items, string message)
