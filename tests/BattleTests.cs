@@ -210,6 +210,69 @@ public class BattleTests : IDisposable
 		Assert.False(Level.Instance.CanRevive());
 	}
 
+	[Fact]
+	public void StaminaComesBackAPointAnIntervalUpToTheCap()
+	{
+		StaminaManager stamina = Root("Stamina").AddComponent<StaminaManager>();
+		stamina.Init();
+		EngineHost.Step();
+		TimeSpan interval = TimeSpan.FromSeconds(Config.Instance.GetValue<float>("ProfileStaminaRechargeDuration"));
+		Assert.Equal(10, Profile.Instance.stamina.currentStamina);
+
+		// Two intervals and a bit since the last point was due: two points, and the bit is kept.
+		DateTime due = OnlineTimeManager.Instance.GetTime() - interval - TimeSpan.FromSeconds(10);
+		Profile.Instance.stamina.currentStamina = 3;
+		Profile.Instance.stamina.nextRechargeTimestamp = due;
+		EngineHost.Step();
+		Assert.Equal(5, Profile.Instance.stamina.currentStamina);
+		Assert.Equal(due + interval + interval, Profile.Instance.stamina.nextRechargeTimestamp);
+
+		// Never past the cap: one point short gets one, however long it waited; a full bar waits a
+		// whole interval from now; more than the cap (a rank up's refill) is kept.
+		Profile.Instance.stamina.currentStamina = 9;
+		Profile.Instance.stamina.nextRechargeTimestamp = due - interval - interval;
+		EngineHost.Step();
+		Assert.Equal(10, Profile.Instance.stamina.currentStamina);
+		EngineHost.Step();
+		Assert.True(Profile.Instance.stamina.nextRechargeTimestamp > OnlineTimeManager.Instance.GetTime() + interval - TimeSpan.FromSeconds(1));
+		Profile.Instance.stamina.currentStamina = 12;
+		EngineHost.Step();
+		Assert.Equal(12, Profile.Instance.stamina.currentStamina);
+		Assert.Equal(0f, stamina.timeToNextRecharge);
+	}
+
+	[Fact]
+	public void TargetedOfferComesOnItsConditionIsSeenOnceAndExpiresAtItsEnd()
+	{
+		TargetedOffersManager offers = Root("Offers").AddComponent<TargetedOffersManager>();
+		offers.Init();
+		TargetedOffer offer = offers.trackingTargetedOffers.Find(o => o.id == "offer-starter");
+		EngineHost.Step();
+		Assert.Equal(TargetedOffer.State.TRACKING, offer.state);
+
+		// Its condition: level 1-1 completed.
+		Profile.Instance.campaign.SetLevelStatus("region-1", "level-1-1", ProfileCampaign.Status.COMPLETED);
+		EngineHost.Step();
+		EngineHost.Step();
+		Assert.Equal(TargetedOffer.State.AVAILABLE, offer.state);
+		Assert.DoesNotContain(offer, offers.trackingTargetedOffers);
+
+		// Seen: its three days start once; seeing it again changes nothing.
+		offer.MarkAsSeen();
+		DateTime end = offer.endDate;
+		Assert.True(Math.Abs((end - OnlineTimeManager.Instance.GetTime()).TotalDays - 3) < 0.01);
+		offer.MarkAsSeen();
+		Assert.Equal(end, offer.endDate);
+		Assert.Equal(TargetedOffer.State.SEEN, Profile.Instance.targetedOffers.GetTargetedOffer("offer-starter").state);
+
+		// The profile keeps it; once its end has passed, it expires.
+		Profile.Instance.targetedOffers.SetTargetedOffer("offer-starter", TargetedOffer.State.SEEN, OnlineTimeManager.Instance.GetTime().AddMinutes(-1), null, null);
+		offers.Init();
+		EngineHost.Step();
+		Assert.Single(offers.expiredTargetedOffers);
+		Assert.Equal(TargetedOffer.State.EXPIRED, Profile.Instance.targetedOffers.GetTargetedOffer("offer-starter").state);
+	}
+
 	static float DistanceToPath(Vector2 point, List<Vector3> path)
 	{
 		float best = float.MaxValue;
