@@ -185,6 +185,39 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void EnemyAttacksEveryPetInReachWhenItsCounterRunsOut()
+	{
+		// As in a started battle of level 1-1 (damage modifier 0.2), at the difficulty of a fitting team.
+		typeof(Level).GetField("m_powerRatingDifficultyModifier", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Level.Instance, 1f);
+		Pet nature = SpawnPet("nature-sproutling-1", 0, new Vector3(-2f, -2f, 0f));
+		Pet water = SpawnPet("water-bubblefin-1", 0, new Vector3(2f, -2f, 0f));
+		Enemy imp = SpawnEnemy("imp-fire", new Vector3(0f, 3f, 0f));
+		float hits = 0f;
+		EventManager.PetHitEventHandler onHit = (pet, attacker, damage, elemental, leader) => hits += damage;
+		EventManager.OnPetHit += onHit;
+		try {
+			// The imp's attack timer is 2: no attack before its second turn, a signal the turn before.
+			Assert.Equal(2, imp.primaryAttackTotal);
+			Assert.False(imp.ExecutePrimaryAttack());
+			imp.NextTurn();
+			Assert.False(imp.ExecutePrimaryAttack());
+			Assert.True(imp.Signal());
+			imp.NextTurn();
+			imp.NextTurn();
+			Assert.Equal(2, imp.primaryAttackCounter);
+			Assert.True(imp.ExecutePrimaryAttack());
+			for(int frame = 0; frame < 300 && hits == 0f; frame++) EngineHost.Step();
+			for(int frame = 0; frame < 60; frame++) EngineHost.Step();
+		} finally {
+			EventManager.OnPetHit -= onHit;
+		}
+		// Its area reaches both pets: 25 x 0.2 on nature (fire is strong, 1.5) and on water (weak,
+		// 0.75); then the count starts again.
+		Assert.Equal(5f * 1.5f + 5f * 0.75f, hits, 3);
+		Assert.Equal(0, imp.primaryAttackCounter);
+	}
+
+	[Fact]
 	public void RevivesCostOneMoreEachTimeUpToTheCapAndAFreeOneComesFirst()
 	{
 		// The config's ReviveBaseCost is 5; a new player's cap is 0.
