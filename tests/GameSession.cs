@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using UnityEngine;
 
 /// <summary>
 /// Runs the game as its user does: the start, driven by typed commands on standard input, in a
@@ -31,5 +32,26 @@ public sealed class GameSession
 			errors = stderr.Result;
 		}
 		return output;
+	}
+
+	/// <summary>
+	/// Runs _body in this process on the game's Profile, initialized with the config loaded, in the
+	/// data folder _dir (a session's GAME_DATA_DIR): a profile saved there is the one a session reads.
+	/// </summary>
+	public static void InProfile(string _dir, Action<Profile> _body)
+	{
+		string oldDir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", _dir);
+		EngineHost.Reset();
+		GameObject game = new GameObject("Game");
+		try {
+			game.AddComponent<Config>().Load();
+			Profile.Instance.Init();
+			_body(Profile.Instance);
+		} finally {
+			UnityEngine.Object.DestroyImmediate(game);
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", oldDir);
+			EngineHost.Reset();
+		}
 	}
 }

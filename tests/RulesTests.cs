@@ -50,31 +50,23 @@ public class RulesTests
 	public void ProfileIsWrittenAndReadBack()
 	{
 		string dir = Directory.CreateTempSubdirectory("game-test-").FullName;
-		string oldDir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
-		EngineHost.Reset();
-		GameObject game = new GameObject("Game");
 		try {
-			game.AddComponent<Config>().Load();
-			Profile profile = Profile.Instance;
-			profile.Init();
-			profile.player.gold = 1234;
-			profile.campaign.SetLevelStatus("region-1", "level-1-1", ProfileCampaign.Status.COMPLETED);
-			profile.Save();
-			Assert.True(File.Exists(dir + Profile.LOCAL_FILE_NAME));
-			// A later save sends only the changed section; the document keeps the others.
-			profile.player.gold = 99;
-			profile.Save();
+			GameSession.InProfile(dir, profile => {
+				profile.player.gold = 1234;
+				profile.campaign.SetLevelStatus("region-1", "level-1-1", ProfileCampaign.Status.COMPLETED);
+				profile.Save();
+				Assert.True(File.Exists(dir + Profile.LOCAL_FILE_NAME));
+				// A later save sends only the changed section; the document keeps the others.
+				profile.player.gold = 99;
+				profile.Save();
 
-			profile.Init();
-			Assert.NotEqual(99, profile.player.gold);
-			profile.Load();
-			Assert.Equal(99, profile.player.gold);
-			Assert.Equal(ProfileCampaign.Status.COMPLETED, profile.campaign.GetLevelStatus("region-1", "level-1-1"));
+				profile.Init();
+				Assert.NotEqual(99, profile.player.gold);
+				profile.Load();
+				Assert.Equal(99, profile.player.gold);
+				Assert.Equal(ProfileCampaign.Status.COMPLETED, profile.campaign.GetLevelStatus("region-1", "level-1-1"));
+			});
 		} finally {
-			UnityEngine.Object.DestroyImmediate(game);
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", oldDir);
-			EngineHost.Reset();
 			Directory.Delete(dir, true);
 		}
 	}
