@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Xml;
 using UnityEngine;
 
 /// <summary>
@@ -55,5 +56,21 @@ public sealed class GameSession
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", oldDir);
 			EngineHost.Reset();
 		}
+	}
+
+	/// <summary>
+	/// Saves in this session's data folder a profile past the first battle (its tutorial done, every
+	/// progress gate open, level 1-1 won), as _change leaves it.
+	/// </summary>
+	public void SavePlayedProfile(Action<Profile> _change)
+	{
+		InProfile(dataDir, profile => {
+			profile.tutorials.SetStatus("first-battle", ProfileTutorials.Status.COMPLETE);
+			XmlDocument gates = Utils.GetXMLDocument("XML/ProgressGates.xml");
+			foreach(XmlNode gate in gates.SelectNodes("ProgressGates/ProgressGate")) profile.progressGates.SetOpen(gate.Attributes["id"].Value, true);
+			profile.campaign.SetLevelStatus("region-1", "level-1-1", ProfileCampaign.Status.COMPLETED);
+			_change(profile);
+			profile.Save();
+		});
 	}
 }

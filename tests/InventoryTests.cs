@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Xml;
 using Xunit;
 
 /// <summary>
@@ -35,7 +33,10 @@ public class InventoryTests
 	public void CraftingShortOfGoldOffersTheMissingGoldForCreditsAndThenCrafts()
 	{
 		GameSession game = new GameSession();
-		SaveProfile(game.dataDir, 50, new Dictionary<string, int> { { "crystal-small", 2 } });
+		game.SavePlayedProfile(profile => {
+			profile.player.gold = 50;
+			profile.inventory.SetAmount("crystal-small", 2);
+		});
 		string shown = game.Run("wait 10; tap PlayButton; wait 4; tap InventoryButton; wait 3; " +
 			"tap CraftButton; wait 2; tap CraftingPopup/CraftButton; wait 2; show; tap NoGoldPopup/CloseButton; wait 2; show; " +
 			"tap CraftButton; wait 2; tap CraftingPopup/CraftButton; wait 2; tap BuyButton; wait 3; show");
@@ -53,20 +54,4 @@ public class InventoryTests
 		Assert.Equal("", game.errors);
 	}
 
-	/// <summary>
-	/// A profile past the first battle (its tutorial done, every progress gate open), with this gold
-	/// and these materials, saved by the game's own Profile in the session's data folder.
-	/// </summary>
-	internal static void SaveProfile(string _dir, int _gold, Dictionary<string, int> _items)
-	{
-		GameSession.InProfile(_dir, profile => {
-			profile.tutorials.SetStatus("first-battle", ProfileTutorials.Status.COMPLETE);
-			XmlDocument gates = Utils.GetXMLDocument("XML/ProgressGates.xml");
-			foreach(XmlNode gate in gates.SelectNodes("ProgressGates/ProgressGate")) profile.progressGates.SetOpen(gate.Attributes["id"].Value, true);
-			profile.campaign.SetLevelStatus("region-1", "level-1-1", ProfileCampaign.Status.COMPLETED);
-			profile.player.gold = _gold;
-			foreach(KeyValuePair<string, int> item in _items) profile.inventory.SetAmount(item.Key, item.Value);
-			profile.Save();
-		});
-	}
 }
