@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Xml;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The gacha job through typed commands, and in-process tests of its rules: the reward pool's
+/// weighted draw, the machine's free timer and the multi pull.
+/// </summary>
+public class GachaTests : IDisposable
+{
+	readonly List<GameObject> m_roots = new List<GameObject>();
+	readonly TextWriter m_stderr = Console.Error;
+	readonly StringWriter m_errors = new StringWriter();
+	readonly string m_dataDir = Directory.CreateTempSubdirectory("game-test-").FullName;
+	readonly string m_oldDataDir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+
+	[Fact]
+	public void APullTakesItsCostAndThePetStaysInTheRosterAfterARestart()
+	{
+		GameSession game = new GameSession();
+		string first = game.Run(CampaignTests.FIRST_LEVEL_TO_VICTORY + "; tap GachaButton; wait 3; show; " +
+			"tap gacha-machine-gold/ActivateSingleButton; wait 3; drag 360 940 660 640; wait 8; show; tap ContinueButton; wait 3; show");
+		Assert.Contains("screen: GachaSelectionScreen\n", first);
+		Assert.Contains("credits-spent amount=5 sourceScreen=GachaSelectionScreen", first);
+		Assert.Contains("gacha-successful machineID=gacha-machine-gold mode=single source=purchase", first);
+		Assert.Equal("screen: GachaSelectionScreen", first.Split('\n').Last(l => l.StartsWith("screen:")));
+		Assert.Equal("", game.errors);
+
+		string second = game.Run("wait 10; tap PlayButton; wait 4; show");
+		Assert.Contains("screen: BaseScreen", second);
+		Assert.Contains("button: AddGoldButton\nlabel: 15\nbutton: AddCreditsButton", second);
+		JsonElement profile = JsonDocument.Parse(File.ReadAllText(game.dataDir + Profile.LOCAL_FILE_NAME)).RootElement;
+		Assert.Equal(15, profile.GetProperty("player").GetProperty("credits").GetInt32());
+		Assert.Equal(5, profile.GetProperty("roster").GetProperty("pets").EnumerateObject().Count());
+		Assert.Equal("", game.errors);
+	}
+
+	// The managers that a pull reads, from the game's data, around a fresh profile.
+	void Managers()
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_dataDir);
+		EngineHost.Reset();
+		Console.SetError(m_errors);
+		GameObject game = new GameObject("Game");
+		m_roots.Add(game);
+		game.AddComponent<Config>().Load();
+		Profile.Instance.Init();
+		foreach(ManagerBase manager in new ManagerBase[] { game.AddComponent<OnlineTimeManager>(), game.AddComponent<StringManager>(),
+			game.AddComponent<PlayerRankManager>(), game.AddComponent<LeaderSkillManager>(), game.AddComponent<EvolutionMaterialManager>(),
+			game.AddComponent<PetManager>(), game.AddComponent<ProgressGateManager>(), game.AddComponent<EnemyManager>(),
+			game.AddComponent<LevelManager>(), game.AddComponent<RewardsManager>(), game.AddComponent<GachaManager>() }) manager.Init();
+	}
+
+	public void Dispose()
+	{
+		foreach(GameObject root in m_roots) UnityEngine.Object.DestroyImmediate(root);
+		Console.SetError(m_stderr);
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_oldDataDir);
+		EngineHost.Reset();
+		Directory.Delete(m_dataDir, true);
+		Assert.Equal("", m_errors.ToString());
+	}
+
+	[Fact]
+	public void ThePoolDrawsByWeightAndItsFilters()
+	{
+		Managers();
+		UnityEngine.Random.seed = 7;
+		Dictionary<string, int> counts = new Dictionary<string, int>();
+		for(int i = 0; i < 400; i++) {
+			string pet = RewardsManager.Instance.Generate("reward-gacha-silver").pets.Single();
+			counts[pet] = counts.GetValueOrDefault(pet) + 1;
+		}
+		// The named pet weighs 1 against 3 for the open entry, which takes the first forms of
+		// common and uncommon pets only.
+		Assert.InRange(counts["light-glimmer-1"], 70, 130);
+		Assert.Equal(new[] { "fire-drillbot-1", "light-glimmer-1", "nature-sproutling-1", "water-bubblefin-1" }, counts.Keys.OrderBy(k => k));
+
+		// The same seed draws the same pets.
+		UnityEngine.Random.seed = 7;
+		string[] again = Enumerable.Range(0, 5).Select(i => RewardsManager.Instance.Generate("reward-gacha-silver").pets.Single()).ToArray();
+		UnityEngine.Random.seed = 7;
+		Assert.Equal(again, Enumerable.Range(0, 5).Select(i => RewardsManager.Instance.Generate("reward-gacha-silver").pets.Single()));
+	}
+
+	[Fact]
+	public void TheFreeButtonComesBackWhenTheIntervalHasPassed()
+	{
+		Managers();
+		GameObject parent = new GameObject("Grid");
+		m_roots.Add(parent);
+		GachaSelectionScreenElement element = GachaSelectionScreenElement.Create(parent.transform, "gacha-machine-silver", null);
+		GameObject free = element.transform.FindTransform("ActivateFreeButton").gameObject;
+		GameObject paid = element.transform.FindTransform("ActivateSingleButton").gameObject;
+		GameObject timer = element.transform.FindTransform("TimerContainer").gameObject;
+
+		// Never used: free.
+		element.Refresh();
+		Assert.True(free.activeSelf);
+		Assert.False(paid.activeSelf || timer.activeSelf);
+
+		// Used an hour ago: the countdown to the next free pull, and the paid pull.
+		DateTime now = OnlineTimeManager.Instance.GetTime();
+		Profile.Instance.gacha.SetLastFreeActivation("gacha-machine-silver", now.AddHours(-1));
+		element.Refresh();
+		Assert.False(free.activeSelf);
+		Assert.True(paid.activeSelf && timer.activeSelf);
+		Assert.StartsWith("22:59:", timer.transform.FindTransform("TimerLabel").GetComponent<UILabel>().text);
+
+		// A day later: free again.
+		Profile.Instance.gacha.SetLastFreeActivation("gacha-machine-silver", now.AddHours(-24));
+		element.Refresh();
+		Assert.True(free.activeSelf);
+		Assert.False(paid.activeSelf);
+	}
+
+	[Fact]
+	public void AMultiPullGivesTheConfiguredCountAndOnlyItsFirstTakesTheOverride()
+	{
+		Managers();
+		GachaManager.Instance.currentMachine = GachaManager.Instance.GetMachineProperties("gacha-machine-gold");
+		GachaManager.Instance.currentMode = GachaManager.Mode.MULTI;
+		// The tutorial's override: a reward of fixed pets.
+		GachaManager.Instance.overrideRewardID = "reward-level-1-3-first";
+		List<GachaManager.RewardResult> results = GachaManager.Instance.Activate();
+
+		Assert.Equal(10, results.Count);
+		Assert.Equal("fire-drillbot-1", Profile.Instance.roster.GetSlot(results[0].rosterSlotID).petID);
+		Assert.All(results.Skip(1), r => Assert.Contains(Profile.Instance.roster.GetSlot(r.rosterSlotID).petID, new[] { "nature-sproutling-1", "light-glimmer-1" }));
+		Assert.Equal("", GachaManager.Instance.overrideRewardID);
+		Assert.True(File.Exists(m_dataDir + Profile.LOCAL_FILE_NAME));
+
+		// Reward bands by the player's rank: each from its own rank to the next one's.
+		XmlDocument xml = new XmlDocument();
+		xml.LoadXml("<GachaMachine id='m'><Rewards><Reward playerRank='0' rewardID='a'/><Reward playerRank='5' rewardID='b'/></Rewards></GachaMachine>");
+		GachaMachineProperties machine = new GachaMachineProperties(xml.DocumentElement);
+		Assert.Equal("a", machine.GetRewardID(4));
+		Assert.Equal("b", machine.GetRewardID(5));
+	}
+}
