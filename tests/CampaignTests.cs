@@ -3,7 +3,7 @@ using Xunit;
 
 public class CampaignTests
 {
-	private const string FIRST_LEVEL_TO_VICTORY =
+	internal const string FIRST_LEVEL_TO_VICTORY =
 		"wait 10; tap PlayButton; wait 6; drag 360 600 360 200; wait 10; drag 360 600 360 200; wait 20; show; " +
 		"tap ContinueButton; wait 5; tap ContinueButton; wait 5; " +
 		"tap CapsuleContainer; wait 6; tap ContinueButton; wait 2; tap CapsuleContainer; wait 6; tap ContinueButton; wait 2; " +

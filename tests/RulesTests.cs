@@ -46,8 +46,10 @@ public class RulesTests
 		Assert.Equal(first, Array.ConvertAll(level.waves, w => w.originalIndex));
 	}
 
-	[Fact]
-	public void ProfileIsWrittenAndReadBack()
+	/// <summary>
+	/// Runs _body with a "Game" object holding a loaded Config, in a data folder of its own.
+	/// </summary>
+	internal static void InDataFolder(Action<GameObject, string> _body)
 	{
 		string dir = Directory.CreateTempSubdirectory("game-test-").FullName;
 		string oldDir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
@@ -56,6 +58,19 @@ public class RulesTests
 		GameObject game = new GameObject("Game");
 		try {
 			game.AddComponent<Config>().Load();
+			_body(game, dir);
+		} finally {
+			UnityEngine.Object.DestroyImmediate(game);
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", oldDir);
+			EngineHost.Reset();
+			Directory.Delete(dir, true);
+		}
+	}
+
+	[Fact]
+	public void ProfileIsWrittenAndReadBack()
+	{
+		InDataFolder((game, dir) => {
 			Profile profile = Profile.Instance;
 			profile.Init();
 			profile.player.gold = 1234;
@@ -71,11 +86,6 @@ public class RulesTests
 			profile.Load();
 			Assert.Equal(99, profile.player.gold);
 			Assert.Equal(ProfileCampaign.Status.COMPLETED, profile.campaign.GetLevelStatus("region-1", "level-1-1"));
-		} finally {
-			UnityEngine.Object.DestroyImmediate(game);
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", oldDir);
-			EngineHost.Reset();
-			Directory.Delete(dir, true);
-		}
+		});
 	}
 }

@@ -46,7 +46,8 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
-		public static void OpenURL(string url) { }
+		// No browser or mailer here: the URL is printed ("url: ...").
+		public static void OpenURL(string url) => Console.Out.WriteLine("url: " + url);
 		public static void Quit() => EngineHost.Quit = true;
 		public static AsyncOperation LoadLevelAdditiveAsync(string levelName) => EngineHost.LoadSceneAsync(levelName, LoadSceneMode.Additive);
 	}
