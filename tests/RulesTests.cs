@@ -46,8 +46,8 @@ public class RulesTests
 		Assert.Equal(first, Array.ConvertAll(level.waves, w => w.originalIndex));
 	}
 
-	[Fact]
-	public void ProfileIsWrittenAndReadBack()
+	/// <summary>Runs the test on a "Game" object with the config loaded, in a data folder of its own.</summary>
+	internal static void InGame(Action<string, GameObject> _test)
 	{
 		string dir = Directory.CreateTempSubdirectory("game-test-").FullName;
 		string oldDir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
@@ -56,6 +56,19 @@ public class RulesTests
 		GameObject game = new GameObject("Game");
 		try {
 			game.AddComponent<Config>().Load();
+			_test(dir, game);
+		} finally {
+			UnityEngine.Object.DestroyImmediate(game);
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", oldDir);
+			EngineHost.Reset();
+			Directory.Delete(dir, true);
+		}
+	}
+
+	[Fact]
+	public void ProfileIsWrittenAndReadBack()
+	{
+		InGame((dir, game) => {
 			Profile profile = Profile.Instance;
 			profile.Init();
 			profile.player.gold = 1234;
@@ -71,11 +84,6 @@ public class RulesTests
 			profile.Load();
 			Assert.Equal(99, profile.player.gold);
 			Assert.Equal(ProfileCampaign.Status.COMPLETED, profile.campaign.GetLevelStatus("region-1", "level-1-1"));
-		} finally {
-			UnityEngine.Object.DestroyImmediate(game);
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", oldDir);
-			EngineHost.Reset();
-			Directory.Delete(dir, true);
-		}
+		});
 	}
 }
