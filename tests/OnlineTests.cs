@@ -1,25 +1,67 @@
+using System;
 using System.IO;
+using System.Text.Json.Nodes;
 using Xunit;
 
-public class OnlineTests
+/// <summary>
+/// A new player's first session on the online test start (tests/OnlineStart), shared by the online jobs' tests:
+/// Facebook connect tried from the splash screen, then the first level won, the profile saved through GameSparks.
+/// </summary>
+public sealed class OnlinePlayer
 {
+	public readonly GameSession game = new GameSession { program = "OnlineStart.dll" };
+	public readonly string firstSession;
+
+	public OnlinePlayer()
+	{
+		firstSession = game.Run("wait 9; show; tap FacebookConnectButton; wait 1; tap ConnectButton; wait 1; show; wait 3; " +
+			"tap PlayButton; wait 6; drag 360 600 360 200; wait 10; drag 360 600 360 200; wait 20; show");
+	}
+
 	/// <summary>
-	/// The online test start passes the online start's checks to the splash screen, signed in to GameSparks;
-	/// the Facebook log-in fails as the code shows it; the profile saved through GameSparks after the first level
-	/// is read by the next run, which reaches the base screen.
+	/// A later session of this player in a copy of its data folder (device, server world), where the server's copy of its
+	/// profile has been given this rank and gold, as a player who has played a while has.
+	/// </summary>
+	public GameSession Later(int _rank, int _gold)
+	{
+		GameSession later = new GameSession { program = "OnlineStart.dll" };
+		foreach(string file in Directory.GetFiles(game.dataDir)) File.Copy(file, Path.Combine(later.dataDir, Path.GetFileName(file)));
+		string userId = JsonNode.Parse(File.ReadAllText(Path.Combine(later.dataDir, "gamesparks_device.json")))["userId"].GetValue<string>();
+		string worldFile = Path.Combine(later.dataDir, "server_world.json");
+		JsonNode world = JsonNode.Parse(File.ReadAllText(worldFile));
+		JsonNode player = world["players"][userId]["profile"]["player"];
+		player["rank"] = _rank;
+		player["gold"] = _gold;
+		File.WriteAllText(worldFile, world.ToJsonString());
+		return later;
+	}
+}
+
+public class OnlineTests : IClassFixture<OnlinePlayer>
+{
+	private readonly OnlinePlayer m_player;
+
+	public OnlineTests(OnlinePlayer _player)
+	{
+		m_player = _player;
+	}
+
+	/// <summary>
+	/// The online test start passes the online start's checks to the splash screen, signed in to GameSparks; the
+	/// Facebook log-in fails as the code shows it; the profile saved through GameSparks after the first level is read
+	/// by the next run, which reaches the base screen.
 	/// </summary>
 	[Fact]
 	public void OnlineTestStartKeepsTheProfileThroughGameSparks()
 	{
-		GameSession game = new GameSession { program = "OnlineStart.dll" };
-		string shown = game.Run("wait 9; show; tap FacebookConnectButton; wait 1; tap ConnectButton; wait 1; show; wait 3; " +
-			"tap PlayButton; wait 6; drag 360 600 360 200; wait 10; drag 360 600 360 200; wait 20; show");
+		string shown = m_player.firstSession;
 		Assert.Contains("screen: SplashScreen\nbutton: PlayButton\nbutton: FacebookConnectButton", shown);
 		Assert.Contains("popup: FacebookConnectPopup\nbutton: PlayButton\nbutton: CloseButton\nlabel: Error", shown);
 		Assert.Contains("screen: VictoryScreen", shown);
-		Assert.True(File.Exists(Path.Combine(game.dataDir, "gamesparks_device.json")));
-		Assert.Equal("", game.errors);
+		Assert.True(File.Exists(Path.Combine(m_player.game.dataDir, "gamesparks_device.json")));
+		Assert.Equal("", m_player.game.errors);
 
+		GameSession game = m_player.Later(1, 600);
 		shown = game.Run("wait 9; tap PlayButton; wait 4; show");
 		Assert.Contains("screen: BaseScreen", shown);
 		Assert.Contains("label: 600\nbutton: AddGoldButton", shown);
@@ -34,5 +76,35 @@ public class OnlineTests
 		string shown = game.Run("wait 8; show", "online");
 		Assert.Contains("label: CONNECTION ERROR", shown);
 		Assert.Contains("label: ERROR 010000", shown);
+	}
+
+	/// <summary>
+	/// Clans: the world's clan found by search and joined, then left; a clan created for its gold (a bad name refused
+	/// once), edited, and found by search.
+	/// </summary>
+	[Fact]
+	public void ClanFoundJoinedLeftCreatedAndEdited()
+	{
+		GameSession game = m_player.Later(4, 2000);
+		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap ClanButton; wait 4; show; tap SearchButton; wait 1; type ember; wait 2; " +
+			"tap ClanSearchPopup/ScrollPanel/ElementContainer/ClanSearchElement(Clone)/Button; wait 2; tap JoinButton; wait 4; show; " +
+			"tap ClanInfoButton; wait 2; tap LeaveButton; wait 1; tap ConfirmButton; wait 4; show; " +
+			"tap CreateButton; wait 1; tap EditNameButton; wait 0.2; type Stupid Clan; wait 0.2; show; tap EditNameButton; wait 0.2; type Star Pals; wait 0.2; " +
+			"tap BrowseIconsButton; wait 1; tap 000/Grid/IconElement01/Button; wait 1; tap CreateButton; wait 4; " +
+			"tap ClanInfoButton; wait 2; tap EditButton; wait 2; tap EditDescriptionButton; wait 0.2; type We fight; wait 0.2; tap ApplyButton; wait 3; show; " +
+			"tap CloseButton; wait 1; tap SearchButton; wait 1; type star; wait 2; show");
+		string[] shows = shown.Split("screen: ");
+		Assert.Contains("ClanLandingScreen\nbutton: Button\nlabel: Ember Guard\nlabel: 1/50", shows[1]);
+		Assert.Contains("ClanChatScreen\nlabel: Ember Guard\nlabel: 2/50 members", shows[2]);
+		Assert.Contains("ClanLandingScreen\nbutton: Button\nlabel: Ember Guard\nlabel: 1/50", shows[3]);
+		Assert.Contains("popup: ClanEditPopup", shows[4]);
+		Assert.Contains("label: Create a clan\nlabel: Clan name\nbutton: EditNameButton", shows[4]);
+		Assert.Contains("popup: ClanProfilePopup\nlabel: Star Pals\nlabel: 1/50 members", shows[5]);
+		Assert.Contains("label: We fight\nlabel: Anywhere", shows[5]);
+		Assert.Contains("label: Admin\nlabel: 5\nbutton: EditButton\nbutton: LeaveButton", shows[5]);
+		Assert.Contains("label: 1,000\n", shows[5]);
+		Assert.Contains("popup: ClanSearchPopup", shows[6]);
+		Assert.Contains("label: star\nbutton: SearchButton\nbutton: Button\nlabel: Star Pals\nlabel: 1/50", shows[6]);
+		Assert.Equal("", game.errors);
 	}
 }

@@ -14,6 +14,7 @@ internal static class NGUIHost
 	internal static void Install()
 	{
 		EngineHost.TapHandler = Tap;
+		EngineHost.TypeHandler = Type;
 		EngineHost.ShowHandler = Show;
 	}
 
@@ -50,6 +51,28 @@ internal static class NGUIHost
 			return false;
 		}
 		Click(best.gameObject);
+		return true;
+	}
+
+	/// <summary>Types TEXT into the selected input, each character checked as the device's keyboard does, and submits it; false if none is selected.</summary>
+	internal static bool Type(string text)
+	{
+		UIInput input = UIInput.selection;
+		if (input == null)
+		{
+			return false;
+		}
+		string value = "";
+		foreach (char c in text)
+		{
+			char typed = input.onValidate != null ? input.onValidate(value, value.Length, c) : c;
+			if (typed != 0 && (input.characterLimit <= 0 || value.Length < input.characterLimit))
+			{
+				value += typed;
+			}
+		}
+		input.value = value;
+		input.Submit();
 		return true;
 	}
 

@@ -17,6 +17,7 @@ namespace UnityEngine
 	{
 		// Set by the NGUI stand-in (when the assembly loads) and by the game's start.
 		public static Func<string, bool> TapHandler;
+		public static Func<string, bool> TypeHandler;
 		public static Action<StringBuilder> ShowHandler;
 		public static Func<string> ShowHeader;
 
@@ -378,6 +379,9 @@ namespace UnityEngine
 				case "tap":
 					if (GUI.QueueTap(arg)) return;
 					if (TapHandler == null || !TapHandler(arg)) Console.Out.WriteLine("error: no active button " + arg);
+					return;
+				case "type":
+					if (TypeHandler == null || !TypeHandler(arg)) Console.Out.WriteLine("error: no selected input");
 					return;
 				case "show":
 					StringBuilder sb = new StringBuilder();
