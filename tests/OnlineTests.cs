@@ -107,4 +107,30 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 		Assert.Contains("label: star\nbutton: SearchButton\nbutton: Button\nlabel: Star Pals\nlabel: 1/50", shows[6]);
 		Assert.Equal("", game.errors);
 	}
+
+	/// <summary>
+	/// Clan chat and gifts: the other member's message and gift request listed, a message sent and shown; a gift
+	/// requested, answered by the other member and claimed; the other member's request answered for its gold.
+	/// </summary>
+	[Fact]
+	public void ClanChatMessageAndGiftsRequestedClaimedAndSent()
+	{
+		GameSession game = m_player.Later(4, 2000);
+		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap ClanButton; wait 4; tap ClanSearchElement(Clone)/Button; wait 2; tap JoinButton; wait 4; " +
+			"tap SendMessageButton; wait 0.5; type Hello team; wait 2; show; " +
+			"tap RequestGiftButton; wait 1; tap ClanGiftRequestSelectionElement(Clone)/Button; wait 0.5; tap RequestButton; wait 3; show; " +
+			"tap ClaimButton; wait 3; tap ContributeButton; wait 3; show");
+		string[] shows = shown.Split("screen: ");
+		Assert.Contains("ClanChatScreen\nlabel: Ember Guard\nlabel: 2/50 members\nlabel: Mira\nlabel: now\nlabel: Welcome to Ember Guard!\n" +
+			"label: Guest", shows[1]);
+		Assert.Contains(" joined the clan\nlabel: Mira\n", shows[1]);
+		Assert.Contains("label: Requests a gacha token\n", shows[1]);
+		Assert.Contains("label: You\nlabel: now\nlabel: Hello team\n", shows[1]);
+		Assert.Contains("popup: ClanGiftReceivedPopup", shows[2]);
+		Assert.Contains("label: Mira: 1\nbutton: ClaimButton", shows[2]);
+		Assert.DoesNotContain("Requests a gacha token", shows[3]);
+		Assert.DoesNotContain("RequestGiftButton", shows[3]);
+		Assert.Contains("label: 2,050\nbutton: AddGoldButton", shows[3]);
+		Assert.Equal("", game.errors);
+	}
 }

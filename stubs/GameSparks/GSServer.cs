@@ -4,7 +4,8 @@
 // - LogEventRequest: the handler registered with Handle(eventKey, ...) gets the event attributes and returns the
 //   ScriptData (or throws GSServerException for an error response); without a handler: Errors {"eventKey":"INVALID"}.
 // - SendTeamChatMessageRequest / ListTeamChatRequest: team chat kept in memory; each message reaches
-//   TeamChatMessage.Listener. FacebookConnectRequest fails (no sign-in here). Not signed in: {"authentication":"NOTAUTHORIZED"}.
+//   TeamChatMessage.Listener. A handler registered under ".ListTeamChatRequest" adds its ScriptData to that answer, as a
+//   server script on the request does. FacebookConnectRequest fails (no sign-in here). Not signed in: {"authentication":"NOTAUTHORIZED"}.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,7 +48,7 @@ namespace GameSparks.Core
 			GSConnection.Post(() => { if (ScriptMessage.Listener != null) ScriptMessage.Listener(new ScriptMessage(GSData.FromJson(doc.JSON))); });
 		}
 
-		/// <summary>Posts a team chat message as another player (kept for ListTeamChatRequest, pushed to the connected player).</summary>
+		/// <summary>Posts a team chat message as another player, named "who" (kept for ListTeamChatRequest, pushed to the connected player with ScriptData "name").</summary>
 		public static void SendTeamChatMessage(string teamId, string fromId, string who, string message)
 		{
 			PostChat(teamId, fromId, who, message);
@@ -99,7 +100,10 @@ namespace GameSparks.Core
 					List<GSData> chat;
 					List<GSData> messages = s_teamChats.TryGetValue(request.GetString("teamId") ?? "", out chat) ? new List<GSData>(chat) : new List<GSData>();
 					messages.Reverse();
-					return Response(type).AddObjectList("messages", messages);
+					Func<GSData, GSData> script;
+					GSData scriptData = s_handlers.TryGetValue(type, out script) ? script(request) : null;
+					GSRequestData list = Response(type).AddObjectList("messages", messages);
+					return scriptData != null ? list.AddObject("scriptData", scriptData) : list;
 			}
 			return ErrorResponse(type, "@class", "UNKNOWN");
 		}
@@ -162,8 +166,9 @@ namespace GameSparks.Core
 			if (!s_teamChats.TryGetValue(teamId, out chat)) s_teamChats[teamId] = chat = new List<GSData>();
 			chat.Add(entry);
 
-			GSData doc = new GSRequestData().AddString("@class", ".TeamChatMessage").AddString("chatMessageId", id).AddString("teamId", teamId)
+			GSRequestData doc = new GSRequestData().AddString("@class", ".TeamChatMessage").AddString("chatMessageId", id).AddString("teamId", teamId)
 				.AddString("fromId", fromId).AddString("who", who).AddString("message", message).AddNumber("when", when).AddString("messageId", NewId());
+			if (who != null) doc.AddObject("scriptData", new GSRequestData().AddString("name", who));
 			GSConnection.Post(() => { if (TeamChatMessage.Listener != null) TeamChatMessage.Listener(new TeamChatMessage(GSData.FromJson(doc.JSON))); });
 		}
 

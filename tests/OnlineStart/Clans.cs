@@ -65,6 +65,8 @@ public static partial class Server
 				return new GSRequestData().AddNumber("result", 0);
 			}
 			Members(clanId).BaseData[GSServer.UserId] = MEMBER;
+			PostChatEx(clanId, new GSRequestData().AddString("mtype", "msgTypePlayerJoined").AddString("pid", GSServer.UserId)
+				.AddString("pname", PlayerName(GSServer.UserId)).AddNumber("memberCount", Members(clanId).BaseData.Count));
 			Save();
 			return new GSRequestData().AddNumber("result", 1).AddObject("clan", ClanData(clanId, true));
 		});
@@ -162,8 +164,12 @@ public static partial class Server
 		Members(_clanId).BaseData.Remove(_userId);
 		if(Members(_clanId).BaseData.Count == 0) {
 			Clans().BaseData.Remove(_clanId);
-		} else if(!Members(_clanId).BaseData.Keys.Any(id => Role(_clanId, id) == ADMIN)) {
+			return;
+		}
+		if(!Members(_clanId).BaseData.Keys.Any(id => Role(_clanId, id) == ADMIN)) {
 			Members(_clanId).BaseData[Members(_clanId).BaseData.Keys.First()] = ADMIN;
 		}
+		PostChatEx(_clanId, new GSRequestData().AddString("mtype", "msgTypePlayerLeft").AddString("pid", _userId).AddString("pname", PlayerName(_userId))
+			.AddNumber("memberCount", Members(_clanId).BaseData.Count));
 	}
 }
