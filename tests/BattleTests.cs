@@ -283,8 +283,12 @@ public class BattleTests : IDisposable
 		EngineHost.Step();
 		Assert.Equal(TargetedOffer.State.TRACKING, offer.state);
 
-		// Its condition: level 1-1 completed.
+		// Its conditions: level 1-1 completed, as a pet it gave is shown and put away.
+		EventManager.RaiseOnPetRewardSpotlightHidden(null);
+		EngineHost.Step();
+		Assert.Equal(TargetedOffer.State.TRACKING, offer.state);
 		Profile.Instance.campaign.SetLevelStatus("region-1", "level-1-1", ProfileCampaign.Status.COMPLETED);
+		EventManager.RaiseOnPetRewardSpotlightHidden(null);
 		EngineHost.Step();
 		EngineHost.Step();
 		Assert.Equal(TargetedOffer.State.AVAILABLE, offer.state);

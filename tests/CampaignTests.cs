@@ -20,7 +20,7 @@ public class CampaignTests
 		Assert.Equal("", game.errors);
 
 		// A second start reads the saved profile: the base screen, and level 1-2 open on the map.
-		string launchesThatMiss = string.Concat(Enumerable.Repeat("drag 360 600 360 720; wait 7; ", 7));
+		string launchesThatMiss = string.Concat(Enumerable.Repeat("drag 360 600 360 720; wait 7; ", 8));
 		string second = game.Run("wait 10; tap PlayButton; wait 4; tap CampaignButton; wait 4; tap level-1-2/UnlockedButton; wait 4; show; " +
 			"tap FightButton; wait 8; " + launchesThatMiss + "show; tap ConfirmButton; wait 4; " + launchesThatMiss + "show; tap ContinueButton; wait 5; show");
 		Assert.Contains("screen: PreBattleScreen\nlabel: Level 1-2", second);
