@@ -9,6 +9,7 @@ using Xunit;
 /// critical modifiers, and a launch that bounces where the aiming arrow predicts. Each builds a
 /// bare arena with the managers these classes read, from the game's data.
 /// </summary>
+[Collection("Engine")]
 public class BattleTests : IDisposable
 {
 	readonly List<GameObject> m_roots = new List<GameObject>();

@@ -11,6 +11,7 @@ using Xunit;
 /// The gacha job through typed commands, and in-process tests of its rules: the reward pool's
 /// weighted draw, the machine's free timer and the multi pull.
 /// </summary>
+[Collection("Engine")]
 public class GachaTests : IDisposable
 {
 	readonly List<GameObject> m_roots = new List<GameObject>();

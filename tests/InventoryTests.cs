@@ -4,6 +4,7 @@ using Xunit;
 /// The inventory job: evolution materials won in the campaign, counted in the inventory screen and
 /// crafted into the next tier with gold, through typed commands.
 /// </summary>
+[Collection("Engine")]
 public class InventoryTests
 {
 	[Fact]

@@ -9,6 +9,7 @@ using Xunit;
 /// a saved profile: the four pets of the first level in team 1, and the three pets that a replay of
 /// it gives; then the rules under them, in-process.
 /// </summary>
+[Collection("Engine")]
 public class PetsTests : IDisposable
 {
 	static readonly string PROFILE = "{\"meta\":{\"profile\":1},\"player\":{\"teamSize\":4,\"rosterCapacity\":20,\"rosterSlotsPurchased\":0,\"staminaCap\":10,\"reviveCap\":0," +

@@ -10,6 +10,7 @@ using Xunit;
 /// their data uses, built by the factories, and the missions' counting, completion and chains.
 /// Each builds the managers these classes read, from the game's data, on a fresh profile.
 /// </summary>
+[Collection("Engine")]
 public class ProgressionTests : IDisposable
 {
 	readonly GameObject m_game;

@@ -4,13 +4,15 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The engine stand-in and the game's singletons are static: tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+// A game session runs in a process of its own, so sessions run side by side. The tests that run the game's classes in
+// this process share its engine and singletons: their classes are in the "Engine" collection, one test at a time.
+[assembly: CollectionBehavior(MaxParallelThreads = 8)]
 
 /// <summary>
 /// In-process tests of the rules under the jobs that need no battle: names in the data, hashes
 /// that seed shared wave orders, and the saved profile.
 /// </summary>
+[Collection("Engine")]
 public class RulesTests
 {
 	[Fact]

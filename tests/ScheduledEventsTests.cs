@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class ScheduledEventsTests
 {
 	private const string FIRST_LEVEL_TO_BASE_SCREEN =

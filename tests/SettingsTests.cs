@@ -3,6 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class SettingsTests
 {
 	[Fact]
