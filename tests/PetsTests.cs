@@ -6,8 +6,8 @@ using Xunit;
 
 /// <summary>
 /// The pets' jobs (teams, a pet's profile, selling, upgrading) played through typed commands from
-/// a saved profile: the four pets of the first level in team 1, and the three pets that a replay of
-/// it gives; then the rules under them, in-process.
+/// a saved profile: the seven pets that the first level gives, four of them in team 1; then the rules
+/// under them, in-process.
 /// </summary>
 public class PetsTests : IDisposable
 {
@@ -45,6 +45,41 @@ public class PetsTests : IDisposable
 		Assert.Equal("", game.errors);
 	}
 
+	[Fact]
+	public void ProfileShowsThePetsValuesAndPagesToItsTeammate()
+	{
+		GameSession game = NewGame();
+		string output = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; tap 00/Pet; wait 3; show; tap NextTeammateButton; wait 1; show");
+		string[] screens = output.Split("screen: ");
+		// Name, level and XP to the next, hit points, damage, speed, critical chance, price, special
+		// attack and leader skill; the team's next pet after it.
+		Assert.Contains("CreatureProfileScreen\nlabel: Drillbot\n", screens[1]);
+		Assert.Contains("label: Level 1\nlabel: /5\nlabel: 0/50\nlabel: 100\nlabel: 10\nlabel: 24\nlabel: 5%\nlabel: 50\nbutton: SpecialAttackIcon\nlabel: Dash\n", screens[1]);
+		Assert.Contains("label: Attack Boost\n", screens[1]);
+		Assert.Contains("CreatureProfileScreen\nlabel: Bubblefin\n", screens[2]);
+		Assert.Equal("", game.errors);
+	}
+
+	[Fact]
+	public void TwoPetsSoldGiveTheirGoldAfterTheRareWarning()
+	{
+		GameSession game = NewGame();
+		// Only the three pets out of teams are listed; the rare Glimmer among those picked asks first.
+		string first = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; tap SellButton; wait 3; " +
+			"tap RosterElement02; tap RosterElement03; show; tap SellButton; wait 1; show; tap ContinueButton; wait 1; tap ConfirmButton; wait 1; show");
+		Assert.Contains("button: RosterElement03\nlabel: Lv. 1\nlabel: 100\n", first);
+		Assert.DoesNotContain("RosterElement04", first);
+		Assert.Contains("popup: RarePetSelectedWarningPopup", first);
+		Assert.Contains("pet-sold petID=fire-drillbot-1 petLevel=0 goldValue=50", first);
+		Assert.Contains("pet-sold petID=light-glimmer-1 petLevel=0 goldValue=50", first);
+		Assert.Equal("", game.errors);
+
+		string second = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; show");
+		Assert.Contains("label: Pets 5/20\n", second);
+		Assert.Contains("label: 750\n", second);
+		Assert.Equal("", game.errors);
+	}
+
 	//------------------------------------------------------------------//
 	// RULES															//
 	//------------------------------------------------------------------//
@@ -70,6 +105,24 @@ public class PetsTests : IDisposable
 	static int Add(string petID, float criticalHitChance = 0.05f, int level = 0)
 	{
 		return global::Profile.Instance.roster.Add(petID, "leader-attack-boost", level, criticalHitChance);
+	}
+
+	[Fact]
+	public void SellAndFeedValuesGrowWithLevelAndCriticalChance()
+	{
+		ProfileRoster roster = global::Profile.Instance.roster;
+		// Drillbot: critical chance 5% to 20%; at 12.5% it is half-way, which adds half the price
+		// and half the XP it gives as food (both modifiers 1).
+		ProfileRoster.Slot plain = roster.GetSlot(Add("fire-drillbot-1"));
+		ProfileRoster.Slot grown = roster.GetSlot(Add("fire-drillbot-1", 0.125f, 1));
+		Assert.Equal(50, plain.GetSellValue());
+		Assert.Equal(20, plain.GetUpgradeFuelXPValue());
+		Assert.Equal(150, grown.GetSellValue());
+		Assert.Equal(60, grown.GetUpgradeFuelXPValue());
+		roster.Remove(grown.id);
+		Assert.Null(roster.GetSlot(grown.id));
+		Assert.Equal(1, roster.GetTotalPopulatedSlots());
+		Assert.True(roster.WasPetOwned("fire-drillbot-1"));
 	}
 
 	[Fact]
