@@ -17,10 +17,16 @@ namespace UnityEngine
 	{
 		// Set by the NGUI stand-in (when the assembly loads) and by the game's start.
 		public static Func<string, bool> TapHandler;
+		public static Func<string, bool> TypeHandler;
 		public static Action<StringBuilder> ShowHandler;
 		public static Func<string> ShowHeader;
 
 		public static bool Quit { get; set; }
+
+		// What the device reports to the game. This machine: no network, and the data path is the Assets folder. Only a
+		// host's own call (a test start standing in for a device with the installed game) sets other values.
+		public static NetworkReachability DeviceReachability = NetworkReachability.NotReachable;
+		public static string DeviceDataPath;
 		static int s_errorCount;
 		public static int ErrorCount => s_errorCount;
 		internal static void CountError() => Interlocked.Increment(ref s_errorCount);
@@ -373,6 +379,9 @@ namespace UnityEngine
 				case "tap":
 					if (GUI.QueueTap(arg)) return;
 					if (TapHandler == null || !TapHandler(arg)) Console.Out.WriteLine("error: no active button " + arg);
+					return;
+				case "type":
+					if (TypeHandler == null || !TypeHandler(arg)) Console.Out.WriteLine("error: no selected input");
 					return;
 				case "show":
 					StringBuilder sb = new StringBuilder();
