@@ -80,6 +80,25 @@ public class PetsTests : IDisposable
 		Assert.Equal("", game.errors);
 	}
 
+	[Fact]
+	public void PetFedTwoOthersLevelsUpForItsGoldAndKeepsItAfterARestart()
+	{
+		GameSession game = NewGame();
+		// Drillbot (level 1, 0/50 XP) fed a Bubblefin (20 XP) and a Drillbot (20, half again as the
+		// same element): 50 XP, level 2 for the whole of level 1's upgrade cost, 400 gold.
+		string first = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; tap 00/Pet; wait 3; tap UpgradeButton; wait 3; " +
+			"tap RosterElement01; tap RosterElement02; show; tap UpgradeButton; wait 10; show");
+		Assert.Contains("screen: UpgradeScreen\nlabel: Level 2/\nlabel: 5\n", first);
+		Assert.Contains("upgrade-successful petID=fire-drillbot-1 goldCost=400 xpAmount=50 oldLevel=0 newLevel=1", first);
+		Assert.Equal("", game.errors);
+
+		string second = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; tap 00/Pet; wait 3; show");
+		Assert.Contains("screen: CreatureProfileScreen\nlabel: Drillbot\n", second);
+		Assert.Contains("label: Level 2\nlabel: /5\nlabel: 0/80\nlabel: 115\n", second);
+		Assert.Contains("label: 250\n", second);
+		Assert.Equal("", game.errors);
+	}
+
 	//------------------------------------------------------------------//
 	// RULES															//
 	//------------------------------------------------------------------//
