@@ -19,6 +19,8 @@ public class PetsTests : IDisposable
 		"\"progressGates\":{\"base-screen\":true,\"level-selection-screen\":true,\"team-editing\":true,\"team-switching\":true,\"evolve-pets\":true,\"paid-upgrades\":true,\"sell-pets\":true,\"rarity-warning-popup\":true}," +
 		"\"tutorials\":{\"first-battle\":\"complete\"}}";
 
+	const string CREATURES = "wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; ";
+
 	static GameSession NewGame()
 	{
 		GameSession game = new GameSession();
@@ -32,14 +34,14 @@ public class PetsTests : IDisposable
 		GameSession game = NewGame();
 		// Team 2: the rare Glimmer dragged in as its leader first; leaving with it part-filled shows
 		// InvalidTeamPopup, whose FixButton keeps the screen; then the other three.
-		string first = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; tap NextTeamButton; " +
+		string first = game.Run(CREATURES + "tap NextTeamButton; " +
 			"drag 110 373 110 873; wait 1; key escape; wait 1; show; tap FixButton; wait 1; " +
 			"drag 277 540 277 873; wait 1; drag 443 540 443 873; wait 1; drag 610 540 610 873; wait 1; key escape; wait 2; show");
 		Assert.Contains("popup: InvalidTeamPopup", first);
 		Assert.Equal("screen: BaseScreen", first.Split('\n').Last(l => l.StartsWith("screen:")));
 		Assert.Equal("", game.errors);
 
-		string second = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; show");
+		string second = game.Run(CREATURES + "show");
 		Assert.Contains("label: Team 2/6", second);
 		Assert.Contains("label: Leader skill: All pets deal 20% more damage.", second);
 		Assert.Equal("", game.errors);
@@ -49,7 +51,7 @@ public class PetsTests : IDisposable
 	public void ProfileShowsThePetsValuesAndPagesToItsTeammate()
 	{
 		GameSession game = NewGame();
-		string output = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; tap 00/Pet; wait 3; show; tap NextTeammateButton; wait 1; show");
+		string output = game.Run(CREATURES + "tap 00/Pet; wait 3; show; tap NextTeammateButton; wait 1; show");
 		string[] screens = output.Split("screen: ");
 		// Name, level and XP to the next, hit points, damage, speed, critical chance, price, special
 		// attack and leader skill; the team's next pet after it.
@@ -65,7 +67,7 @@ public class PetsTests : IDisposable
 	{
 		GameSession game = NewGame();
 		// Only the three pets out of teams are listed; the rare Glimmer among those picked asks first.
-		string first = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; tap SellButton; wait 3; " +
+		string first = game.Run(CREATURES + "tap SellButton; wait 3; " +
 			"tap RosterElement02; tap RosterElement03; show; tap SellButton; wait 1; show; tap ContinueButton; wait 1; tap ConfirmButton; wait 1; show");
 		Assert.Contains("button: RosterElement03\nlabel: Lv. 1\nlabel: 100\n", first);
 		Assert.DoesNotContain("RosterElement04", first);
@@ -74,7 +76,7 @@ public class PetsTests : IDisposable
 		Assert.Contains("pet-sold petID=light-glimmer-1 petLevel=0 goldValue=50", first);
 		Assert.Equal("", game.errors);
 
-		string second = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; show");
+		string second = game.Run(CREATURES + "show");
 		Assert.Contains("label: Pets 5/20\n", second);
 		Assert.Contains("label: 750\n", second);
 		Assert.Equal("", game.errors);
@@ -86,13 +88,13 @@ public class PetsTests : IDisposable
 		GameSession game = NewGame();
 		// Drillbot (level 1, 0/50 XP) fed a Bubblefin (20 XP) and a Drillbot (20, half again as the
 		// same element): 50 XP, level 2 for the whole of level 1's upgrade cost, 400 gold.
-		string first = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; tap 00/Pet; wait 3; tap UpgradeButton; wait 3; " +
+		string first = game.Run(CREATURES + "tap 00/Pet; wait 3; tap UpgradeButton; wait 3; " +
 			"tap RosterElement01; tap RosterElement02; show; tap UpgradeButton; wait 10; show");
 		Assert.Contains("screen: UpgradeScreen\nlabel: Level 2/\nlabel: 5\n", first);
 		Assert.Contains("upgrade-successful petID=fire-drillbot-1 goldCost=400 xpAmount=50 oldLevel=0 newLevel=1", first);
 		Assert.Equal("", game.errors);
 
-		string second = game.Run("wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; tap 00/Pet; wait 3; show");
+		string second = game.Run(CREATURES + "tap 00/Pet; wait 3; show");
 		Assert.Contains("screen: CreatureProfileScreen\nlabel: Drillbot\n", second);
 		Assert.Contains("label: Level 2\nlabel: /5\nlabel: 0/80\nlabel: 115\n", second);
 		Assert.Contains("label: 250\n", second);
