@@ -2,14 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Text.Json;
 using System.Xml;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The gacha job through typed commands, and in-process tests of its rules: the reward pool's
-/// weighted draw, the machine's free timer and the multi pull.
+/// The gacha and daily rewards jobs through typed commands, and in-process tests of their rules:
+/// the reward pool's weighted draw, the machine's free timer, the multi pull and the daily streak.
 /// </summary>
 public class GachaTests : IDisposable
 {
@@ -40,6 +41,39 @@ public class GachaTests : IDisposable
 		Assert.Equal("", game.errors);
 	}
 
+	[Fact]
+	public void DailyRewardsAreClaimedADayApartAndTheSecondDayIsAFreeGoldPull()
+	{
+		GameSession game = new GameSession();
+		game.Run(CampaignTests.FIRST_LEVEL_TO_VICTORY);
+		Assert.Equal("", game.errors);
+
+		// The first win opens the daily bonus, due from the next midnight.
+		MoveNextRewardBackADay(game);
+		string first = game.Run("wait 10; tap PlayButton; wait 4; show; tap ClaimButton; wait 8; tap ContinueButton; wait 1; show");
+		Assert.Contains("screen: BaseScreen\npopup: DailyRewardsPopup", first);
+		Assert.Contains("daily-reward-claimed dayNumber=1 rewardID=daily-1", first);
+		Assert.Contains("gold-added amount=100 sourceButton= sourceEvent=reward sourceType=daily sourceName=daily-1", first);
+		Assert.Equal("", game.errors);
+
+		MoveNextRewardBackADay(game);
+		string second = game.Run("wait 10; tap PlayButton; wait 4; tap ClaimButton; wait 3; show; tap ContinueButton; wait 3; " +
+			"drag 360 940 660 640; wait 8; tap ContinueButton; wait 3; show");
+		Assert.Contains("daily-reward-claimed dayNumber=2 rewardID=daily-2", second);
+		Assert.Contains("screen: DailyRewardFreeGachaScreen", second);
+		Assert.Contains("gacha-successful machineID=gacha-machine-gold mode=single source=free_daily_reward isFree=true", second);
+		Assert.Equal("screen: BaseScreen", second.Split('\n').Last(l => l.StartsWith("screen:")));
+		Assert.Equal("", game.errors);
+	}
+
+	// As a day passing would: the saved time of the next reward a day earlier.
+	static void MoveNextRewardBackADay(GameSession game)
+	{
+		string path = game.dataDir + Profile.LOCAL_FILE_NAME;
+		File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), "\"nextReward\":\"([^\"]*)\"", m => "\"nextReward\":\"" +
+			DateTime.Parse(m.Groups[1].Value, null, System.Globalization.DateTimeStyles.RoundtripKind).AddDays(-1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ") + "\""));
+	}
+
 	// The managers that a pull reads, from the game's data, around a fresh profile.
 	void Managers()
 	{
@@ -53,7 +87,8 @@ public class GachaTests : IDisposable
 		foreach(ManagerBase manager in new ManagerBase[] { game.AddComponent<OnlineTimeManager>(), game.AddComponent<StringManager>(),
 			game.AddComponent<PlayerRankManager>(), game.AddComponent<LeaderSkillManager>(), game.AddComponent<EvolutionMaterialManager>(),
 			game.AddComponent<PetManager>(), game.AddComponent<ProgressGateManager>(), game.AddComponent<EnemyManager>(),
-			game.AddComponent<LevelManager>(), game.AddComponent<RewardsManager>(), game.AddComponent<GachaManager>() }) manager.Init();
+			game.AddComponent<LevelManager>(), game.AddComponent<RewardsManager>(), game.AddComponent<GachaManager>(),
+			game.AddComponent<BonusesManager>() }) manager.Init();
 	}
 
 	public void Dispose()
@@ -141,5 +176,39 @@ public class GachaTests : IDisposable
 		GachaMachineProperties machine = new GachaMachineProperties(xml.DocumentElement);
 		Assert.Equal("a", machine.GetRewardID(4));
 		Assert.Equal("b", machine.GetRewardID(5));
+	}
+
+	[Fact]
+	public void TheDailyStreakCountsClaimsNotDays()
+	{
+		Managers();
+		// Closed gate: nothing is due.
+		Assert.False(BonusesManager.Instance.IsRewardAvailable());
+		// The gate opens: the first reward is due at the next midnight.
+		ProgressGateManager.Instance.SetOpen("daily-bonus", true);
+		Assert.False(BonusesManager.Instance.IsRewardAvailable());
+		Assert.Null(BonusesManager.Instance.GetDailyReward());
+
+		// Next day: day 1, then nothing more the same day.
+		Profile.Instance.bonuses.nextRewardTimestamp = Profile.Instance.bonuses.nextRewardTimestamp.AddDays(-1);
+		BonusesManager.Instance.Consume(BonusesManager.Instance.GetDailyReward());
+		Assert.Equal(1, Profile.Instance.bonuses.daysInRow);
+		Assert.False(BonusesManager.Instance.IsRewardAvailable());
+		Assert.Equal(OnlineTimeManager.Instance.NextMidnight(), Profile.Instance.bonuses.nextRewardTimestamp);
+
+		// Three days missed: one reward is due, and the streak goes on to day 2, the free gold pull.
+		Profile.Instance.bonuses.nextRewardTimestamp = Profile.Instance.bonuses.nextRewardTimestamp.AddDays(-3);
+		Assert.True(BonusesManager.Instance.IsRewardAvailable());
+		Assert.Equal("gacha-machine-gold", RewardsManager.Instance.GetProperties(BonusesManager.Instance.dailyRewards[Profile.Instance.bonuses.daysInRow]).gacha);
+		BonusesManager.Instance.Consume(BonusesManager.Instance.GetDailyReward());
+		Assert.Equal(2, Profile.Instance.bonuses.daysInRow);
+		Assert.False(BonusesManager.Instance.IsRewardAvailable());
+
+		// The last day's claim starts the week again.
+		Profile.Instance.bonuses.daysInRow = 6;
+		Profile.Instance.bonuses.nextRewardTimestamp = OnlineTimeManager.Instance.GetTime();
+		BonusesManager.Instance.Consume(BonusesManager.Instance.GetDailyReward());
+		Assert.Equal(0, Profile.Instance.bonuses.daysInRow);
+		Assert.Equal(3, Profile.Instance.bonuses.totalDays);
 	}
 }
