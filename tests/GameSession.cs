@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Xml;
+using UnityEngine;
 
 /// <summary>
 /// Runs the game as its user does: the start, driven by typed commands on standard input, in a
@@ -33,5 +35,42 @@ public sealed class GameSession
 			errors = stderr.Result;
 		}
 		return output;
+	}
+
+	/// <summary>
+	/// Runs _body in this process on the game's Profile, initialized with the config loaded, in the
+	/// data folder _dir (a session's GAME_DATA_DIR): a profile saved there is the one a session reads.
+	/// </summary>
+	public static void InProfile(string _dir, Action<Profile> _body)
+	{
+		string oldDir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", _dir);
+		EngineHost.Reset();
+		GameObject game = new GameObject("Game");
+		try {
+			game.AddComponent<Config>().Load();
+			Profile.Instance.Init();
+			_body(Profile.Instance);
+		} finally {
+			UnityEngine.Object.DestroyImmediate(game);
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", oldDir);
+			EngineHost.Reset();
+		}
+	}
+
+	/// <summary>
+	/// Saves in this session's data folder a profile past the first battle (its tutorial done, every
+	/// progress gate open, level 1-1 won), as _change leaves it.
+	/// </summary>
+	public void SavePlayedProfile(Action<Profile> _change)
+	{
+		InProfile(dataDir, profile => {
+			profile.tutorials.SetStatus("first-battle", ProfileTutorials.Status.COMPLETE);
+			XmlDocument gates = Utils.GetXMLDocument("XML/ProgressGates.xml");
+			foreach(XmlNode gate in gates.SelectNodes("ProgressGates/ProgressGate")) profile.progressGates.SetOpen(gate.Attributes["id"].Value, true);
+			profile.campaign.SetLevelStatus("region-1", "level-1-1", ProfileCampaign.Status.COMPLETED);
+			_change(profile);
+			profile.Save();
+		});
 	}
 }
