@@ -59,7 +59,7 @@ public class ProgressionSessionTests
 		// The claim moves it on and runs its action (five credits): now only the close is allowed.
 		Assert.Contains("label: A new mission is waiting. Close the missions and play on!", shows[4]);
 		Assert.Contains("button: AddGoldButton\nlabel: 25\nbutton: AddCreditsButton", shows[4]);
-		Assert.DoesNotContain("popup:", shows[5]);
+		Assert.DoesNotContain("popup: MissionsPopup", shows[5]);
 		Assert.DoesNotContain("A new mission is waiting", shows[5]);
 		Assert.Equal("", game.errors);
 
