@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -11,7 +12,9 @@ using HatchWrapper;
 ///              before "Main" (Facebook, GameSparks, Hatch), which stay for the whole game.
 ///   "Main"     loaded additively by both loaders: the "Game" object with Game, Config,
 ///              InitializationManager and a child per manager, the game camera, AssetGPULoader and
-///              the battle's objects (Arena, Level, LevelLoader, Launcher).
+///              the battle's objects (Arena, Level, LevelLoader, Launcher); with the argument
+///              "level-editor" also the LevelEditor, opened over the first screen (the host's part
+///              of the tool, which Unity's editor played).
 /// The UI singletons are in the Prefabs/UI/UIRoot view that Game.CreateUI instantiates. A scene is
 /// built inactive and then activated, so Awake and OnEnable run once the whole scene exists.
 /// </summary>
@@ -47,6 +50,7 @@ public static class GameStart
 	//======================================
 	// Roots of the scene being built, activated together when it is complete.
 	private static List<GameObject> s_roots = new List<GameObject>();
+	private static bool s_levelEditor;
 
 	//======================================
 	// Entry point
@@ -54,6 +58,7 @@ public static class GameStart
 	public static void Main(string[] _args)
 	{
 		bool online = Array.IndexOf(_args, "online") >= 0;
+		s_levelEditor = Array.IndexOf(_args, "level-editor") >= 0;
 		if(online) {
 			EngineHost.RegisterScene("Loading", BuildOnlineLoading);
 		} else {
@@ -223,7 +228,43 @@ public static class GameStart
 		arrow.m_pathElementPrefab = Model(prefabs, "AimingPathElement");
 		arrow.m_ImpactPrefab = Model(prefabs, "AimingImpact");
 
+		// The level editor: Init leaves it inactive until its host opens it.
+		if(s_levelEditor) {
+			GameObject editor = GameObject.Instantiate(Resources.Load(LevelEditor.PREFAB_PATH) as GameObject);
+			editor.GetComponent<LevelEditor>().Init();
+			EventManager.OnMenuScreenShown += OnMenuScreenShown;
+		}
+
 		Activate();
+	}
+
+	/// <summary>
+	/// The level editor's host: it opens the editor at the campaign's first level over the first
+	/// screen, and after a preview at the previewed level over the menu that the battle goes back to.
+	/// </summary>
+	private static void OnMenuScreenShown(MenuScreen _screen)
+	{
+		LevelEditor editor = LevelEditor.Instance;
+		bool first = editor.currentLevelProperties == null;
+		bool previewed = editor.previewMode != LevelEditor.PreviewMode.NONE && (_screen is CampaignScreen || _screen is ScheduledEventsScreen || _screen is SoloRaidsScreen);
+		if(!editor.gameObject.activeSelf && (first || previewed)) {
+			MenuManager.Instance.StartCoroutine(OpenLevelEditor(first));
+		}
+	}
+
+	/// <summary>
+	/// Opens the editor the frame after the screen, once the screen's own start is over.
+	/// </summary>
+	private static IEnumerator OpenLevelEditor(bool _first)
+	{
+		yield return null;
+		LevelEditor editor = LevelEditor.Instance;
+		if(_first) {
+			RegionProperties region = LevelManager.Instance.campaign.regions[0];
+			editor.Open(LevelManager.Mode.CAMPAIGN, region.id, region.levels[0].id);
+		} else {
+			editor.Open(editor.currentMode, editor.currentRegionID, editor.currentLevelID, editor.currentWaveIndex);
+		}
 	}
 
 	//======================================

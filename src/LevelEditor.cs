@@ -313,9 +313,39 @@ public class LevelEditor : MonoBehaviour
         MenuManager.Instance.SetScreen("LevelLoadingScreen", true);
     }
 
+    /// <summary>
+    /// Lists the level's errors for HandleError: each wave without enemies, and each entity of the
+    /// wave being edited that leaves the arena or overlaps another (only that wave has entities).
+    /// </summary>
     public bool Verify()
     {
-        return true;
+        m_errors.Clear();
+
+        for (int i = 0; i < m_currentLevelProperties.waves.Length; ++i)
+        {
+            if (m_currentLevelProperties.waves[i].enemies.Count == 0)
+            {
+                m_errors.Enqueue(new LevelEditorError(LevelEditorError.Type.EMPTY_WAVE, i));
+            }
+        }
+
+        foreach (LevelEditorEntity entity in m_entities)
+        {
+            int index = entity.type == LevelEditorEntity.Type.ENEMY ? currentWaveProperties.enemies.IndexOf(((LevelEditorEnemy)entity).waveProperties) : ((LevelEditorPetLocator)entity).waveProperties.index;
+            string id = entity.type == LevelEditorEntity.Type.ENEMY ? ((LevelEditorEnemy)entity).id : entity.name;
+            Bounds bounds = entity.collider != null ? entity.collider.bounds : new Bounds(entity.position, Vector3.zero);
+
+            if (Arena.Instance.bounds.Contains(bounds.min) == false || Arena.Instance.bounds.Contains(bounds.max) == false)
+            {
+                m_errors.Enqueue(new LevelEditorError(LevelEditorError.Type.ENTITY_OUT_OF_BOUNDS, m_currentWaveIndex, entity.type, index, id));
+            }
+            else if (entity.IsValidPosition(entity.position, 1 << m_levelEditorLayer) == false)
+            {
+                m_errors.Enqueue(new LevelEditorError(LevelEditorError.Type.ENTITY_OVERLAP, m_currentWaveIndex, entity.type, index, id));
+            }
+        }
+
+        return m_errors.Count == 0;
     }
 
     public void HandleError()
@@ -1084,8 +1114,12 @@ public class LevelEditor : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Keeps a copy of the level as it is, for Undo to go back to.
+    /// </summary>
     public void PushUndo()
     {
+        m_undoStack.Push(new LevelEditorUndoState(m_currentWaveIndex, m_currentLevelProperties.Clone() as LevelProperties));
     }
 
     private void PlaceInValidPosition(LevelEditorEntity entity)

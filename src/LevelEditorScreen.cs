@@ -274,6 +274,7 @@ public class LevelEditorScreen : MenuScreen
 				break;
 			case "NewLevelButton":
 				{
+					ShowPopup(Popup.NEW_LEVEL, OnNewLevelPopupClosed);
 				}
 				break;
 			case "UndoButton":

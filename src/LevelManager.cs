@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 //----------------------------------------------------------------------------------------------------------
 // Manager class for levels and their elements. Singleton.
@@ -70,8 +71,27 @@ public class LevelManager : ManagerBase
 	{
 	}
 
+	/// <summary>
+	/// Adds a level of one empty wave to a region, event or tier, for the level editor to fill and
+	/// save at _path. The region's list of level files is edited by hand.
+	/// </summary>
 	public void NewLevel(Mode _mode, string _regionID, string _levelID, string _path) 
 	{
+		LevelProperties level = new LevelProperties();
+		level.id = _levelID;
+		level.path = _path;
+		level.waves = new WaveProperties[] { new WaveProperties() };
+
+		List<LevelProperties> levels = null;
+		Dictionary<string, LevelProperties> levelsByID = null;
+		switch(_mode) {
+			case Mode.CAMPAIGN:			levels = m_campaign.regionsByID[_regionID].levels;			levelsByID = m_campaign.regionsByID[_regionID].levelsByID;			break;
+			case Mode.SCHEDULED_EVENT:	levels = m_scheduledEvents.eventsByID[_regionID].levels;	levelsByID = m_scheduledEvents.eventsByID[_regionID].levelsByID;	break;
+			case Mode.SOLO_RAID:		levels = m_soloRaids.tiersByID[_regionID].levels;			levelsByID = m_soloRaids.tiersByID[_regionID].levelsByID;			break;
+		}
+		level.index = levels.Count;
+		levels.Add(level);
+		levelsByID.Add(_levelID, level);
 	}
 
 	// Public accessors -------------------------

@@ -352,6 +352,8 @@ public class LevelProperties : ICloneable {
         clone.powerRatingThreshold = m_powerRatingThreshold;
         clone.requiredPowerRating = m_requiredPowerRating;
         clone.recommendedPowerRating = m_recommendedPowerRating;
+        clone.reward = m_reward;
+        clone.firstTimeReward = m_firstTimeReward;
         clone.difficulty = m_difficulty;
         clone.randomMode = m_randomMode;
         clone.randomWaves = m_randomWaves;

@@ -9,6 +9,8 @@ using System.IO;
 public sealed class GameSession
 {
 	public readonly string dataDir = Directory.CreateTempSubdirectory("game-test-").FullName;
+	/// <summary>The Assets folder the game reads and writes (GAME_ASSETS_DIR), when not the checkout's.</summary>
+	public string assetsDir;
 
 	public string output { get; private set; }
 	public string errors { get; private set; }
@@ -22,6 +24,7 @@ public sealed class GameSession
 		info.ArgumentList.Add(game);
 		foreach(string arg in _args) info.ArgumentList.Add(arg);
 		info.Environment["GAME_DATA_DIR"] = dataDir;
+		if(assetsDir != null) info.Environment["GAME_ASSETS_DIR"] = assetsDir;
 		using(Process process = Process.Start(info)) {
 			var stderr = process.StandardError.ReadToEndAsync();
 			process.StandardInput.Write(_commands.Replace("; ", "\n") + "\nquit\n");
