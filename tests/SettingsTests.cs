@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using UnityEngine;
 using Xunit;
 
 public class SettingsTests
@@ -24,9 +26,8 @@ public class SettingsTests
 	[Fact]
 	public void RatingPromptIsAskedAtOnceThenAfterItsIntervalAndNotAgainInARatedVersion()
 	{
-		RulesTests.InDataFolder((game, dir) => {
-			game.AddComponent<OnlineTimeManager>().Init();
-			Profile.Instance.Init();
+		GameSession.InProfile(Directory.CreateTempSubdirectory("game-test-").FullName, profile => {
+			new GameObject("Time").AddComponent<OnlineTimeManager>().Init();
 			AppRatingManager rating = AppRatingManager.Instance;
 			ProfileAppRating saved = Profile.Instance.appRating;
 			DateTime now = OnlineTimeManager.Instance.GetTime();
