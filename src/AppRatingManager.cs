@@ -1,9 +1,9 @@
 using System;
 
 /// <summary>
-/// Decides when to ask the player to rate the app, from the profile's app rating section: at the
-/// first chance, then at most once every DAYS_BETWEEN_REQUESTS days, and never again in a version
-/// the player rated.
+/// Decides when to ask the player to rate the app, from the profile's app rating section: never
+/// again in a version the player rated, and at most once every DAYS_BETWEEN_REQUESTS days (counted
+/// from the profile's creation until the first request).
 /// </summary>
 public sealed class AppRatingManager
 {
@@ -27,7 +27,8 @@ public sealed class AppRatingManager
 			ProfileAppRating appRating = Profile.Instance.appRating;
 			if(appRating.lastRatedVersion == Game.VERSION) return false;
 
-			return (OnlineTimeManager.Instance.GetTime() - appRating.lastSeenDate).TotalDays >= DAYS_BETWEEN_REQUESTS;
+			DateTime since = appRating.lastSeenDate == DateTime.MinValue ? Profile.Instance.meta.createdTimestamp : appRating.lastSeenDate;
+			return (OnlineTimeManager.Instance.GetTime() - since).TotalDays >= DAYS_BETWEEN_REQUESTS;
 		}
 	}
 
