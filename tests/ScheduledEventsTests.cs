@@ -37,7 +37,8 @@ public class ScheduledEventsTests
 	[Fact]
 	public void ScheduleKeepsTheEventsActiveNowAndDropsTheEndedFromTheProfile()
 	{
-		RulesTests.InGame((dir, game) => {
+		GameSession.InProfile(System.IO.Directory.CreateTempSubdirectory("game-test-").FullName, profile => {
+			GameObject game = new GameObject("Managers");
 			OnlineTimeManager time = game.AddComponent<OnlineTimeManager>();
 			time.Init();
 			Profile.Instance.Init();
