@@ -9,7 +9,7 @@ public class ScheduledEventsTests
 		"wait 10; tap PlayButton; wait 6; drag 360 600 360 200; wait 10; drag 360 600 360 200; wait 16; " +
 		"tap ContinueButton; wait 3; tap ContinueButton; wait 3; tap CapsuleContainer; wait 5; tap ContinueButton; wait 1; " +
 		"tap CapsuleContainer; wait 5; tap ContinueButton; wait 1; tap CapsuleContainer; wait 5; tap ContinueButton; wait 1; " +
-		"tap ContinueButton; wait 4; tap CloseButton; wait 1; tap TopBarBackButton; wait 3; ";
+		"tap ContinueButton; wait 4; tap TopBarBackButton; wait 3; ";
 
 	[Fact]
 	public void EventLevelIsWonFromTheBaseScreenAndShownCompletedAfterARestart()
