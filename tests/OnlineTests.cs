@@ -133,4 +133,36 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 		Assert.Contains("label: 2,050\nbutton: AddGoldButton", shows[3]);
 		Assert.Equal("", game.errors);
 	}
+
+	/// <summary>
+	/// Leaderboards, inbox and profiles: the players' board with the other player's raid score and the player's own
+	/// entry, the other player's public profile from it, the clans' board; the inbox's system message from the Hatch
+	/// files and its counter; the player's own profile, whose portrait changed is kept by the server.
+	/// </summary>
+	[Fact]
+	public void LeaderboardsInboxAndProfiles()
+	{
+		GameSession game = m_player.Later(1, 600);
+		string shown = game.Run("wait 9; tap PlayButton; wait 4; show; tap LeaderboardsButton; wait 2; show; " +
+			"tap PlayersTab/ScrollPanel/Table/LeaderboardsPopupPlayerElement(Clone)/Button; wait 3; show; tap CloseButton; wait 1; " +
+			"tap TabNavClansButton; wait 2; show; tap CloseButton; wait 1; tap InboxButton; wait 2; show; tap CloseButton; wait 1; " +
+			"tap TopBarPlayerProfile; wait 3; show; tap EditPortraitButton; wait 1; tap 000/Grid/PortraitElement02; wait 1; tap CloseButton; wait 2");
+		string[] shows = shown.Split("screen: ");
+		Assert.Contains("button: InboxButton\nlabel: 1\n", shows[1]);
+		Assert.Contains("label: -\nlabel: 2\nlabel: Guest", shows[2]);
+		Assert.Contains("button: Button\nlabel: 1.\nlabel: 7\nlabel: Mira\nlabel: Tier 2\nlabel: 1,200", shows[2]);
+		Assert.Contains("popup: PlayerProfilePopup", shows[3]);
+		Assert.Contains("label: Mira\nlabel: ID WORLD-PL\nlabel: 7\n", shows[3]);
+		Assert.Contains("label: Ember Guard\nlabel: EMBER001\nlabel: Admin\nlabel: 1,200", shows[3]);
+		Assert.Contains("button: Button\nlabel: 1.\nlabel: Ember Guard\nlabel: 1,200", shows[4]);
+		Assert.Contains("popup: InboxPopup", shows[5]);
+		Assert.Contains("label: Welcome, tamer!\nlabel: Raids open every week. Good luck!", shows[5]);
+		Assert.Contains("popup: PlayerProfilePopup", shows[6]);
+		Assert.Contains("button: EditPortraitButton\nlabel: Guest", shows[6]);
+		Assert.Equal("", game.errors);
+
+		string userId = JsonNode.Parse(File.ReadAllText(Path.Combine(game.dataDir, "gamesparks_device.json")))["userId"].GetValue<string>();
+		JsonNode world = JsonNode.Parse(File.ReadAllText(Path.Combine(game.dataDir, "server_world.json")));
+		Assert.Equal("water-bubblefin-1", world["players"][userId]["profile"]["player"]["portrait"].GetValue<string>());
+	}
 }

@@ -1,6 +1,7 @@
 // The online test start's server side for leaderboards and public profiles: the players' solo raid scores (world
 // "soloRaid"/"scores": score and tier by player id, as the raid's score submissions keep them) ranked, the clans ranked
-// by score with their members' raid scores, and a player's public profile made from the profile document the server keeps.
+// by score with their members' raid scores, the Facebook gifts received (none without Facebook friends), and a
+// player's public profile made from the profile document the server keeps.
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -21,6 +22,9 @@ public static partial class Server
 				.AddString("teamId", id).AddString("name", Clans().GetGSData(id).GetString("name")).AddString("uuid", Clans().GetGSData(id).GetString("uuid"))
 				.AddString("icon", Clans().GetGSData(id).GetString("icon")).AddNumber("cycle", _request.GetInt("cycle") ?? 0)
 				.AddNumber("score", Clans().GetGSData(id).GetInt("score") ?? 0).AddNumber("rank", i + 1).AddObject("contributors", ClanContributors(id))).ToList()));
+
+		// Gifts from Facebook friends; with nobody logged in to Facebook, none come.
+		GSServer.Handle("FacebookGift_GetReceived", _request => new GSRequestData().AddObjectList("received", new List<GSData>()));
 
 		GSServer.Handle("Profile_GetPublic", _request => {
 			string userId = string.IsNullOrEmpty(_request.GetString("userId")) ? GSServer.UserId : _request.GetString("userId");
