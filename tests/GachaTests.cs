@@ -38,7 +38,8 @@ public class GachaTests : IDisposable
 		Assert.Contains("button: AddGoldButton\nlabel: 15\nbutton: AddCreditsButton", second);
 		JsonElement profile = JsonDocument.Parse(File.ReadAllText(game.dataDir + Profile.LOCAL_FILE_NAME)).RootElement;
 		Assert.Equal(15, profile.GetProperty("player").GetProperty("credits").GetInt32());
-		Assert.Equal(5, profile.GetProperty("roster").GetProperty("pets").EnumerateObject().Count());
+		// The seven pets of level 1-1 and the one pulled.
+		Assert.Equal(8, profile.GetProperty("roster").GetProperty("pets").EnumerateObject().Count());
 		Assert.Equal("", game.errors);
 	}
 
