@@ -400,7 +400,7 @@ public class EvolutionScreen : MenuScreen {
 						{ "reason", "not-max-level" },
 						{ "petID", m_petProperties.id },
 						{ "petCurrentLevel", (m_slot.level + 1).ToString() },
-						{ "petMaxLevel", (m_petProperties.levels.Length + 1).ToString() }
+						{ "petMaxLevel", m_petProperties.levels.Length.ToString() }
 					});
 				} else if(!m_hasRequiredMaterials) {
 					

@@ -62,7 +62,7 @@ public class EvolutionTests
 		Assert.Contains("evolution-failed reason=missing-evo-materials petID=water-bubblefin-1 requiredMaterials=crystal-medium:1, missingMaterials=crystal-medium:1,", shown);
 		Assert.Contains("popup: MissingEvoMaterialsPopup\n", shows[2]);
 		// Bubblefin at level 1 lacks the crystal too, but its level is told first.
-		Assert.Contains("evolution-failed reason=not-max-level petID=water-bubblefin-1 petCurrentLevel=1", shown);
+		Assert.Contains("evolution-failed reason=not-max-level petID=water-bubblefin-1 petCurrentLevel=1 petMaxLevel=5", shown);
 		Assert.Contains("popup: NotMaxLevelPopup\n", shows[3]);
 		Assert.DoesNotContain("evolution-successful", shown);
 		Assert.DoesNotContain("gold-spent", shown);
