@@ -9,6 +9,7 @@ using Xunit;
 /// critical modifiers, and a launch that bounces where the aiming arrow predicts. Each builds a
 /// bare arena with the managers these classes read, from the game's data.
 /// </summary>
+[Collection("Engine")]
 public class BattleTests : IDisposable
 {
 	readonly List<GameObject> m_roots = new List<GameObject>();
@@ -185,6 +186,39 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void EnemyAttacksEveryPetInReachWhenItsCounterRunsOut()
+	{
+		// As in a started battle of level 1-1 (damage modifier 0.2), at the difficulty of a fitting team.
+		typeof(Level).GetField("m_powerRatingDifficultyModifier", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Level.Instance, 1f);
+		Pet nature = SpawnPet("nature-sproutling-1", 0, new Vector3(-2f, -2f, 0f));
+		Pet water = SpawnPet("water-bubblefin-1", 0, new Vector3(2f, -2f, 0f));
+		Enemy imp = SpawnEnemy("imp-fire", new Vector3(0f, 3f, 0f));
+		float hits = 0f;
+		EventManager.PetHitEventHandler onHit = (pet, attacker, damage, elemental, leader) => hits += damage;
+		EventManager.OnPetHit += onHit;
+		try {
+			// The imp's attack timer is 2: no attack before its second turn, a signal the turn before.
+			Assert.Equal(2, imp.primaryAttackTotal);
+			Assert.False(imp.ExecutePrimaryAttack());
+			imp.NextTurn();
+			Assert.False(imp.ExecutePrimaryAttack());
+			Assert.True(imp.Signal());
+			imp.NextTurn();
+			imp.NextTurn();
+			Assert.Equal(2, imp.primaryAttackCounter);
+			Assert.True(imp.ExecutePrimaryAttack());
+			for(int frame = 0; frame < 300 && hits == 0f; frame++) EngineHost.Step();
+			for(int frame = 0; frame < 60; frame++) EngineHost.Step();
+		} finally {
+			EventManager.OnPetHit -= onHit;
+		}
+		// Its area reaches both pets: 25 x 0.2 on nature (fire is strong, 1.5) and on water (weak,
+		// 0.75); then the count starts again.
+		Assert.Equal(5f * 1.5f + 5f * 0.75f, hits, 3);
+		Assert.Equal(0, imp.primaryAttackCounter);
+	}
+
+	[Fact]
 	public void RevivesCostOneMoreEachTimeUpToTheCapAndAFreeOneComesFirst()
 	{
 		// The config's ReviveBaseCost is 5; a new player's cap is 0.
@@ -208,6 +242,69 @@ public class BattleTests : IDisposable
 		Assert.Equal(5, Level.Instance.GetReviveCost());
 		Level.Instance.AcceptRevive();
 		Assert.False(Level.Instance.CanRevive());
+	}
+
+	[Fact]
+	public void StaminaComesBackAPointAnIntervalUpToTheCap()
+	{
+		StaminaManager stamina = Root("Stamina").AddComponent<StaminaManager>();
+		stamina.Init();
+		EngineHost.Step();
+		TimeSpan interval = TimeSpan.FromSeconds(Config.Instance.GetValue<float>("ProfileStaminaRechargeDuration"));
+		Assert.Equal(10, Profile.Instance.stamina.currentStamina);
+
+		// Two intervals and a bit since the last point was due: two points, and the bit is kept.
+		DateTime due = OnlineTimeManager.Instance.GetTime() - interval - TimeSpan.FromSeconds(10);
+		Profile.Instance.stamina.currentStamina = 3;
+		Profile.Instance.stamina.nextRechargeTimestamp = due;
+		EngineHost.Step();
+		Assert.Equal(5, Profile.Instance.stamina.currentStamina);
+		Assert.Equal(due + interval + interval, Profile.Instance.stamina.nextRechargeTimestamp);
+
+		// Never past the cap: one point short gets one, however long it waited; a full bar waits a
+		// whole interval from now; more than the cap (a rank up's refill) is kept.
+		Profile.Instance.stamina.currentStamina = 9;
+		Profile.Instance.stamina.nextRechargeTimestamp = due - interval - interval;
+		EngineHost.Step();
+		Assert.Equal(10, Profile.Instance.stamina.currentStamina);
+		EngineHost.Step();
+		Assert.True(Profile.Instance.stamina.nextRechargeTimestamp > OnlineTimeManager.Instance.GetTime() + interval - TimeSpan.FromSeconds(1));
+		Profile.Instance.stamina.currentStamina = 12;
+		EngineHost.Step();
+		Assert.Equal(12, Profile.Instance.stamina.currentStamina);
+		Assert.Equal(0f, stamina.timeToNextRecharge);
+	}
+
+	[Fact]
+	public void TargetedOfferComesOnItsConditionIsSeenOnceAndExpiresAtItsEnd()
+	{
+		TargetedOffersManager offers = Root("Offers").AddComponent<TargetedOffersManager>();
+		offers.Init();
+		TargetedOffer offer = offers.trackingTargetedOffers.Find(o => o.id == "offer-starter");
+		EngineHost.Step();
+		Assert.Equal(TargetedOffer.State.TRACKING, offer.state);
+
+		// Its condition: level 1-1 completed.
+		Profile.Instance.campaign.SetLevelStatus("region-1", "level-1-1", ProfileCampaign.Status.COMPLETED);
+		EngineHost.Step();
+		EngineHost.Step();
+		Assert.Equal(TargetedOffer.State.AVAILABLE, offer.state);
+		Assert.DoesNotContain(offer, offers.trackingTargetedOffers);
+
+		// Seen: its three days start once; seeing it again changes nothing.
+		offer.MarkAsSeen();
+		DateTime end = offer.endDate;
+		Assert.True(Math.Abs((end - OnlineTimeManager.Instance.GetTime()).TotalDays - 3) < 0.01);
+		offer.MarkAsSeen();
+		Assert.Equal(end, offer.endDate);
+		Assert.Equal(TargetedOffer.State.SEEN, Profile.Instance.targetedOffers.GetTargetedOffer("offer-starter").state);
+
+		// The profile keeps it; once its end has passed, it expires.
+		Profile.Instance.targetedOffers.SetTargetedOffer("offer-starter", TargetedOffer.State.SEEN, OnlineTimeManager.Instance.GetTime().AddMinutes(-1), null, null);
+		offers.Init();
+		EngineHost.Step();
+		Assert.Single(offers.expiredTargetedOffers);
+		Assert.Equal(TargetedOffer.State.EXPIRED, Profile.Instance.targetedOffers.GetTargetedOffer("offer-starter").state);
 	}
 
 	static float DistanceToPath(Vector2 point, List<Vector3> path)

@@ -11,6 +11,8 @@ using UnityEngine;
 public sealed class GameSession
 {
 	public readonly string dataDir = Directory.CreateTempSubdirectory("game-test-").FullName;
+	/// <summary>The Assets folder the game reads and writes (GAME_ASSETS_DIR), when not the checkout's.</summary>
+	public string assetsDir;
 	// The program run: the game's own start, or "OnlineStart.dll", the online test start.
 	public string program = "Game.dll";
 
@@ -26,6 +28,7 @@ public sealed class GameSession
 		info.ArgumentList.Add(game);
 		foreach(string arg in _args) info.ArgumentList.Add(arg);
 		info.Environment["GAME_DATA_DIR"] = dataDir;
+		if(assetsDir != null) info.Environment["GAME_ASSETS_DIR"] = assetsDir;
 		using(Process process = Process.Start(info)) {
 			var stderr = process.StandardError.ReadToEndAsync();
 			process.StandardInput.Write(_commands.Replace("; ", "\n") + "\nquit\n");
