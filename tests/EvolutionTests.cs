@@ -1,3 +1,5 @@
+using System;
+using GameSparks.Core;
 using Xunit;
 
 /// <summary>
@@ -5,13 +7,16 @@ using Xunit;
 /// becomes its evolved form from its profile, through typed commands on a profile past the first
 /// battle.
 /// </summary>
+[Collection("Engine")]
 public class EvolutionTests
 {
 	[Fact]
 	public void MaxLevelPetWithItsMaterialsEvolvesAndIsItsNewFormAfterARestart()
 	{
 		GameSession game = new GameSession();
+		// A profile four days old: the rating is due where the code asks for it.
 		game.SavePlayedProfile(profile => {
+			profile.meta.Load(new GSRequestData().AddDateUTC("created", DateTime.UtcNow.AddDays(-4)), Profile.FORMAT_VERSION);
 			profile.player.gold = 500;
 			profile.teams.SetSlotID(0, profile.roster.Add("water-bubblefin-1", "leader-attack-boost", 4, 0.12f));
 			profile.inventory.SetAmount("crystal-medium", 1);

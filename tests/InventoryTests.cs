@@ -11,7 +11,7 @@ public class InventoryTests
 	public void MaterialsWonInTheCampaignAreCraftedAndKeptAfterARestart()
 	{
 		GameSession game = new GameSession();
-		string first = game.Run(CampaignTests.FIRST_LEVEL_TO_VICTORY + "; tap AppRatingPopup/CloseButton; wait 1; tap InventoryButton; wait 3; show; " +
+		string first = game.Run(CampaignTests.FIRST_LEVEL_TO_VICTORY + "; tap InventoryButton; wait 3; show; " +
 			"tap fire-medium; tap CraftButton; wait 2; show; tap CloseButton; wait 1; " +
 			"tap crystal-medium; tap CraftButton; wait 2; tap CraftingPopup/CraftButton; wait 3; show");
 		// Level 1-1's first reward: a small ember and two small crystals, and 600 gold in all.

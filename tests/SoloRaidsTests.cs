@@ -58,6 +58,7 @@ public class SoloRaidsTests : IClassFixture<OnlinePlayer>
 }
 
 /// <summary>The raid rules the job rests on: the cycle read from the server, the tiers' progress, the pets used in a tier, the scores.</summary>
+[Collection("Engine")]
 public class SoloRaidRulesTests
 {
 	[Fact]
