@@ -1,3 +1,5 @@
+using System;
+using GameSparks.Core;
 using Xunit;
 
 /// <summary>
@@ -5,13 +7,16 @@ using Xunit;
 /// becomes its evolved form from its profile, through typed commands on a profile past the first
 /// battle.
 /// </summary>
+[Collection("Engine")]
 public class EvolutionTests
 {
 	[Fact]
 	public void MaxLevelPetWithItsMaterialsEvolvesAndIsItsNewFormAfterARestart()
 	{
 		GameSession game = new GameSession();
+		// A profile four days old: the rating is due where the code asks for it.
 		game.SavePlayedProfile(profile => {
+			profile.meta.Load(new GSRequestData().AddDateUTC("created", DateTime.UtcNow.AddDays(-4)), Profile.FORMAT_VERSION);
 			profile.player.gold = 500;
 			profile.teams.SetSlotID(0, profile.roster.Add("water-bubblefin-1", "leader-attack-boost", 4, 0.12f));
 			profile.inventory.SetAmount("crystal-medium", 1);
@@ -62,7 +67,7 @@ public class EvolutionTests
 		Assert.Contains("evolution-failed reason=missing-evo-materials petID=water-bubblefin-1 requiredMaterials=crystal-medium:1, missingMaterials=crystal-medium:1,", shown);
 		Assert.Contains("popup: MissingEvoMaterialsPopup\n", shows[2]);
 		// Bubblefin at level 1 lacks the crystal too, but its level is told first.
-		Assert.Contains("evolution-failed reason=not-max-level petID=water-bubblefin-1 petCurrentLevel=1", shown);
+		Assert.Contains("evolution-failed reason=not-max-level petID=water-bubblefin-1 petCurrentLevel=1 petMaxLevel=5", shown);
 		Assert.Contains("popup: NotMaxLevelPopup\n", shows[3]);
 		Assert.DoesNotContain("evolution-successful", shown);
 		Assert.DoesNotContain("gold-spent", shown);
