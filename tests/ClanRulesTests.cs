@@ -7,6 +7,7 @@ using Xunit;
 /// In-process tests of the clan rules the client holds: the name and text checks, and who may answer a gift request
 /// with what.
 /// </summary>
+[Collection("Engine")]
 public class ClanRulesTests
 {
 	private static void InManagers(Action _body)

@@ -86,7 +86,7 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 	public void ClanFoundJoinedLeftCreatedAndEdited()
 	{
 		GameSession game = m_player.Later(4, 2000);
-		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap ClanButton; wait 4; show; tap SearchButton; wait 1; type ember; wait 2; " +
+		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap CloseButton; wait 1; tap ClanButton; wait 4; show; tap SearchButton; wait 1; type ember; wait 2; " +
 			"tap ClanSearchPopup/ScrollPanel/ElementContainer/ClanSearchElement(Clone)/Button; wait 2; tap JoinButton; wait 4; show; " +
 			"tap ClanInfoButton; wait 2; tap LeaveButton; wait 1; tap ConfirmButton; wait 4; show; " +
 			"tap CreateButton; wait 1; tap EditNameButton; wait 0.2; type Stupid Clan; wait 0.2; show; tap EditNameButton; wait 0.2; type Star Pals; wait 0.2; " +
@@ -116,7 +116,7 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 	public void ClanChatMessageAndGiftsRequestedClaimedAndSent()
 	{
 		GameSession game = m_player.Later(4, 2000);
-		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap ClanButton; wait 4; tap ClanSearchElement(Clone)/Button; wait 2; tap JoinButton; wait 4; " +
+		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap CloseButton; wait 1; tap ClanButton; wait 4; tap ClanSearchElement(Clone)/Button; wait 2; tap JoinButton; wait 4; " +
 			"tap SendMessageButton; wait 0.5; type Hello team; wait 2; show; " +
 			"tap RequestGiftButton; wait 1; tap ClanGiftRequestSelectionElement(Clone)/Button; wait 0.5; tap RequestButton; wait 3; show; " +
 			"tap ClaimButton; wait 3; tap ContributeButton; wait 3; show");
@@ -135,25 +135,23 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 	}
 
 	/// <summary>
-	/// Leaderboards, inbox and profiles: the players' board with the other player's raid score and the player's own
-	/// entry, the other player's public profile from it, the clans' board; the inbox's system message from the Hatch
+	/// Leaderboards, inbox and profiles: the players' board with the other players' raid scores, another player's
+	/// public profile from it, the clans' board; the inbox's system message from the Hatch
 	/// files and its counter; the player's own profile, whose portrait changed is kept by the server.
 	/// </summary>
 	[Fact]
 	public void LeaderboardsInboxAndProfiles()
 	{
 		GameSession game = m_player.Later(1, 600);
-		string shown = game.Run("wait 9; tap PlayButton; wait 4; show; tap LeaderboardsButton; wait 2; show; " +
+		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap CloseButton; wait 1; show; tap LeaderboardsButton; wait 2; show; " +
 			"tap PlayersTab/ScrollPanel/Table/LeaderboardsPopupPlayerElement(Clone)/Button; wait 3; show; tap CloseButton; wait 1; " +
 			"tap TabNavClansButton; wait 2; show; tap CloseButton; wait 1; tap InboxButton; wait 2; show; tap CloseButton; wait 1; " +
 			"tap TopBarPlayerProfile; wait 3; show; tap EditPortraitButton; wait 1; tap 000/Grid/PortraitElement02; wait 1; tap CloseButton; wait 2");
 		string[] shows = shown.Split("screen: ");
 		Assert.Contains("button: InboxButton\nlabel: 1\n", shows[1]);
-		Assert.Contains("label: -\nlabel: 2\nlabel: Guest", shows[2]);
-		Assert.Contains("button: Button\nlabel: 1.\nlabel: 7\nlabel: Mira\nlabel: Tier 2\nlabel: 1,200", shows[2]);
+		Assert.Contains("button: Button\nlabel: 1.\nlabel: 7\nlabel: Mira\nlabel: Tier 2\nlabel: 2,400\nbutton: Button\nlabel: 2.\nlabel: 4\nlabel: Tobin", shows[2]);
 		Assert.Contains("popup: PlayerProfilePopup", shows[3]);
-		Assert.Contains("label: Mira\nlabel: ID WORLD-PL\nlabel: 7\n", shows[3]);
-		Assert.Contains("label: Ember Guard\nlabel: EMBER001\nlabel: Admin\nlabel: 1,200", shows[3]);
+		Assert.Contains("label: Tobin\nlabel: ID WORLD-PL\nlabel: 4\n", shows[3]);
 		Assert.Contains("button: Button\nlabel: 1.\nlabel: Ember Guard\nlabel: 1,200", shows[4]);
 		Assert.Contains("popup: InboxPopup", shows[5]);
 		Assert.Contains("label: Welcome, tamer!\nlabel: Raids open every week. Good luck!", shows[5]);

@@ -1,7 +1,7 @@
-// The online test start's server side for leaderboards and public profiles: the players' solo raid scores (world
-// "soloRaid"/"scores": score and tier by player id, as the raid's score submissions keep them) ranked, the clans ranked
-// by score with their members' raid scores, the Facebook gifts received (none without Facebook friends), and a
-// player's public profile made from the profile document the server keeps.
+// The online test start's server side for leaderboards and public profiles: the country board (the raid's board of
+// SoloRaids.cs, as nobody's country is known), the clans ranked by score with their members' raid scores, the Facebook
+// gifts received (none without Facebook friends), and a player's public profile made from the profile document the
+// server keeps.
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -12,10 +12,7 @@ public static partial class Server
 	[ModuleInitializer]
 	internal static void HandleLeaderboards()
 	{
-		// The social board holds the player's friends; with no Facebook friends, the player alone.
-		GSServer.Handle("SoloRaid_GetLeaderboard", _request => new GSRequestData().AddObject("result",
-			RaidLeaderboard(_request.GetString("Social") == "true" ? new List<string> { GSServer.UserId } : null)));
-		GSServer.Handle("SoloRaid_GetCountryLeaderboard", _request => new GSRequestData().AddObject("result", RaidLeaderboard(null)));
+		GSServer.Handle("SoloRaid_GetCountryLeaderboard", _request => new GSRequestData().AddObject("result", RaidBoard(RaidBoardEntries(RaidCycle().GetInt("cycle").Value))));
 
 		GSServer.Handle("ClanScore_GetLeaderboard", _request => new GSRequestData().AddObjectList("result", Clans().BaseData.Keys
 			.OrderByDescending(id => Clans().GetGSData(id).GetInt("score") ?? 0).Select((id, i) => (GSData)new GSRequestData()
@@ -39,48 +36,27 @@ public static partial class Server
 		GSRequestData contributors = new GSRequestData();
 		foreach(string id in Members(_clanId).BaseData.Keys) {
 			contributors.AddObject(id, new GSRequestData().AddString("id", id).AddString("name", PlayerName(id))
-				.AddString("portrait", PlayerSection(id, "player").GetString("portrait")).AddNumber("score", RaidScore(id, "score")));
+				.AddString("portrait", PlayerSection(id, "player").GetString("portrait")).AddNumber("score", RaidScore(id)));
 		}
 		return contributors;
 	}
 
-	private static GSData RaidScores()
+	/// <summary>The player's score in the current raid cycle (SoloRaids.cs keeps them), 0 without one.</summary>
+	private static long RaidScore(string _userId)
 	{
-		return Section(Section(world, "soloRaid"), "scores");
+		GSData raid = Section(Section(world, "players"), _userId).GetGSData("soloRaid");
+		return raid != null && raid.GetInt("cycle") == RaidCycle().GetInt("cycle") ? raid.GetLong("score") ?? 0 : 0;
 	}
 
-	/// <summary>The players with a raid score (or those given), best first: "data", and the player's own entry "self".</summary>
-	private static GSData RaidLeaderboard(List<string> _players)
-	{
-		List<string> ranked = (_players ?? RaidScores().BaseData.Keys.ToList()).OrderByDescending(id => RaidScore(id, "score")).ToList();
-		List<GSData> entries = ranked.Select((id, i) => RaidEntry(id, i + 1)).ToList();
-		int self = ranked.IndexOf(GSServer.UserId);
-		return new GSRequestData().AddObjectList("data", entries).AddObject("self", RaidEntry(GSServer.UserId, self + 1));
-	}
-
-	private static int RaidScore(string _userId, string _key)
-	{
-		GSData score = RaidScores().GetGSData(_userId);
-		return score != null ? score.GetInt(_key) ?? 0 : 0;
-	}
-
-	private static GSData RaidEntry(string _userId, int _position)
-	{
-		return new GSRequestData().AddString("userId", _userId).AddString("displayName", PlayerName(_userId)).AddNumber("rank", _position)
-			.AddNumber("score", RaidScore(_userId, "score")).AddNumber("tier", RaidScore(_userId, "tier")).AddNumber("userRank", PlayerRank(_userId))
-			.AddString("portrait", PlayerSection(_userId, "player").GetString("portrait"));
-	}
-
-	/// <summary>What others see of a player (PublicProfile): the player's stats, clan, best raid, teams and pets.</summary>
+	/// <summary>What others see of a player (PublicProfile): the player's stats, clan, best raid (as the raid's hint keeps it), teams and pets.</summary>
 	private static GSData PublicProfile(string _userId)
 	{
 		GSData player = PlayerSection(_userId, "player");
 		GSRequestData profile = new GSRequestData().AddString("uuid", PlayerSection(_userId, "meta").GetString("uuid") ?? _userId.Substring(0, 8).ToUpperInvariant())
 			.AddString("displayName", player.GetString("displayName")).AddString("portrait", player.GetString("portrait"));
 		foreach(string key in new[] { "xp", "rank", "reviveCap", "rosterCapacity", "staminaCap" }) profile.AddNumber(key, player.GetInt(key) ?? 0);
-		List<string> ranked = RaidScores().BaseData.Keys.OrderByDescending(id => RaidScore(id, "score")).ToList();
-		profile.AddNumber("bestSoloRaidScore", RaidScore(_userId, "score")).AddNumber("bestSoloRaidTier", RaidScore(_userId, "tier"))
-			.AddNumber("bestSoloRaidPosition", ranked.IndexOf(_userId) + 1);
+		GSData entry = Section(world, "players").GetGSData(_userId);
+		foreach(string key in new[] { "bestSoloRaidScore", "bestSoloRaidTier", "bestSoloRaidPosition" }) profile.AddNumber(key, entry.GetInt(key) ?? 0);
 
 		string clanId = PlayerClanId(_userId);
 		if(clanId != null) {
