@@ -1,31 +1,27 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The pets' jobs (teams, a pet's profile, selling, upgrading) played through typed commands from
-/// a saved profile: the seven pets that the first level gives, four of them in team 1; then the rules
-/// under them, in-process.
+/// a saved profile past the first level: the seven pets it gives, four of them in team 1.
 /// </summary>
 [Collection("Engine")]
-public class PetsTests : IDisposable
+public class PetsTests
 {
-	static readonly string PROFILE = "{\"meta\":{\"profile\":1},\"player\":{\"teamSize\":4,\"rosterCapacity\":20,\"rosterSlotsPurchased\":0,\"staminaCap\":10,\"reviveCap\":0," +
-		"\"credits\":20,\"gold\":650,\"gachaTokens\":0,\"xp\":90,\"rank\":0,\"starterPet\":\"fire-drillbot-1\",\"portrait\":\"fire-drillbot-1\",\"displayName\":\"Guest\",\"displayNameEditCount\":0}," +
-		"\"roster\":{\"pets\":{" + string.Join(",", new[] { "fire-drillbot-1", "water-bubblefin-1", "nature-sproutling-1", "light-glimmer-1", "water-bubblefin-1", "fire-drillbot-1", "light-glimmer-1" }.Select((id, i) =>
-			string.Format("\"{0}\":{{\"petID\":\"{1}\",\"xp\":0,\"level\":0,\"leaderSkillID\":\"leader-attack-boost\",\"criticalHitChance\":{2}}}", i, id, id.StartsWith("light") ? "0.1" : "0.05"))) + "},\"history\":[]}," +
-		"\"teams\":{\"current\":0,\"teams\":{\"0\":[0,1,2,3],\"1\":[-1,-1,-1,-1],\"2\":[-1,-1,-1,-1],\"3\":[-1,-1,-1,-1],\"4\":[-1,-1,-1,-1],\"5\":[-1,-1,-1,-1]}}," +
-		"\"progressGates\":{\"base-screen\":true,\"level-selection-screen\":true,\"team-editing\":true,\"team-switching\":true,\"evolve-pets\":true,\"paid-upgrades\":true,\"sell-pets\":true,\"rarity-warning-popup\":true}," +
-		"\"tutorials\":{\"first-battle\":\"complete\"}}";
-
 	const string CREATURES = "wait 8; tap PlayButton; wait 4; tap CreaturesButton; wait 3; ";
 
 	static GameSession NewGame()
 	{
 		GameSession game = new GameSession();
-		File.WriteAllText(game.dataDir + global::Profile.LOCAL_FILE_NAME, PROFILE);
+		game.SavePlayedProfile(profile => {
+			foreach(string id in new[] { "fire-drillbot-1", "water-bubblefin-1", "nature-sproutling-1", "light-glimmer-1", "water-bubblefin-1", "fire-drillbot-1", "light-glimmer-1" }) {
+				profile.roster.Add(id, "leader-attack-boost", 0, id == "light-glimmer-1" ? 0.1f : 0.05f);
+			}
+			for(int i = 0; i < 4; i++) profile.teams.SetSlotID(0, i, i);
+			profile.player.gold = 650;
+		});
 		return game;
 	}
 
@@ -102,17 +98,22 @@ public class PetsTests : IDisposable
 		Assert.Equal("", game.errors);
 	}
 
-	//------------------------------------------------------------------//
-	// RULES															//
-	//------------------------------------------------------------------//
+}
+
+/// <summary>
+/// In-process tests of the rules under the pets' jobs: teams, sell and feed values.
+/// </summary>
+[Collection("Engine")]
+public class PetRulesTests : IDisposable
+{
 	readonly GameObject m_game;
 
-	public PetsTests()
+	public PetRulesTests()
 	{
 		EngineHost.Reset();
 		m_game = new GameObject("Game");
 		m_game.AddComponent<Config>().Load();
-		global::Profile.Instance.Init();
+		Profile.Instance.Init();
 		m_game.AddComponent<OnlineTimeManager>().Init();
 		m_game.AddComponent<PetManager>().Init();
 		m_game.AddComponent<LeaderSkillManager>().Init();
@@ -126,13 +127,13 @@ public class PetsTests : IDisposable
 
 	static int Add(string petID, float criticalHitChance = 0.05f, int level = 0)
 	{
-		return global::Profile.Instance.roster.Add(petID, "leader-attack-boost", level, criticalHitChance);
+		return Profile.Instance.roster.Add(petID, "leader-attack-boost", level, criticalHitChance);
 	}
 
 	[Fact]
 	public void SellAndFeedValuesGrowWithLevelAndCriticalChance()
 	{
-		ProfileRoster roster = global::Profile.Instance.roster;
+		ProfileRoster roster = Profile.Instance.roster;
 		// Drillbot: critical chance 5% to 20%; at 12.5% it is half-way, which adds half the price
 		// and half the XP it gives as food (both modifiers 1).
 		ProfileRoster.Slot plain = roster.GetSlot(Add("fire-drillbot-1"));
@@ -150,7 +151,7 @@ public class PetsTests : IDisposable
 	[Fact]
 	public void TeamsAreFullOrEmptyAndTheLeaderSetsThePower()
 	{
-		ProfileTeams teams = global::Profile.Instance.teams;
+		ProfileTeams teams = Profile.Instance.teams;
 		int invalid = -1;
 		Assert.False(teams.AreTeamsValid(ref invalid));
 		Assert.Equal(0, invalid);
