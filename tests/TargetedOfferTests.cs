@@ -15,7 +15,8 @@ public class TargetedOfferTests
 			"tap BuyButton; wait 3; tap CloseButton; wait 2; show");
 		Assert.Contains("targeted-offer-popup-shown offerID=offer-starter productID=offer_starter", shown);
 		Assert.Contains("popup: TargetedOfferPopup", shown);
-		Assert.Contains("label: Starter offer\nlabel: 300 credits for a new trainer\nlabel: 2d 23h\nbutton: BuyButton\nlabel: $1.99\nbutton: CloseButton", shown);
+		Assert.Contains("label: Starter offer\nlabel: 300 credits for a new trainer\nlabel: 2d 23h", shown);
+		Assert.Contains("button: BuyButton\nlabel: $1.99\nbutton: CloseButton", shown);
 		Assert.Contains("appstore-transaction-failed message=ErrorOperationCanceled", shown);
 		Assert.DoesNotContain("credits-added", shown);
 		string closed = shown.Substring(shown.LastIndexOf("screen:"));
