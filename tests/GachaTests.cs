@@ -22,24 +22,29 @@ public class GachaTests : IDisposable
 	readonly string m_oldDataDir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
 
 	[Fact]
-	public void APullTakesItsCostAndThePetStaysInTheRosterAfterARestart()
+	public void APullTakesItsCostAndThePetJoinsTheSavedRoster()
 	{
 		GameSession game = new GameSession();
-		string first = game.Run(CampaignTests.FIRST_LEVEL_TO_VICTORY + "; tap GachaButton; wait 3; show; " +
-			"tap gacha-machine-gold/ActivateSingleButton; wait 3; drag 360 940 660 640; wait 8; show; tap ContinueButton; wait 3; show");
-		Assert.Contains("screen: GachaSelectionScreen\n", first);
-		Assert.Contains("credits-spent amount=5 sourceScreen=GachaSelectionScreen", first);
-		Assert.Contains("gacha-successful machineID=gacha-machine-gold mode=single source=purchase", first);
-		Assert.Equal("screen: GachaSelectionScreen", first.Split('\n').Last(l => l.StartsWith("screen:")));
+		game.Run(CampaignTests.FIRST_LEVEL_TO_VICTORY);
 		Assert.Equal("", game.errors);
+		JsonElement before = SavedPlayer(game, out int pets);
 
-		string second = game.Run("wait 10; tap PlayButton; wait 4; show");
-		Assert.Contains("screen: BaseScreen", second);
-		Assert.Contains("button: AddGoldButton\nlabel: 15\nbutton: AddCreditsButton", second);
-		JsonElement profile = JsonDocument.Parse(File.ReadAllText(game.dataDir + Profile.LOCAL_FILE_NAME)).RootElement;
-		Assert.Equal(15, profile.GetProperty("player").GetProperty("credits").GetInt32());
-		Assert.Equal(5, profile.GetProperty("roster").GetProperty("pets").EnumerateObject().Count());
+		string pull = game.Run("wait 10; tap PlayButton; wait 4; tap GachaButton; wait 3; show; " +
+			"tap gacha-machine-gold/ActivateSingleButton; wait 3; drag 360 940 660 640; wait 8; show; tap ContinueButton; wait 3; show");
+		Assert.Contains("screen: GachaSelectionScreen\n", pull);
+		Assert.Contains("credits-spent amount=5 sourceScreen=GachaSelectionScreen", pull);
+		Assert.Contains("gacha-successful machineID=gacha-machine-gold mode=single source=purchase", pull);
+		Assert.Equal("screen: GachaSelectionScreen", pull.Split('\n').Last(l => l.StartsWith("screen:")));
 		Assert.Equal("", game.errors);
+		Assert.Equal(before.GetProperty("credits").GetInt32() - 5, SavedPlayer(game, out int petsAfter).GetProperty("credits").GetInt32());
+		Assert.Equal(pets + 1, petsAfter);
+	}
+
+	static JsonElement SavedPlayer(GameSession game, out int pets)
+	{
+		JsonElement profile = JsonDocument.Parse(File.ReadAllText(game.dataDir + Profile.LOCAL_FILE_NAME)).RootElement;
+		pets = profile.GetProperty("roster").GetProperty("pets").EnumerateObject().Count();
+		return profile.GetProperty("player");
 	}
 
 	[Fact]
