@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using GameSparks.Core;
 using UnityEngine;
 using Xunit;
@@ -27,7 +28,7 @@ public class SoloRaidsTests : IClassFixture<OnlinePlayer>
 	public void RaidLevelWonSubmitsItsScoreAndTheNextCycleShowsTheResults()
 	{
 		GameSession game = m_player.Later(1, 600);
-		string first = game.Run("wait 9; tap PlayButton; wait 4; tap SoloRaidsButton; wait 3; show; " +
+		string first = game.Run("wait 9; tap PlayButton; wait 4; tap TargetedOfferPopup/CloseButton; wait 1; tap SoloRaidsButton; wait 3; show; " +
 			"tap Element-raid-1-1/ButtonContainer/level01; wait 2; " + FOUR_PETS_INTO_THE_TEAM + "tap FightButton; wait 8; " +
 			"drag 360 600 360 200; wait 8; drag 360 600 360 200; wait 8; drag 360 600 360 200; wait 8; drag 360 600 360 200; wait 8; " +
 			"tap ConfirmButton; wait 5; show; tap Element-raid-1-2/ButtonContainer/level01; wait 2; show");
@@ -35,29 +36,32 @@ public class SoloRaidsTests : IClassFixture<OnlinePlayer>
 		Assert.Contains("solo-raids-victory-popup-shown gameMode=solo_raid regionID=tier-1 levelID=raid-1-1", first);
 		JsonNode world = JsonNode.Parse(File.ReadAllText(Path.Combine(game.dataDir, "server_world.json")));
 		string userId = JsonNode.Parse(File.ReadAllText(Path.Combine(game.dataDir, "gamesparks_device.json")))["userId"].GetValue<string>();
-		long score = world["players"][userId]["soloRaid"]["score"].GetValue<long>();
+		long score = world["soloRaid"]["scores"][userId]["score"].GetValue<long>();
 		Assert.True(score > 0);
 		Assert.Contains(string.Format("screen: SoloRaidsScreen\nlabel: Days left: 2\nlabel: {0:n0}\n", score), first);
 		Assert.Contains("label: Stage 1\nlabel: Final stage\nlabel: 100\nbutton: level01", first);
-		Assert.Contains("petsUsed=4\nscreen: SoloRaidsTeamSelectionScreen", first);
-		Assert.Contains("label: Pets 0/4", first);
+		Match owned = Regex.Match(first, "petsOwned=(\\d+) petsUsed=4\nscreen: SoloRaidsTeamSelectionScreen");
+		Assert.True(owned.Success);
+		Assert.Contains(string.Format("label: Pets {0}/{1}", int.Parse(owned.Groups[1].Value) - 4, owned.Groups[1].Value), first);
 		Assert.Equal("", game.errors);
 
-		// The server's clock passes the cycle's end: the next request closes it.
+		// Tobin scores too, and the server's clock passes the cycle's end: the next request closes it.
+		world["soloRaid"]["scores"]["world-player-2"] = JsonNode.Parse("{\"score\": 900, \"tier\": 0}");
 		world["soloRaid"]["start"] = DateTime.Parse(world["soloRaid"]["start"].GetValue<string>()).ToUniversalTime().AddDays(-3).ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
 		File.WriteAllText(Path.Combine(game.dataDir, "server_world.json"), world.ToJsonString());
 		string second = game.Run("wait 9; tap PlayButton; wait 4; show; tap ClaimButton; wait 2; show");
 		Assert.Contains("popup: SoloRaidsRewardsPopup", second);
-		Assert.Contains("label: 2nd place\nlabel: 2.\n", second);
-		Assert.Contains(string.Format("label: Tier 1\nlabel: {0:n0}\nlabel: 10\nbutton: ClaimButton", score), second);
+		Assert.Contains("label: 1st place\nlabel: 1.\n", second);
+		Assert.Contains(string.Format("label: Tier 1\nlabel: {0:n0}\nlabel: 20\nbutton: ClaimButton", score), second);
 		Assert.Contains("popup: SoloRaidsResultsPopup", second);
-		Assert.Contains("label: 1.\nlabel: 7\nlabel: Mira\nbutton: Button\nlabel: 20\nlabel: 2.", second);
+		Assert.Contains("label: 2.\nlabel: 7\nlabel: Mira\nbutton: Button\nlabel: 10\nlabel: 3.", second);
 		Assert.Contains("label: 3.\nlabel: 4\nlabel: Tobin\nbutton: Button\nlabel: 500", second);
 		Assert.Equal("", game.errors);
 	}
 }
 
 /// <summary>The raid rules the job rests on: the cycle read from the server, the tiers' progress, the pets used in a tier, the scores.</summary>
+[Collection("Engine")]
 public class SoloRaidRulesTests
 {
 	[Fact]

@@ -1,7 +1,7 @@
 // The online test start's solo raid server script (a test helper, not part of the game). A cycle lasts three days
-// from midnight (UTC): on day N tier N opens, the third day is the intermission. The world keeps the cycle
-// ("soloRaid": cycle, start, the closed cycle's board as "previous") and each player's score in the cycle
-// (players.<id>.soloRaid); a cycle whose end has passed is closed on the next request.
+// from midnight (UTC): on day N tier N opens, the third day is the intermission. The world keeps the cycle in
+// "soloRaid" (cycle, start, the players' scores in it as "scores", which the leaderboards rank, and the closed
+// cycle's board as "previous"); a cycle whose end has passed is closed on the next request.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,34 +38,14 @@ public static partial class Server
 
 		// The score and tier sent are the player's in this cycle.
 		GSServer.Handle("SoloRaid_SubmitScore", _request => {
-			GSData raid = RaidCycle();
-			GSData mine = Section(player, "soloRaid");
-			mine.BaseData["cycle"] = raid.GetInt("cycle").Value;
-			mine.BaseData["score"] = _request.GetLong("Score").Value;
-			mine.BaseData["tier"] = _request.GetInt("Tier").Value;
+			RaidCycle();
+			RaidScores().BaseData[GSServer.UserId] = new GSRequestData().AddNumber("score", _request.GetLong("Score").Value).AddNumber("tier", _request.GetInt("Tier").Value);
 			Save();
-			return new GSRequestData().AddNumber("score", mine.GetInt("score").Value).AddNumber("tier", mine.GetInt("tier").Value);
+			return new GSRequestData().AddNumber("score", RaidScore(GSServer.UserId, "score")).AddNumber("tier", RaidScore(GSServer.UserId, "tier"));
 		});
 
-		// The player's best place, score and tier, as their public profile shows them.
-		GSServer.Handle("SoloRaid_HintRetestBestRank", _request => {
-			GSData self = RaidBoard(RaidBoardEntries(RaidCycle().GetInt("cycle").Value)).GetGSData("self");
-			int best = player.GetInt("bestSoloRaidPosition") ?? 0;
-			if(self != null && self.GetInt("rank") > 0 && (best == 0 || self.GetInt("rank") < best)) {
-				player.BaseData["bestSoloRaidPosition"] = self.GetInt("rank").Value;
-				player.BaseData["bestSoloRaidScore"] = self.GetLong("score").Value;
-				player.BaseData["bestSoloRaidTier"] = self.GetInt("tier").Value;
-				Save();
-			}
-			return null;
-		});
-
-		// The social board holds the player's friends: none connect here, so only the player.
-		GSServer.Handle("SoloRaid_GetLeaderboard", _request => {
-			List<GSData> entries = RaidBoardEntries(RaidCycle().GetInt("cycle").Value);
-			if(_request.GetString("Social") == "true") entries = entries.Where(e => e.GetString("userId") == GSServer.UserId).ToList();
-			return new GSRequestData().AddObject("result", RaidBoard(entries));
-		});
+		// The best place shown in a public profile is read from the scores: nothing more to keep.
+		GSServer.Handle("SoloRaid_HintRetestBestRank", _request => null);
 
 		GSServer.Handle("SoloRaid_GetPreviousLeaderboard", _request => {
 			GSData previous = RaidCycle().GetGSData("previous");
@@ -93,7 +73,8 @@ public static partial class Server
 		}
 		while(DateTime.UtcNow >= raid.GetDate("start").Value.AddDays(RAID_CYCLE_DAYS)) {
 			int cycle = raid.GetInt("cycle").Value;
-			raid.BaseData["previous"] = new GSRequestData().AddNumber("cycle", cycle).AddObjectList("data", RaidBoardEntries(cycle));
+			raid.BaseData["previous"] = new GSRequestData().AddNumber("cycle", cycle).AddObjectList("data", RaidLeaderboard(null).GetGSDataList("data"));
+			raid.BaseData["scores"] = new GSData();
 			raid.BaseData["cycle"] = cycle + 1;
 			raid.BaseData["start"] = RaidDate(raid.GetDate("start").Value.AddDays(RAID_CYCLE_DAYS));
 		}
@@ -101,24 +82,7 @@ public static partial class Server
 		return raid;
 	}
 
-	/// <summary>The players who scored in the cycle, best first, placed from 1.</summary>
-	private static List<GSData> RaidBoardEntries(int _cycle)
-	{
-		List<GSData> entries = new List<GSData>();
-		foreach(string id in Section(world, "players").BaseData.Keys.ToList()) {
-			GSData raid = Section(Section(world, "players"), id).GetGSData("soloRaid");
-			if(raid == null || raid.GetInt("cycle") != _cycle) continue;
-			GSData profilePlayer = PlayerSection(id, "player");
-			entries.Add(new GSRequestData().AddString("userId", id).AddString("displayName", profilePlayer.GetString("displayName"))
-				.AddNumber("score", raid.GetLong("score").Value).AddNumber("tier", raid.GetInt("tier").Value)
-				.AddNumber("userRank", PlayerRank(id)).AddString("portrait", profilePlayer.GetString("portrait")));
-		}
-		entries = entries.OrderByDescending(e => e.GetLong("score")).ToList();
-		for(int i = 0; i < entries.Count; i++) entries[i].BaseData["rank"] = i + 1;
-		return entries;
-	}
-
-	/// <summary>A board as the game reads it: the entries and the signed-in player's own.</summary>
+	/// <summary>A closed cycle's board as the game reads it: its entries, and the signed-in player's own where it has one.</summary>
 	private static GSData RaidBoard(List<GSData> _entries)
 	{
 		GSRequestData board = new GSRequestData().AddObjectList("data", _entries);
