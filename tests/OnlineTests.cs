@@ -86,7 +86,7 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 	public void ClanFoundJoinedLeftCreatedAndEdited()
 	{
 		GameSession game = m_player.Later(4, 2000);
-		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap CloseButton; wait 1; tap ClanButton; wait 4; show; tap SearchButton; wait 1; type ember; wait 2; " +
+		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap ClanButton; wait 4; show; tap SearchButton; wait 1; type ember; wait 2; " +
 			"tap ClanSearchPopup/ScrollPanel/ElementContainer/ClanSearchElement(Clone)/Button; wait 2; tap JoinButton; wait 4; show; " +
 			"tap ClanInfoButton; wait 2; tap LeaveButton; wait 1; tap ConfirmButton; wait 4; show; " +
 			"tap CreateButton; wait 1; tap EditNameButton; wait 0.2; type Stupid Clan; wait 0.2; show; tap EditNameButton; wait 0.2; type Star Pals; wait 0.2; " +
@@ -116,7 +116,7 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 	public void ClanChatMessageAndGiftsRequestedClaimedAndSent()
 	{
 		GameSession game = m_player.Later(4, 2000);
-		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap CloseButton; wait 1; tap ClanButton; wait 4; tap ClanSearchElement(Clone)/Button; wait 2; tap JoinButton; wait 4; " +
+		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap ClanButton; wait 4; tap ClanSearchElement(Clone)/Button; wait 2; tap JoinButton; wait 4; " +
 			"tap SendMessageButton; wait 0.5; type Hello team; wait 2; show; " +
 			"tap RequestGiftButton; wait 1; tap ClanGiftRequestSelectionElement(Clone)/Button; wait 0.5; tap RequestButton; wait 3; show; " +
 			"tap ClaimButton; wait 3; tap ContributeButton; wait 3; show");
@@ -143,7 +143,7 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 	public void LeaderboardsInboxAndProfiles()
 	{
 		GameSession game = m_player.Later(1, 600);
-		string shown = game.Run("wait 9; tap PlayButton; wait 4; tap CloseButton; wait 1; show; tap LeaderboardsButton; wait 2; show; " +
+		string shown = game.Run("wait 9; tap PlayButton; wait 4; show; tap LeaderboardsButton; wait 2; show; " +
 			"tap PlayersTab/ScrollPanel/Table/LeaderboardsPopupPlayerElement(Clone)/Button; wait 3; show; tap CloseButton; wait 1; " +
 			"tap TabNavClansButton; wait 2; show; tap CloseButton; wait 1; tap InboxButton; wait 2; show; tap CloseButton; wait 1; " +
 			"tap TopBarPlayerProfile; wait 3; show; tap EditPortraitButton; wait 1; tap 000/Grid/PortraitElement02; wait 1; tap CloseButton; wait 2");
