@@ -137,7 +137,7 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 	/// <summary>
 	/// Leaderboards, inbox and profiles: the players' board with the other players' raid scores, another player's
 	/// public profile from it, the clans' board; the inbox's system message from the Hatch
-	/// files and its counter; the player's own profile, whose portrait changed is kept by the server.
+	/// files and its counter, its news tab the ads' news feed; the player's own profile, whose portrait changed is kept by the server.
 	/// </summary>
 	[Fact]
 	public void LeaderboardsInboxAndProfiles()
@@ -145,7 +145,7 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 		GameSession game = m_player.Later(1, 600);
 		string shown = game.Run("wait 9; tap PlayButton; wait 4; show; tap LeaderboardsButton; wait 2; show; " +
 			"tap PlayersTab/ScrollPanel/Table/LeaderboardsPopupPlayerElement(Clone)/Button; wait 3; show; tap CloseButton; wait 1; " +
-			"tap TabNavClansButton; wait 2; show; tap CloseButton; wait 1; tap InboxButton; wait 2; show; tap CloseButton; wait 1; " +
+			"tap TabNavClansButton; wait 2; show; tap CloseButton; wait 1; tap InboxButton; wait 2; show; tap TabNavNewsButton; wait 1; show; tap CloseButton; wait 1; " +
 			"tap TopBarPlayerProfile; wait 3; show; tap EditPortraitButton; wait 1; tap 000/Grid/PortraitElement02; wait 1; tap CloseButton; wait 2");
 		string[] shows = shown.Split("screen: ");
 		Assert.Contains("button: InboxButton\nlabel: 1\n", shows[1]);
@@ -155,8 +155,9 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 		Assert.Contains("button: Button\nlabel: 1.\nlabel: Ember Guard\nlabel: 1,200", shows[4]);
 		Assert.Contains("popup: InboxPopup", shows[5]);
 		Assert.Contains("label: Welcome, tamer!\nlabel: Raids open every week. Good luck!", shows[5]);
-		Assert.Contains("popup: PlayerProfilePopup", shows[6]);
-		Assert.Contains("button: EditPortraitButton\nlabel: Guest", shows[6]);
+		Assert.Contains("NewsFeed.xp: Raid season 2 opens on Monday", shows[6]);
+		Assert.Contains("popup: PlayerProfilePopup", shows[7]);
+		Assert.Contains("button: EditPortraitButton\nlabel: Guest", shows[7]);
 		Assert.Equal("", game.errors);
 
 		string userId = JsonNode.Parse(File.ReadAllText(Path.Combine(game.dataDir, "gamesparks_device.json")))["userId"].GetValue<string>();

@@ -1,5 +1,9 @@
-// Stand-in for the Hatch SDK (Rcs): ads. No ad server can be reached, so every placement fails to load and nothing is shown.
+// Stand-in for the Hatch SDK (Rcs): ads. Unreachable, every placement fails to load and nothing is shown. Reachable, a
+// placement whose name is a file of the service (the news feed, "NewsFeed.xp": one item a line) loads, and while shown
+// its lines are listed by "show"; every other placement fails to load.
 using System;
+using System.IO;
+using System.Text;
 
 namespace Rcs
 {
@@ -13,6 +17,7 @@ namespace Rcs
 		private Action<string, RewardResult, string> m_rewardResult;
 		private Action<string, float, float> m_sizeChanged;
 		private Action<string, string> m_actionInvoked;
+		private string m_shown;
 
 		public Ads(IdentitySessionBase identity)
 		{
@@ -45,36 +50,69 @@ namespace Rcs
 
 		public void AddPlacement(string placement)
 		{
-			ReportFailed(placement);
+			ReportLoad(placement);
 		}
 
 		public void AddPlacement(string placement, int x, int y, int width, int height)
 		{
-			ReportFailed(placement);
+			ReportLoad(placement);
 		}
 
 		public void AddPlacementNormalized(string placement, float x, float y, float width, float height)
 		{
-			ReportFailed(placement);
+			ReportLoad(placement);
 		}
 
-		/// <summary>Nothing was loaded, so nothing can be shown.</summary>
+		/// <summary>Shows a loaded placement; false when it didn't load.</summary>
 		public bool Show(string placement)
 		{
-			return false;
+			if (!Loaded(placement))
+			{
+				return false;
+			}
+			if (m_shown == null)
+			{
+				UnityEngine.EngineHost.ShowHandler += ListShown;
+			}
+			m_shown = placement;
+			return true;
 		}
 
 		public void Hide(string placement)
 		{
+			if (m_shown != null && m_shown == placement)
+			{
+				UnityEngine.EngineHost.ShowHandler -= ListShown;
+				m_shown = null;
+			}
 		}
 
-		private void ReportFailed(string placement)
+		private bool Loaded(string placement)
 		{
+			return Application.Reachable && Application.ServerFile(placement) != null;
+		}
+
+		/// <summary>The lines of the shown placement's file, under the screen's views.</summary>
+		private void ListShown(StringBuilder sb)
+		{
+			string path = Application.ServerFile(m_shown);
+			if (path != null)
+			{
+				foreach (string line in File.ReadAllLines(path))
+				{
+					sb.Append(m_shown).Append(": ").Append(line).Append('\n');
+				}
+			}
+		}
+
+		private void ReportLoad(string placement)
+		{
+			State state = Loaded(placement) ? State.Ready : State.Failed;
 			Application.Post(() =>
 			{
 				if (m_stateChanged != null)
 				{
-					m_stateChanged(placement, State.Failed);
+					m_stateChanged(placement, state);
 				}
 			});
 		}
