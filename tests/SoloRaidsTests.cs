@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using GameSparks.Core;
 using UnityEngine;
 using Xunit;
@@ -27,7 +28,7 @@ public class SoloRaidsTests : IClassFixture<OnlinePlayer>
 	public void RaidLevelWonSubmitsItsScoreAndTheNextCycleShowsTheResults()
 	{
 		GameSession game = m_player.Later(1, 600);
-		string first = game.Run("wait 9; tap PlayButton; wait 4; tap SoloRaidsButton; wait 3; show; " +
+		string first = game.Run("wait 9; tap PlayButton; wait 4; tap TargetedOfferPopup/CloseButton; wait 1; tap SoloRaidsButton; wait 3; show; " +
 			"tap Element-raid-1-1/ButtonContainer/level01; wait 2; " + FOUR_PETS_INTO_THE_TEAM + "tap FightButton; wait 8; " +
 			"drag 360 600 360 200; wait 8; drag 360 600 360 200; wait 8; drag 360 600 360 200; wait 8; drag 360 600 360 200; wait 8; " +
 			"tap ConfirmButton; wait 5; show; tap Element-raid-1-2/ButtonContainer/level01; wait 2; show");
@@ -39,8 +40,9 @@ public class SoloRaidsTests : IClassFixture<OnlinePlayer>
 		Assert.True(score > 0);
 		Assert.Contains(string.Format("screen: SoloRaidsScreen\nlabel: Days left: 2\nlabel: {0:n0}\n", score), first);
 		Assert.Contains("label: Stage 1\nlabel: Final stage\nlabel: 100\nbutton: level01", first);
-		Assert.Contains("petsUsed=4\nscreen: SoloRaidsTeamSelectionScreen", first);
-		Assert.Contains("label: Pets 0/4", first);
+		Match owned = Regex.Match(first, "petsOwned=(\\d+) petsUsed=4\nscreen: SoloRaidsTeamSelectionScreen");
+		Assert.True(owned.Success);
+		Assert.Contains(string.Format("label: Pets {0}/{1}", int.Parse(owned.Groups[1].Value) - 4, owned.Groups[1].Value), first);
 		Assert.Equal("", game.errors);
 
 		// The server's clock passes the cycle's end: the next request closes it.
