@@ -210,9 +210,9 @@ public class StorePopupItem : MonoBehaviour
 		Utils.BindGameObject(ref m_buyButtonCreditsContainer, "BuyButtonCreditsContainer", m_buyButton.transform);
 		Utils.BindGameObject(ref m_buyButtonRealMoneyContainer, "BuyButtonRealMoneyContainer", m_buyButton.transform);
 		Utils.BindComponent<UISprite>(ref m_buyButtonPriceIcon, "ButtonPriceIcon", m_buyButton.transform);
-		// The price label is looked up inside whichever container matches the item type, gold
-		// under the real-money container and everything else under the credits one.
-		Utils.BindComponent<UILabel>(ref m_buyButtonPriceLabel, "ButtonPriceLabel", (item.type == StoreItem.Type.GOLD) ? m_buyButtonRealMoneyContainer.transform : m_buyButtonCreditsContainer.transform);
+		// The price label is looked up inside the container that the item's price shows in: credits
+		// items under the real-money container and everything else under the credits one.
+		Utils.BindComponent<UILabel>(ref m_buyButtonPriceLabel, "ButtonPriceLabel", (item.type == StoreItem.Type.CREDITS) ? m_buyButtonRealMoneyContainer.transform : m_buyButtonCreditsContainer.transform);
 
 		if (m_item.highlight != null)
 		{
@@ -226,8 +226,7 @@ public class StorePopupItem : MonoBehaviour
 			}
 		}
 
-		// Only credits items show the real-money container, which does not line up with the
-		// gold-only choice used for the price label above.
+		// Only credits items show the real-money container.
 		m_buyButtonCreditsContainer.SetActive(item.type != StoreItem.Type.CREDITS);
 		m_buyButtonRealMoneyContainer.SetActive(item.type == StoreItem.Type.CREDITS);
 
