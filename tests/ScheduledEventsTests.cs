@@ -6,11 +6,7 @@ using Xunit;
 [Collection("Engine")]
 public class ScheduledEventsTests
 {
-	private const string FIRST_LEVEL_TO_BASE_SCREEN =
-		"wait 10; tap PlayButton; wait 6; drag 360 600 360 200; wait 10; drag 360 600 360 200; wait 16; " +
-		"tap ContinueButton; wait 3; tap ContinueButton; wait 3; tap CapsuleContainer; wait 5; tap ContinueButton; wait 1; " +
-		"tap CapsuleContainer; wait 5; tap ContinueButton; wait 1; tap CapsuleContainer; wait 5; tap ContinueButton; wait 1; " +
-		"tap ContinueButton; wait 4; tap TopBarBackButton; wait 3; ";
+	private const string FIRST_LEVEL_TO_BASE_SCREEN = CampaignTests.FIRST_LEVEL_TO_VICTORY + "; tap TopBarBackButton; wait 3; ";
 
 	[Fact]
 	public void EventLevelIsWonFromTheBaseScreenAndShownCompletedAfterARestart()
