@@ -1,11 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
 
 /// <summary>
 /// A new player's first session on the online test start (tests/OnlineStart), shared by the online jobs' tests:
-/// Facebook connect tried from the splash screen, then the first level won, the profile saved through GameSparks.
+/// the first level won, the profile saved through GameSparks.
 /// </summary>
 public sealed class OnlinePlayer
 {
@@ -14,8 +15,7 @@ public sealed class OnlinePlayer
 
 	public OnlinePlayer()
 	{
-		firstSession = game.Run("wait 9; show; tap FacebookConnectButton; wait 1; tap ConnectButton; wait 1; show; wait 3; " +
-			"tap PlayButton; wait 6; drag 360 600 360 200; wait 10; drag 360 600 360 200; wait 20; show");
+		firstSession = game.Run("wait 9; show; tap PlayButton; wait 6; drag 360 600 360 200; wait 10; drag 360 600 360 200; wait 20; show");
 	}
 
 	/// <summary>
@@ -48,15 +48,13 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 
 	/// <summary>
 	/// The online test start passes the online start's checks to the splash screen, signed in to GameSparks; the
-	/// Facebook log-in fails as the code shows it; the profile saved through GameSparks after the first level is read
-	/// by the next run, which reaches the base screen.
+	/// profile saved through GameSparks after the first level is read by the next run, which reaches the base screen.
 	/// </summary>
 	[Fact]
 	public void OnlineTestStartKeepsTheProfileThroughGameSparks()
 	{
 		string shown = m_player.firstSession;
 		Assert.Contains("screen: SplashScreen\nbutton: PlayButton\nbutton: FacebookConnectButton", shown);
-		Assert.Contains("popup: FacebookConnectPopup\nbutton: PlayButton\nbutton: CloseButton\nlabel: Error", shown);
 		Assert.Contains("screen: VictoryScreen", shown);
 		Assert.True(File.Exists(Path.Combine(m_player.game.dataDir, "gamesparks_device.json")));
 		Assert.Equal("", m_player.game.errors);
@@ -163,5 +161,37 @@ public class OnlineTests : IClassFixture<OnlinePlayer>
 		string userId = JsonNode.Parse(File.ReadAllText(Path.Combine(game.dataDir, "gamesparks_device.json")))["userId"].GetValue<string>();
 		JsonNode world = JsonNode.Parse(File.ReadAllText(Path.Combine(game.dataDir, "server_world.json")));
 		Assert.Equal("water-bubblefin-1", world["players"][userId]["profile"]["player"]["portrait"].GetValue<string>());
+	}
+
+	/// <summary>
+	/// Facebook connected from the splash screen (the profile's overwrite confirmed); the next start is still connected: the friends' board lists the friend,
+	/// a stamina gift is sent to the friend (the server keeps it), the friend's gacha token is claimed, the invite sent,
+	/// and the settings disconnect.
+	/// </summary>
+	[Fact]
+	public void FacebookConnectedGiftsSentAndClaimedThenDisconnected()
+	{
+		GameSession game = m_player.Later(1, 600);
+		Assert.Contains("screen: BaseScreen", game.Run("wait 9; tap FacebookConnectButton; wait 1; tap ConnectButton; wait 1; tap ConfirmButton; wait 2; show"));
+
+		string shown = game.Run("wait 9; show; tap PlayButton; wait 4; tap LeaderboardsButton; wait 2; tap TabNavFriendsButton; wait 2; show; " +
+			"tap CloseButton; wait 1; tap InboxButton; wait 2; tap TabNavGiftsButton; wait 2; tap SendGiftTabButton; wait 2; tap Mira/Toggle; " +
+			"tap SendToAllButton; wait 1; tap GiftTypeStamina; tap ChooseButton; wait 2; tap ReceiveGiftTabButton; wait 2; show; tap AcceptAllButton; " +
+			"wait 2; show; tap InviteButton; wait 1; tap CloseButton; wait 1; tap TopBarSettingsButton; wait 1; tap FacebookDisconnectButton; " +
+			"wait 1; tap ConfirmButton; wait 4; show");
+		string[] shows = shown.Split("screen: ");
+		Assert.Contains("SplashScreen\nbutton: PlayButton\nlabel", shows[1]);
+		Assert.Contains("label: 1.\nlabel: 7\nlabel: Mira\nlabel: Tier 2\nlabel: 2,400\n", shows[2]);
+		Assert.Contains("button: GachaButton\nlabel: 1\n", shows[3]);
+		Assert.Contains("label: Mira\nlabel: Sent you 1 gacha token\nbutton: SendButton", shows[3]);
+		Assert.Contains("button: GachaButton\nlabel: 2\n", shows[4]);
+		Assert.DoesNotContain("label: Mira", shows[4]);
+		Assert.Contains("Facebook: app request \"Play with me\" sent to 1 friend(s)", shown);
+		Assert.Contains("popup: FacebookDisconnectRestartPopup", shows[5]);
+		Assert.Equal("", game.errors);
+
+		JsonNode gift = JsonNode.Parse(File.ReadAllText(Path.Combine(game.dataDir, "server_world.json")))["facebookGifts"].AsObject()
+			.Select(g => g.Value).Single(g => g["target"]["id"].GetValue<string>() == "100000000000001");
+		Assert.Equal(0, gift["type"].GetValue<int>());
 	}
 }

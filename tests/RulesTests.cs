@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>
 /// In-process tests of the rules under the jobs that need no battle: names in the data, hashes
-/// that seed shared wave orders, and the saved profile.
+/// that seed shared wave orders, the saved profile, and the friends' gifts' wait.
 /// </summary>
 [Collection("Engine")]
 public class RulesTests
@@ -67,6 +67,29 @@ public class RulesTests
 				profile.Load();
 				Assert.Equal(99, profile.player.gold);
 				Assert.Equal(ProfileCampaign.Status.COMPLETED, profile.campaign.GetLevelStatus("region-1", "level-1-1"));
+			});
+		} finally {
+			Directory.Delete(dir, true);
+		}
+	}
+
+	[Fact]
+	public void AFriendGetsAGiftAgainADayAfterTheLastAndTheDateIsKept()
+	{
+		string dir = Directory.CreateTempSubdirectory("game-test-").FullName;
+		try {
+			GameSession.InProfile(dir, profile => {
+				new GameObject("Time").AddComponent<OnlineTimeManager>().Init();
+				DateTime now = OnlineTimeManager.Instance.GetTime();
+				Assert.True(profile.gifting.IsEligible("100000000000001"));
+				Assert.False(profile.gifting.IsEligible(""));
+				profile.gifting.SetGivenGiftDate("100000000000001", now.AddHours(-23));
+				profile.Save();
+				profile.Init();
+				profile.Load();
+				Assert.False(profile.gifting.IsEligible("100000000000001"));
+				profile.gifting.SetGivenGiftDate("100000000000001", now.AddHours(-25));
+				Assert.True(profile.gifting.IsEligible("100000000000001"));
 			});
 		} finally {
 			Directory.Delete(dir, true);

@@ -5,7 +5,10 @@
 //   ScriptData (or throws GSServerException for an error response); without a handler: Errors {"eventKey":"INVALID"}.
 // - SendTeamChatMessageRequest / ListTeamChatRequest: team chat kept in memory; each message reaches
 //   TeamChatMessage.Listener. A handler registered under ".ListTeamChatRequest" adds its ScriptData to that answer, as a
-//   server script on the request does. FacebookConnectRequest fails (no sign-in here). Not signed in: {"authentication":"NOTAUTHORIZED"}.
+//   server script on the request does. Not signed in: {"authentication":"NOTAUTHORIZED"}.
+// - FacebookConnectRequest: the token of the Facebook user signed in on this device (the Facebook stand-in) signs in as the
+//   player linked to that Facebook id (links kept in persistentDataPath/gamesparks_facebook.json), linking the current
+//   player when it has none and the request allows, else a new player; another token: {"accessToken":"NOTAUTHORIZED"}.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,9 +30,11 @@ namespace GameSparks.Core
 	public static class GSServer
 	{
 		private const string DEVICE_FILE = "/gamesparks_device.json";
+		private const string FACEBOOK_FILE = "/gamesparks_facebook.json";
 
 		private static Dictionary<string, Func<GSData, GSData>> s_handlers = new Dictionary<string, Func<GSData, GSData>>();
 		private static Dictionary<string, List<GSData>> s_teamChats = new Dictionary<string, List<GSData>>();
+		private static string s_uuid;
 
 		/// <summary>Registers the server script for a LogEventRequest event key (null removes it): attributes in, ScriptData out.</summary>
 		public static void Handle(string eventKey, Func<GSData, GSData> handler)
@@ -40,6 +45,18 @@ namespace GameSparks.Core
 
 		/// <summary>The signed-in player's id, null while not authenticated.</summary>
 		public static string UserId { get { return GSConnection.userId; } }
+
+		/// <summary>The Facebook id linked to the signed-in player, null when none is.</summary>
+		public static string FacebookId
+		{
+			get
+			{
+				GSData links = FacebookLinks();
+				foreach (string facebookId in links.BaseData.Keys)
+					if (GSConnection.userId != null && links.GetGSData(facebookId).GetString("userId") == GSConnection.userId) return facebookId;
+				return null;
+			}
+		}
 
 		/// <summary>Pushes a ScriptMessage with this "data" to the connected player on a later frame (dropped when none is connected).</summary>
 		public static void SendScriptMessage(GSData data)
@@ -87,7 +104,7 @@ namespace GameSparks.Core
 		internal static GSData Answer(string type, GSData request)
 		{
 			if (type == ".DeviceAuthenticationRequest") return AuthenticateDevice(type);
-			if (type == ".FacebookConnectRequest") return ErrorResponse(type, "accessToken", "NOTAUTHORIZED");
+			if (type == ".FacebookConnectRequest") return ConnectFacebook(type, request);
 			if (GSConnection.userId == null) return ErrorResponse(type, "authentication", "NOTAUTHORIZED");
 
 			switch (type)
@@ -123,9 +140,42 @@ namespace GameSparks.Core
 			{
 				device = GSData.FromJson(File.ReadAllText(path));
 			}
-			GSConnection.userId = device.GetString("userId");
+			return SignIn(type, device, newPlayer);
+		}
+
+		private static GSData SignIn(string type, GSData player, bool newPlayer)
+		{
+			GSConnection.userId = player.GetString("userId");
+			s_uuid = player.GetString("uuid");
 			return Response(type).AddString("userId", GSConnection.userId).AddString("authToken", NewId()).AddBoolean("newPlayer", newPlayer)
-				.AddObject("scriptData", new GSRequestData().AddString("uuid", device.GetString("uuid")));
+				.AddObject("scriptData", new GSRequestData().AddString("uuid", s_uuid));
+		}
+
+		private static GSData ConnectFacebook(string type, GSData request)
+		{
+			string facebookId = Facebook.Unity.FacebookUsers.UserOfToken(request.GetString("accessToken"));
+			if (facebookId == null) return ErrorResponse(type, "accessToken", "NOTAUTHORIZED");
+
+			GSData links = FacebookLinks();
+			GSData linked = links.GetGSData(facebookId);
+			if (linked != null)
+			{
+				if (GSConnection.userId != null && linked.GetString("userId") != GSConnection.userId && request.GetBoolean("switchIfPossible") != true)
+					return ErrorResponse(type, "accessToken", "ACCOUNT_ALREADY_LINKED");
+				return SignIn(type, linked, false);
+			}
+			bool linkCurrent = GSConnection.userId != null && request.GetBoolean("doNotLinkToCurrentPlayer") != true && FacebookId == null;
+			linked = linkCurrent ? new GSRequestData().AddString("userId", GSConnection.userId).AddString("uuid", s_uuid)
+				: new GSRequestData().AddString("userId", NewId()).AddString("uuid", Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant());
+			links.BaseData[facebookId] = linked;
+			File.WriteAllText(Application.persistentDataPath + FACEBOOK_FILE, links.JSON);
+			return SignIn(type, linked, !linkCurrent);
+		}
+
+		private static GSData FacebookLinks()
+		{
+			string path = Application.persistentDataPath + FACEBOOK_FILE;
+			return File.Exists(path) ? GSData.FromJson(File.ReadAllText(path)) : new GSRequestData();
 		}
 
 		private static GSData LogEvent(string type, GSData request)

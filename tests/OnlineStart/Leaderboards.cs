@@ -1,7 +1,6 @@
 // The online test start's server side for leaderboards and public profiles: the country board (the raid's board of
-// SoloRaids.cs, as nobody's country is known), the clans ranked by score with their members' raid scores, the Facebook
-// gifts received (none without Facebook friends), and a player's public profile made from the profile document the
-// server keeps.
+// SoloRaids.cs, as nobody's country is known), the clans ranked by score with their members' raid scores, and a
+// player's public profile made from the profile document the server keeps.
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -19,9 +18,6 @@ public static partial class Server
 				.AddString("teamId", id).AddString("name", Clans().GetGSData(id).GetString("name")).AddString("uuid", Clans().GetGSData(id).GetString("uuid"))
 				.AddString("icon", Clans().GetGSData(id).GetString("icon")).AddNumber("cycle", _request.GetInt("cycle") ?? 0)
 				.AddNumber("score", Clans().GetGSData(id).GetInt("score") ?? 0).AddNumber("rank", i + 1).AddObject("contributors", ClanContributors(id))).ToList()));
-
-		// Gifts from Facebook friends; with nobody logged in to Facebook, none come.
-		GSServer.Handle("FacebookGift_GetReceived", _request => new GSRequestData().AddObjectList("received", new List<GSData>()));
 
 		GSServer.Handle("Profile_GetPublic", _request => {
 			string userId = string.IsNullOrEmpty(_request.GetString("userId")) ? GSServer.UserId : _request.GetString("userId");

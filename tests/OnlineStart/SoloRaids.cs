@@ -60,10 +60,10 @@ public static partial class Server
 			return null;
 		});
 
-		// The social board holds the player's friends: none connect here, so only the player.
+		// The social board holds the player and the Facebook friends (Facebook.cs).
 		GSServer.Handle("SoloRaid_GetLeaderboard", _request => {
 			List<GSData> entries = RaidBoardEntries(RaidCycle().GetInt("cycle").Value);
-			if(_request.GetString("Social") == "true") entries = entries.Where(e => e.GetString("userId") == GSServer.UserId).ToList();
+			if(_request.GetString("Social") == "true") entries = SocialBoard(entries);
 			return new GSRequestData().AddObject("result", RaidBoard(entries));
 		});
 
@@ -108,14 +108,19 @@ public static partial class Server
 		foreach(string id in Section(world, "players").BaseData.Keys.ToList()) {
 			GSData raid = Section(Section(world, "players"), id).GetGSData("soloRaid");
 			if(raid == null || raid.GetInt("cycle") != _cycle) continue;
-			GSData profilePlayer = PlayerSection(id, "player");
-			entries.Add(new GSRequestData().AddString("userId", id).AddString("displayName", profilePlayer.GetString("displayName"))
-				.AddNumber("score", raid.GetLong("score").Value).AddNumber("tier", raid.GetInt("tier").Value)
-				.AddNumber("userRank", PlayerRank(id)).AddString("portrait", profilePlayer.GetString("portrait")));
+			entries.Add(RaidBoardEntry(id, raid.GetLong("score").Value, raid.GetInt("tier").Value));
 		}
 		entries = entries.OrderByDescending(e => e.GetLong("score")).ToList();
 		for(int i = 0; i < entries.Count; i++) entries[i].BaseData["rank"] = i + 1;
 		return entries;
+	}
+
+	/// <summary>A player's line on a board, before it is placed.</summary>
+	private static GSData RaidBoardEntry(string _userId, long _score, int _tier)
+	{
+		GSData profilePlayer = PlayerSection(_userId, "player");
+		return new GSRequestData().AddString("userId", _userId).AddString("displayName", profilePlayer.GetString("displayName"))
+			.AddNumber("score", _score).AddNumber("tier", _tier).AddNumber("userRank", PlayerRank(_userId)).AddString("portrait", profilePlayer.GetString("portrait"));
 	}
 
 	/// <summary>A board as the game reads it: the entries and the signed-in player's own.</summary>
