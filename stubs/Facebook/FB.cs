@@ -181,7 +181,7 @@ namespace Facebook.Unity
 
 		internal static AccessToken SignedIn()
 		{
-			string[] lines = Lines();
+			string[] lines = File.Exists(FilePath) ? File.ReadAllLines(FilePath) : new string[0];
 			return lines.Length >= 4 ? new AccessToken(lines[2], lines[0], lines[3].Split(',')) : null;
 		}
 
