@@ -205,6 +205,8 @@ public class LevelEditor : MonoBehaviour
         m_currentLevelProperties.waves[m_currentWaveIndex].enemies.Sort();
 
         string path = string.Format("{0}/Resources/{1}", Application.dataPath, m_currentLevelProperties.path);
+        // A new level's folder doesn't exist yet.
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
         m_currentLevelProperties.SaveXML(path);
         Debug.Log(string.Format("Level saved to '{0}'", path));
         m_dirty = false;

@@ -24,14 +24,22 @@ internal static class NGUIHost
 		return ++s_enableCount;
 	}
 
-	/// <summary>Clicks the active, enabled button (or toggle) named NAME, or whose path ends with A/B; false if there is none.</summary>
+	/// <summary>Clicks the active, enabled button (or toggle) named NAME, or whose path ends with A/B, or touches the input so named, which selects it; false if there is none.</summary>
 	internal static bool Tap(string name)
 	{
 		string[] path = name.Split('/');
 		MonoBehaviour best = null;
 		int bestDepth = 0;
 		int bestOrder = 0;
-		foreach (MonoBehaviour c in Clickables())
+		List<MonoBehaviour> tappables = Clickables();
+		foreach (UIInput input in Object.FindObjectsOfType<UIInput>())
+		{
+			if (input.gameObject.activeInHierarchy && input.enabled && InEnabledPanel(input.gameObject))
+			{
+				tappables.Add(input);
+			}
+		}
+		foreach (MonoBehaviour c in tappables)
 		{
 			if (!PathMatches(c.transform, path))
 			{
