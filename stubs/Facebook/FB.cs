@@ -156,14 +156,8 @@ namespace Facebook.Unity
 			s_friends[id] = name;
 		}
 
-		/// <summary>This device's Facebook user's id, made on first use.</summary>
-		public static string UserId()
-		{
-			return Lines()[0];
-		}
-
 		/// <summary>The user whose token this is (signed in on this device), else null.</summary>
-		public static string UserOfToken(string tokenString)
+		internal static string UserOfToken(string tokenString)
 		{
 			AccessToken token = SignedIn();
 			return token != null && token.TokenString == tokenString ? token.UserId : null;

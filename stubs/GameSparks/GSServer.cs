@@ -51,9 +51,10 @@ namespace GameSparks.Core
 		{
 			get
 			{
+				if (GSConnection.userId == null) return null;
 				GSData links = FacebookLinks();
 				foreach (string facebookId in links.BaseData.Keys)
-					if (GSConnection.userId != null && links.GetGSData(facebookId).GetString("userId") == GSConnection.userId) return facebookId;
+					if (links.GetGSData(facebookId).GetString("userId") == GSConnection.userId) return facebookId;
 				return null;
 			}
 		}

@@ -14,8 +14,10 @@ public static partial class Server
 	{
 		foreach(string id in FacebookFriends()) Facebook.Unity.FacebookUsers.AddFriend(Section(world, "players").GetGSData(id).GetString("facebookId"), PlayerName(id));
 
-		GSServer.Handle("FacebookGift_GetReceived", _request => new GSRequestData().AddObjectList("received",
-			FacebookGifts().BaseData.Keys.Select(id => FacebookGifts().GetGSData(id)).Where(g => IsMine(g) && g.GetInt("status") == 0).ToList()));
+		GSServer.Handle("FacebookGift_GetReceived", _request => {
+			GSData gifts = FacebookGifts();
+			return new GSRequestData().AddObjectList("received", gifts.BaseData.Keys.Select(gifts.GetGSData).Where(g => IsMine(g) && g.GetInt("status") == 0).ToList());
+		});
 		GSServer.Handle("FacebookGift_Send", _request => new GSRequestData().AddObjectList("sent", SendFacebookGifts(_request.GetGSDataList("gifts"))));
 		GSServer.Handle("FacebookGift_SetClaimed", _request => new GSRequestData().AddObjectList("modified", ClaimFacebookGifts(_request.GetStringList("gifts"))));
 		GSServer.Handle("FacebookGift_SetClaimedAndSend", _request => new GSRequestData()
@@ -44,7 +46,6 @@ public static partial class Server
 		if(world.GetGSData("facebookGifts") == null && GSServer.FacebookId != null && FacebookFriends().Count > 0) {
 			string friend = FacebookFriends()[0];
 			GSData sender = new GSRequestData().AddString("id", Section(world, "players").GetGSData(friend).GetString("facebookId")).AddString("name", PlayerName(friend)).AddString("avatar", "");
-			Section(world, "facebookGifts");
 			SendFacebookGifts(new List<GSData> { new GSRequestData().AddNumber("type", (int)FacebookGift.Type.GACHA_TOKEN).AddString("param", "").AddNumber("amount", 1)
 				.AddObject("sender", sender).AddObject("target", new GSRequestData().AddString("id", GSServer.FacebookId)) });
 		}
@@ -74,8 +75,9 @@ public static partial class Server
 	private static List<GSData> ClaimFacebookGifts(List<string> _ids)
 	{
 		List<GSData> claimed = new List<GSData>();
+		GSData gifts = FacebookGifts();
 		foreach(string id in (_ids ?? new List<string>()).Where(id => id != null)) {
-			GSData gift = FacebookGifts().GetGSData(id);
+			GSData gift = gifts.GetGSData(id);
 			if(gift == null || !IsMine(gift) || gift.GetInt("status") != 0) continue;
 			gift.BaseData["status"] = 1;
 			claimed.Add(gift);
