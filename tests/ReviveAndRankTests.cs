@@ -8,7 +8,7 @@ public class ReviveAndRankTests
 	{
 		GameSession game = new GameSession();
 		string launchesThatMiss = string.Concat(Enumerable.Repeat("drag 360 600 360 720; wait 7; ", 8));
-		string launchesStraightUp = string.Concat(Enumerable.Repeat("drag 360 600 360 200; wait 7; ", 6));
+		string launchesStraightUp = string.Concat(Enumerable.Repeat("drag 360 600 360 200; wait 7; ", 9));
 		string first = game.Run(CampaignTests.FIRST_LEVEL_TO_VICTORY + "; tap level-1-2/UnlockedButton; wait 4; tap FightButton; wait 8; " +
 			launchesThatMiss + "show; tap ConfirmButton; wait 4; " + launchesStraightUp + "show; " +
 			"tap ContinueButton; wait 4; tap ContinueButton; wait 4; tap ContinueButton; wait 6; show");
