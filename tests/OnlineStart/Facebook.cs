@@ -16,7 +16,8 @@ public static partial class Server
 
 		GSServer.Handle("FacebookGift_GetReceived", _request => {
 			GSData gifts = FacebookGifts();
-			return new GSRequestData().AddObjectList("received", gifts.BaseData.Keys.Select(gifts.GetGSData).Where(g => IsMine(g) && g.GetInt("status") == 0).ToList());
+			string me = GSServer.FacebookId;
+			return new GSRequestData().AddObjectList("received", gifts.BaseData.Keys.Select(gifts.GetGSData).Where(g => IsMine(g, me) && g.GetInt("status") == 0).ToList());
 		});
 		GSServer.Handle("FacebookGift_Send", _request => new GSRequestData().AddObjectList("sent", SendFacebookGifts(_request.GetGSDataList("gifts"))));
 		GSServer.Handle("FacebookGift_SetClaimed", _request => new GSRequestData().AddObjectList("modified", ClaimFacebookGifts(_request.GetStringList("gifts"))));
@@ -52,9 +53,10 @@ public static partial class Server
 		return Section(world, "facebookGifts");
 	}
 
-	private static bool IsMine(GSData _gift)
+	/// <summary>Whether the gift is to _facebookId, the player's Facebook id (null when not linked).</summary>
+	private static bool IsMine(GSData _gift, string _facebookId)
 	{
-		return GSServer.FacebookId != null && _gift.GetGSData("target")?.GetString("id") == GSServer.FacebookId;
+		return _facebookId != null && _gift.GetGSData("target")?.GetString("id") == _facebookId;
 	}
 
 	/// <summary>Keeps each gift, unclaimed, under a new id; the gifts as kept.</summary>
@@ -76,9 +78,10 @@ public static partial class Server
 	{
 		List<GSData> claimed = new List<GSData>();
 		GSData gifts = FacebookGifts();
+		string me = GSServer.FacebookId;
 		foreach(string id in (_ids ?? new List<string>()).Where(id => id != null)) {
 			GSData gift = gifts.GetGSData(id);
-			if(gift == null || !IsMine(gift) || gift.GetInt("status") != 0) continue;
+			if(gift == null || !IsMine(gift, me) || gift.GetInt("status") != 0) continue;
 			gift.BaseData["status"] = 1;
 			claimed.Add(gift);
 		}
