@@ -180,8 +180,8 @@ public class AimingArrow : MonoBehaviour
 			
 			m_visual.SetActive(true);
 			
-			// DrawPath reads m_pathWayPoints[1], so Simulate must have added at least two points;
-			// with a zero launch speed the list stays empty and this index throws.
+			// DrawPath reads m_pathWayPoints[1] only when Simulate has added at least two points;
+			// with a zero launch speed the list stays empty and every path element is hidden.
 			DrawPath(power);
 			m_pathElementsContainer.SetActive(true);
 			
@@ -270,7 +270,7 @@ public class AimingArrow : MonoBehaviour
 		float animationOffset = (m_pathAnimationSpeed * Time.realtimeSinceStartup) % m_pathElementSpacing;
 		
 		float firstPoint = 0.0f;
-		float firstLength = (m_pathWayPoints[1] - m_pathWayPoints[0]).magnitude;
+		float firstLength = m_pathWayPoints.Count > 1 ? (m_pathWayPoints[1] - m_pathWayPoints[0]).magnitude : 0.0f;
 		
 		float alpha = Mathf.Lerp(POWER_ALPHA_MIN, POWER_ALPHA_MAX, power);
 		
