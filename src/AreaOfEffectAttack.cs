@@ -142,6 +142,7 @@ public class AreaOfEffectAttack : Attack
     #region Convenience methods
     private void OnStartVisualEffectFinished(VisualEffect effect)
     {
+        if(m_state != State.ARMED && m_state != State.EXECUTING) return;
         m_activeVisualEffect = VisualEffectManager.Instance.Play(m_properties.activeVisualEffect, m_locator.position,m_attacker.transform.rotation, Vector3.one, m_attacker.transform);
         Fabric.EventManager.Instance.PostEvent(m_properties.activeSoundEffect, Fabric.EventAction.PlaySound, attacker.gameObject);
     }
