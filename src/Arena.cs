@@ -157,7 +157,7 @@ public class Arena : MonoBehaviour {
 
 			case State.ANIMATING: {
 				// Use easing to update the arena's vertical position
-				m_visualAnimation.position = Easing.Apply(m_animationStartPos, m_animationEndPos, m_timer, m_animationDuration, EasingType.IN_OUT_QUADRATIC, 1f);
+				m_visualAnimation.localPosition = Easing.Apply(m_animationStartPos, m_animationEndPos, m_timer, m_animationDuration, EasingType.IN_OUT_QUADRATIC, 1f);
 
 				// Is animation done?
 				if(m_timer >= m_animationDuration) {
