@@ -304,6 +304,7 @@ public abstract class Attack
         // The default NONE keeps physics order; RANDOM and the other sortings reorder the list.
         if(m_targetSorting != TargetSorting.NONE)
         {
+            foreach(Target t in m_targets) t.randomKey = UnityEngine.Random.value;
             m_targets.Sort(SortTargets);
         }
     }
@@ -314,17 +315,17 @@ public abstract class Attack
 
         switch(m_targetSorting)
         {
-            // Random and tie-break comparisons are not consistent, so List.Sort gives an arbitrary
-            // order and never a stable one.
-            default: case TargetSorting.RANDOM: return UnityEngine.Random.value > 0.5f ? 1 : -1;
+            // Random and tie-break comparisons use a per-target random key, so List.Sort gives an
+            // arbitrary order and never a stable one.
+            default: case TargetSorting.RANDOM: return target1.randomKey.CompareTo(target2.randomKey);
             case TargetSorting.NEAREST: return target1.distance.CompareTo(target2.distance);
             case TargetSorting.FARTHEST: return target2.distance.CompareTo(target1.distance);
-            case TargetSorting.MOST_HITPOINTS_LEFT: return target1.currentHitPoints == target2.currentHitPoints ? (UnityEngine.Random.value > 0.5f ? 1 : -1) : target2.currentHitPoints.CompareTo(target1.currentHitPoints);
-            case TargetSorting.LEAST_HITPOINTS_LEFT: return target1.currentHitPoints == target2.currentHitPoints ? (UnityEngine.Random.value > 0.5f ? 1 : -1) : target1.currentHitPoints.CompareTo(target2.currentHitPoints);
-            case TargetSorting.MOST_INITIAL_HITPOINTS: return target1.initialHitPoints == target2.initialHitPoints ? (UnityEngine.Random.value > 0.5f ? 1 : -1) : target2.initialHitPoints.CompareTo(target1.initialHitPoints);
-            case TargetSorting.LEAST_INITIAL_HITPOINTS: return target1.initialHitPoints == target2.initialHitPoints ? (UnityEngine.Random.value > 0.5f ? 1 : -1) : target1.initialHitPoints.CompareTo(target2.initialHitPoints);
-            case TargetSorting.MOST_DAMAGE: return target1.damage == target2.damage ? (UnityEngine.Random.value > 0.5f ? 1 : -1) : target2.damage.CompareTo(target1.damage);
-            case TargetSorting.LEAST_DAMAGE: return target1.damage == target2.damage ? (UnityEngine.Random.value > 0.5f ? 1 : -1) : target1.damage.CompareTo(target2.damage);
+            case TargetSorting.MOST_HITPOINTS_LEFT: return target1.currentHitPoints == target2.currentHitPoints ? target1.randomKey.CompareTo(target2.randomKey) : target2.currentHitPoints.CompareTo(target1.currentHitPoints);
+            case TargetSorting.LEAST_HITPOINTS_LEFT: return target1.currentHitPoints == target2.currentHitPoints ? target1.randomKey.CompareTo(target2.randomKey) : target1.currentHitPoints.CompareTo(target2.currentHitPoints);
+            case TargetSorting.MOST_INITIAL_HITPOINTS: return target1.initialHitPoints == target2.initialHitPoints ? target1.randomKey.CompareTo(target2.randomKey) : target2.initialHitPoints.CompareTo(target1.initialHitPoints);
+            case TargetSorting.LEAST_INITIAL_HITPOINTS: return target1.initialHitPoints == target2.initialHitPoints ? target1.randomKey.CompareTo(target2.randomKey) : target1.initialHitPoints.CompareTo(target2.initialHitPoints);
+            case TargetSorting.MOST_DAMAGE: return target1.damage == target2.damage ? target1.randomKey.CompareTo(target2.randomKey) : target2.damage.CompareTo(target1.damage);
+            case TargetSorting.LEAST_DAMAGE: return target1.damage == target2.damage ? target1.randomKey.CompareTo(target2.randomKey) : target1.damage.CompareTo(target2.damage);
         }
     }
     #endregion
@@ -338,6 +339,7 @@ public abstract class Attack
         public float damage;
         public float initialHitPoints;
         public float currentHitPoints;
+        public float randomKey;
     }
     #endregion
 }
