@@ -262,6 +262,7 @@ public class CampaignManager
 			for (int levelIdx = 0; levelIdx < curRegion.levels.Count; ++levelIdx)
 			{
 				LevelProperties curLevel = curRegion.levels[levelIdx];
+				curEnemyList.Clear();
 
 				// Go over every wave and add all the enemies
 				for (int waveIdx = 0; waveIdx < curLevel.waves.Length; ++waveIdx)
