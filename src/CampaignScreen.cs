@@ -683,6 +683,8 @@ public class CampaignScreen : MenuScreen
                     // OnQueryPlayerClanCallback decides the next state: CLAN_DATA_ERROR on
                     // failure, or an exit toward a clan screen on success.
                     GameSparksClanManager.Instance.QueryPlayerClan(OnQueryPlayerClanCallback);
+                } else {
+                    SetState(State.CLAN_DATA_ERROR);
                 }
             } break;
 
