@@ -244,7 +244,7 @@ public class ClanGiftManager : ManagerBase
 	public void Contribute(ClanGiftRequest req)
 	{
 		// This only queues the request; the inventory is charged later in ContributeInternal, so
-		// CanContribute is checked again when it is queued and not when it is sent.
+		// CanContribute is checked when it is queued and again when it is sent.
 		if(!m_initialized || req == null || req.requestedGift == null || GameSparksClanGiftManager.Instance == null || !CanContribute(req))
 		{
 			return;
@@ -331,6 +331,12 @@ public class ClanGiftManager : ManagerBase
 		// Material and the counter are taken and saved before the online call, and
 		// OnContributeResponse gives them back if the call fails.
 		ClanGiftRequest req = m_contributionQueue.Peek();
+		if (!CanContribute(req))
+		{
+			m_contributionQueue.Dequeue();
+			SetState(State.IDLE);
+			return;
+		}
 
 		// Reduce material from inventory, if required
 		if (req.requestedGift.type == ClanGift.Type.EVOLUTION_MATERIAL)
