@@ -359,10 +359,11 @@ public class ClanLandingScreen : MenuScreen {
 
 			for(int i = 0; i < m_elements.Length; i++) {
 				// Rows with no matching clan, because the array is null, too short or holds a null
-				// entry, are left as they were. Rows shown on an earlier visit keep their old
-				// data.
+				// entry, are hidden.
 				if(suggested != null && suggested.Length > i && suggested[i] != null) {
 					m_elements[i].Show(suggested[i], OnClanElementClicked);
+				} else {
+					m_elements[i].Hide();
 				}
 			}
 
