@@ -433,6 +433,7 @@ public class ClanProfilePopup : PopupBase
 			else
 			{
 				// Invitation?  Communication with friends and stuff.
+				SetState(State.IDLE);
 			} // End of else.
 		} // End of else.
 	} // End of OnJoinClanRequestComplete().
