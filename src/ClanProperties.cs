@@ -36,6 +36,7 @@ public class ClanProperties
 			return;
 		}
 
+		valid = true;
 		int? m = data.GetInt("mode");
 		int? rr = data.GetInt("requiredRank");
 		// The service's "maxMemberCount" field is stored as capacity, and "teamId" is stored as
