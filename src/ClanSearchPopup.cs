@@ -324,6 +324,10 @@ public class ClanSearchPopup : PopupBase
 				{
 					GameSparksClanManager.Instance.Search(OnSearchResultsReturned, m_searchString);
 				} // End of if().
+				else
+				{
+					SetState(State.ERROR);
+				} // End of else.
 			} break;
 
 			case State.IDLE:
