@@ -31,6 +31,7 @@ public class ConnectionErrorNotification : MonoBehaviour
 
 	public void OnEnable()
 	{
+        if (m_instance != this) return;
         EventManager.OnProfileSaved += OnProfileSaved;
         EventManager.OnProfileSaveError += OnProfileSaveError;
     }
