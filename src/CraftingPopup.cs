@@ -186,7 +186,7 @@ public class CraftingPopup : PopupBase
 		} // End of if().
 
 		// No materials required.
-		return false;
+		return true;
 	} // End if CanCraft().
 
 
