@@ -187,9 +187,8 @@ public class DailyRewardResult : MonoBehaviour
 				break;
 			case State.IDLE:
 				{
-					// Input is checked every frame, so a touch or mouse button held down from an
-					// earlier skip also ends IDLE on the next frame. The pop-up then closes after
-					// about one frame plus the 0.5 s fade.
+					// Input is checked every frame, and only a new press ends IDLE early. The
+					// pop-up then closes after the 0.5 s fade.
 					if (CheckSkip() == true)
 					{
 						SetState(State.DISAPPEARING);
@@ -406,9 +405,8 @@ public class DailyRewardResult : MonoBehaviour
 	// CheckSkip ======================================================================
 	private bool CheckSkip()
 	{
-		// Mouse button and touch are checked as held, not just pressed, but Escape only counts on
-		// the frame it goes down.
-		if (Input.touchCount > 0 || Input.GetMouseButton(0) || Input.GetKeyDown(KeyCode.Escape))
+		// Mouse button, touch and Escape only count on the frame they go down.
+		if ((Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began) || Input.GetMouseButtonDown(0) || Input.GetKeyDown(KeyCode.Escape))
 		{
 			return true;
 		}

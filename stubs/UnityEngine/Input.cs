@@ -67,6 +67,7 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) => button == 0 && s_buttonDown;
 		public static bool GetMouseButtonUp(int button) => button == 0 && s_buttonUp;
 		public static int touchCount => s_touches.Length;
+		public static Touch GetTouch(int index) => s_touches[index];
 		public static Touch[] touches => (Touch[])s_touches.Clone();
 	}
 }
