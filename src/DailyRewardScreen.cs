@@ -84,7 +84,7 @@ public class DailyRewardScreen : MenuScreen {
 		}
 
 		// Start at current day
-		m_currentRewardID = BonusesManager.Instance.dailyRewards[Profile.Instance.bonuses.daysInRow];
+		m_currentRewardID = BonusesManager.Instance.dailyRewards[Profile.Instance.bonuses.daysInRow % m_rewardElements.Length];
 
 		// Store original overlay's alpha
 		m_overlayAlpha = m_overlay.alpha;
