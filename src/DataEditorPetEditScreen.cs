@@ -648,7 +648,7 @@ public class DataEditorPetEditScreen : MenuScreen
 	}
 
 	/// <summary>
-	/// Every popup starts hidden through alpha 0. The resources area is not refreshed here.
+	/// Every popup starts hidden through alpha 0. The resources area is refreshed here too.
 	/// </summary>
 	protected override void OnShow(string[] param)
 	{
@@ -664,6 +664,7 @@ public class DataEditorPetEditScreen : MenuScreen
 		m_evolutionArea.Refresh(m_editedPet);
 		m_levelsArea.Refresh(m_editedPet);
 		m_specialAttackArea.Refresh(m_editedPet);
+		m_resourcesArea.Refresh(m_editedPet);
 	}
 
 	protected override void OnHide()
