@@ -185,6 +185,7 @@ public class DataEditorPetsScreen : MenuScreen
 		{
 			if(item != null)
 			{
+				item.transform.parent = null;
 				Destroy(item.gameObject);
 			}
 		}
@@ -245,8 +246,8 @@ public class DataEditorPetsScreen : MenuScreen
 		{
 			// Titles and items share one horizontal offset so the columns stay lined up with their
 			// headers; both are sized from the titles grid's column count.
-			m_titlesGrid.transform.localPosition = new Vector3(m_horizontalScrollBarMin - m_currentHorizontalPos * (m_titlesGrid.GetChildList().Count-1) * m_titlesGrid.cellWidth, m_titlesGrid.transform.localPosition.y, m_titlesGrid.transform.localPosition.z);
-			m_itemsGrid.transform.localPosition = new Vector3(m_horizontalScrollBarMin - m_currentHorizontalPos * (m_titlesGrid.GetChildList().Count-1) * m_titlesGrid.cellWidth, m_itemsGrid.transform.localPosition.y, m_itemsGrid.transform.localPosition.z);
+			m_titlesGrid.transform.localPosition = new Vector3(m_titlesGridOrigPos.x - m_currentHorizontalPos * (m_titlesGrid.GetChildList().Count-1) * m_titlesGrid.cellWidth, m_titlesGrid.transform.localPosition.y, m_titlesGrid.transform.localPosition.z);
+			m_itemsGrid.transform.localPosition = new Vector3(m_itemsOrigPos.x - m_currentHorizontalPos * (m_titlesGrid.GetChildList().Count-1) * m_titlesGrid.cellWidth, m_itemsGrid.transform.localPosition.y, m_itemsGrid.transform.localPosition.z);
 		}
 
 		//
@@ -279,8 +280,12 @@ public class DataEditorPetsScreen : MenuScreen
 				properties.rarity = (Pet.Rarity)System.Enum.Parse(typeof(Pet.Rarity), m_items[i].m_rarityList.value, true);
 				properties.rarityCap = (Pet.Rarity)System.Enum.Parse(typeof(Pet.Rarity), m_items[i].m_rarityCapList.value, true);
 
-				// float.Parse uses the current culture and throws on empty or non-numeric text.
-				properties.drag = float.Parse(m_items[i].m_dragInput.value);
+				// float.TryParse uses the current culture; empty or non-numeric text keeps the previous drag.
+				float drag;
+				if(float.TryParse(m_items[i].m_dragInput.value, out drag))
+				{
+					properties.drag = drag;
+				}
 
 				properties.SaveXML();
 			}
