@@ -76,10 +76,10 @@ public class DebugCharacterAnimation : MonoBehaviour {
         // Destroy all children in the container
         // Make sure to use DestroyImmediate, since theoretically we can call Load and then call other methods right
         // away (for example to preview a pet animation in pet list screen), so we can't wait a frame.
-        foreach (Transform t in transform) {
+        for (int i = transform.childCount - 1; i >= 0; --i) {
             // DestroyImmediate removes the children before the method returns, so the transform's
             // child list is already empty for the next call.
-            DestroyImmediate(t.gameObject);
+            DestroyImmediate(transform.GetChild(i).gameObject);
         }
     }
 
