@@ -127,25 +127,24 @@ public class Easing
 				float single = totalTime * 0.3f * param;
 				float single1 = num;
 				float single2 = single / 4f;
-				// Unlike the other curves, the ELASTIC cases pass currentTime on without dividing
-				// it by totalTime, so their output matches the textbook curve only when totalTime
-				// is 1.
-				return -(single1 * Mathf.Pow(2f, 10f * (currentTime -= 1f)) * Mathf.Sin((currentTime * totalTime - single2) * 6.28318548f / single)) + start;
+				// Like the other curves, the ELASTIC cases divide currentTime by totalTime, so
+				// their output follows the textbook curve for any totalTime.
+				return -(single1 * Mathf.Pow(2f, 10f * (currentTime = currentTime / totalTime - 1f)) * Mathf.Sin((currentTime * totalTime - single2) * 6.28318548f / single)) + start;
 			}
 			case Easing.EasingType.OUT_ELASTIC:
 			{
 				float single3 = totalTime * 0.3f * param;
 				float single4 = num;
 				float single5 = single3 / 4f;
-				return single4 * Mathf.Pow(2f, -10f * currentTime) * Mathf.Sin((currentTime * totalTime - single5) * 6.28318548f / single3) + num + start;
+				return single4 * Mathf.Pow(2f, -10f * (currentTime /= totalTime)) * Mathf.Sin((currentTime * totalTime - single5) * 6.28318548f / single3) + num + start;
 			}
 			case Easing.EasingType.IN_OUT_ELASTIC:
 			{
 				float single6 = totalTime * 0.3f * 1.5f * param;
 				float single7 = num;
 				float single8 = single6 / 4f;
-				// This test compares the raw time with 1 rather than with half the duration.
-				if (currentTime < 1f)
+				// This test compares the time scaled to 0..2 with 1.
+				if ((currentTime /= totalTime / 2f) < 1f)
 				{
 					float single9 = -0.5f;
 					float single10 = single7;
