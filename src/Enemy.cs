@@ -333,7 +333,7 @@ public class Enemy : Character
                     {
                         SetState(State.ATTACKING_PRIMARY_END);
                     }
-                    if (m_primaryAttackCounter >= m_primaryAttackTotal - 1 && m_currentHitPoints > 0f)
+                    else if (m_primaryAttackCounter >= m_primaryAttackTotal - 1 && m_currentHitPoints > 0f)
                     {
                         SetState(State.SIGNALING);
                     }
@@ -677,7 +677,7 @@ public class Enemy : Character
             break;
 
             case "secondary_attack_start":
-                if (m_state == State.ATTACKING_SECONDARY && m_primaryAttack.type == Attack.Type.HIT_AND_RUN)
+                if (m_state == State.ATTACKING_PRIMARY && m_primaryAttack.type == Attack.Type.HIT_AND_RUN)
                 {}
                 else if (m_state == State.ATTACKING_SECONDARY && m_secondaryAttack != null && m_secondaryAttack.type == Attack.Type.HIT_AND_RUN)
                 {}
