@@ -283,7 +283,13 @@ public class EnemyManager : ManagerBase
 		// Parse the enemy properties from the xml file.
 		EnemyProperties properties = new EnemyProperties(node, path);
 		// Add the enemies properties to the properties and Enemy dictionaries.
-		m_properties.Add(properties.id,properties);
-		m_enemies.Add(properties.id,new List<Enemy>());
+		if(!m_properties.ContainsKey(properties.id))
+		{
+			m_properties.Add(properties.id,properties);
+		}
+		if(!m_enemies.ContainsKey(properties.id))
+		{
+			m_enemies.Add(properties.id,new List<Enemy>());
+		}
 	}
 }
