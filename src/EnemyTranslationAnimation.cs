@@ -146,9 +146,9 @@ public class EnemyTranslationAnimation
 				
 				// Mirror of the fall: the shadow goes from 1 on the ground to 0 once the visual is
 				// the fade distance up.
-				SetShadowAlpha(Easing.Apply(0f,
-				                            1f,			// Y-axis is top to bottom so change based on reverse distance to final position.
-				                            Mathf.Abs(m_enemy.visual.transform.localPosition.y - m_translationAnimationEndPosition.y),
+				SetShadowAlpha(Easing.Apply(1f,
+				                            0f,			// Change based on distance from the start position on the ground.
+				                            Mathf.Abs(m_enemy.visual.transform.localPosition.y - m_translationAnimationStartPosition.y),
 				                            Mathf.Min(SHADOW_FADE_DISTANCE,Mathf.Abs(m_translationAnimationStartPosition.y - m_translationAnimationEndPosition.y)),
 				                            EasingType.LINEAR,
 				                            1f));
