@@ -143,7 +143,7 @@ public class FacebookConnectPopup : PopupBase
 	/// <param name="success">If set to <c>true</c> success.</param>
 	/// <param name="cancelled">If set to <c>true</c> cancelled.</param>
 	private void OnFacebookLoginResult(bool success, bool cancelled) {
-		if(success) {
+		if(success && !cancelled) {
 			SetState(State.REAUTHENTICATE);
 		} else if(cancelled) {
 			// A cancelled login returns to the login screen instead of showing an error.
