@@ -124,6 +124,8 @@ public class GachaCapsuleVisual : MonoBehaviour
             Destroy(m_visual);
             m_visual = null;
             m_animation = null;
+            m_state = State.INITIAL;
+            m_timer = 0f;
         }
     }
 
