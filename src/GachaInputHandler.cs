@@ -50,15 +50,15 @@ public class GachaInputHandler : MonoBehaviour
 		m_centerPosition = cam.WorldToScreenPoint(transform.TransformPoint(center));
 		m_centerPosition.z = 0.0f;
 
-		Vector3 worldToScreen = cam.WorldToScreenPoint(center + transform.TransformPoint(new Vector3(minRadius, 0.0f, 0.0f)));
+		Vector3 worldToScreen = cam.WorldToScreenPoint(transform.TransformPoint(center + new Vector3(minRadius, 0.0f, 0.0f)));
 		worldToScreen.z = 0.0f;
 		// Radii are stored as screen-pixel distances; the default infinite max radius leaves the
 		// outer limit open.
 		m_minRadius = (worldToScreen - m_centerPosition).magnitude;
 
-		worldToScreen = cam.WorldToScreenPoint(center + transform.TransformPoint(new Vector3(maxRadius, 0.0f, 0.0f)));
+		worldToScreen = cam.WorldToScreenPoint(transform.TransformPoint(center + new Vector3(maxRadius, 0.0f, 0.0f)));
 		worldToScreen.z = 0.0f;
-		m_maxRadius = (worldToScreen - m_centerPosition).magnitude;
+		m_maxRadius = float.IsPositiveInfinity(maxRadius) ? float.PositiveInfinity : (worldToScreen - m_centerPosition).magnitude;
 
 		Reset();
 	}
