@@ -307,7 +307,7 @@ public class GachaScreen : MenuScreen
 				if(m_timer >= STATE_DURATION[(int)m_state])
 				{	
 					// If there are no rewards, it should skip
-					if( m_currentRewardIndex >= m_multiGachaResultsElements.Length )
+					if( m_currentRewardIndex >= Mathf.Min(GachaManager.Instance.lastResults.Count, m_multiGachaResultsElements.Length) )
 					{
 						SetState(State.MULTI_GACHA_DONE);
 					}
@@ -346,7 +346,7 @@ public class GachaScreen : MenuScreen
 					else
 					{
 						// Check if there are more pets to reveal
-						if(m_currentRewardIndex < ( m_multiGachaResultsElements.Length - 1 ) )
+						if(m_currentRewardIndex < ( Mathf.Min(GachaManager.Instance.lastResults.Count, m_multiGachaResultsElements.Length) - 1 ) )
 						{
 							m_currentRewardIndex ++;
 							SetState(State.MULTI_GACHA_ELEMENTS_ANIMATING);
@@ -359,7 +359,7 @@ public class GachaScreen : MenuScreen
 				}
 
 				// Skip animation?
-				if ( Input.anyKeyDown || Input.touchCount > 0 || Input.GetMouseButton(0) )
+				if ( m_state == State.MULTI_GACHA_ELEMENTS_ANIMATING && ( Input.anyKeyDown || Input.touchCount > 0 || Input.GetMouseButton(0) ) )
 				{
 					// Skip the remaining rewards
 					m_currentRewardIndex = m_multiGachaResultsElements.Length;
