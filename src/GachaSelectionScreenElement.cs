@@ -90,6 +90,11 @@ public class GachaSelectionScreenElement : MonoBehaviour
 			m_activateMultipleButton.isEnabled = !locked;
 		}
 
+		if(m_activateFreeButton != null)
+		{
+			m_activateFreeButton.isEnabled = !locked;
+		}
+
 		// Download banner
 		m_banner.Download(m_properties.banner);
 
@@ -108,7 +113,7 @@ public class GachaSelectionScreenElement : MonoBehaviour
 			// No, fixed timer: Hide whole timer area and paid button
 			m_timerContainer.SetActive(false);
 			m_activateFreeButton.gameObject.SetActive(false);
-			m_activateSingleButton.gameObject.SetActive(true);
+			m_activateSingleButton.gameObject.SetActive((m_properties.activationCostSingle > 0));
 		}
 		else
 		{
