@@ -32,8 +32,8 @@ public class GameConditionBossDefeatedSum : GameConditionEventListener
     
     public override bool IsMatched()
     {
-        // Matches only when the count equals required exactly.
-        return m_current == m_required;
+        // Matches when the count reaches or exceeds required.
+        return m_current >= m_required;
     }
     
     private void OnEnemyDied(Enemy enemy)
