@@ -74,8 +74,8 @@ public class GameConditionEventCompletedSum : GameConditionEventListener {
 	/// </summary>
 	/// <returns>Whether the condition is fulfulled or not.</returns>
 	public override bool IsMatched() {
-		// Exact equality: a restored or overshot count above the requirement never matches.
-		return (m_current == m_required);
+		// A restored or overshot count above the requirement also matches.
+		return (m_current >= m_required);
 	}
 
 	//------------------------------------------------------------------------
