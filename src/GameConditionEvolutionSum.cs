@@ -58,9 +58,9 @@ public class GameConditionEvolutionSum : GameConditionEventListener {
 	/// </summary>
 	/// <returns>Whether the condition is fulfulled or not.</returns>
 	public override bool IsMatched() {
-		// This replaces the base latch with a stateful check. Equality means a count above the
-		// requirement never matches; required 0 always matches.
-		return m_current == m_required || m_required == 0;
+		// This replaces the base latch with a stateful check. Any count at or above the
+		// requirement matches; required 0 always matches.
+		return m_current >= m_required || m_required == 0;
 	}
 
 	/// <summary>
@@ -79,7 +79,7 @@ public class GameConditionEvolutionSum : GameConditionEventListener {
 	/// <param name="entry">Condition entry to set.</param>
 	public override void SetEntry(ConditionEntry entry) {
 		if (entry != null && entry.type == GetTypeString()) {
-			// A restored count above the requirement stays unmatched because of the equality test.
+			// A restored count at or above the requirement counts as matched.
 			m_current = int.Parse(entry.param, CultureInfo.InvariantCulture);
 		} else {
 			// Oh-oh!
