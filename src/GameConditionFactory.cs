@@ -79,6 +79,7 @@ public class GameConditionFactory {
 			case "missionstatus": return new GameConditionMissionStatus(_xml);
 			case "aimingstarted": return new GameConditionAimingStarted(_xml);
 			case "gachamachineactivated": return new GameConditionGachaMachineActivated(_xml);
+			case "gachacapsulelaunched": return new GameConditionGachaCapsuleLaunched(_xml);
 			case "petrewardspotlightshown": return new GameConditionPetRewardSpotlightShown(_xml);
 			case "petrewardspotlighthidden": return new GameConditionPetRewardSpotlightHidden(_xml);
 			case "tutorialsequencecompleted": return new GameConditionTutorialSequenceCompleted(_xml);
