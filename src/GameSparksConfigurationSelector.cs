@@ -44,9 +44,8 @@ public class GameSparksConfigurationSelector : MonoBehaviour
 
 		List<ConfigurationEntry> configs = new List<ConfigurationEntry>();
 
-		// Splits on the running platform's newline only, so a file saved with other line endings
-		// may arrive as one line and fail parsing.
-		string[] lines = www.text.Split( new string[] {System.Environment.NewLine}, System.StringSplitOptions.RemoveEmptyEntries);
+		// Splits on CRLF, LF and CR, so a file saved with any of these line endings parses the same.
+		string[] lines = www.text.Split( new string[] {"\r\n", "\n", "\r"}, System.StringSplitOptions.RemoveEmptyEntries);
 		foreach( string line in lines )
 		{
 			if( line.StartsWith( "#" ) ) continue;
