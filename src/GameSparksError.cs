@@ -41,11 +41,11 @@ public class GameSparksError
 				int.TryParse( parts[0], out strErrorCode );
 				errorCode = strErrorCode;
 			}
-			// Text is only taken when at least one more part follows it, so "12||Bad" sets the
-			// code but leaves the message empty.
-			if ( parts.Length > 2 )
+			// Text is taken from the second part, so "12||Bad" sets both the code and the
+			// message.
+			if ( parts.Length > 1 )
 				errorMessage = parts[ 1 ];
-			if ( parts.Length > 3 )
+			if ( parts.Length > 2 )
 				innerError = parts[ 2 ];
 		}
 
