@@ -512,7 +512,7 @@ public class HUD : MenuScreen {
           Fabric.EventManager.Instance.PostEvent(BATTLE_START_SOUND_ID, Fabric.EventAction.PlaySound, base.gameObject);
         }
         Fabric.EventManager.Instance.PostEvent(m_levelMusicID, Fabric.EventAction.PlaySound);
-        Fabric.EventManager.Instance.PostEvent(m_levelAmbientID, Fabric.EventAction.StopSound);
+        Fabric.EventManager.Instance.PostEvent(m_levelAmbientID, Fabric.EventAction.PlaySound);
         break;
       }
       case State.GAME_ON: {
