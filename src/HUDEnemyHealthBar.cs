@@ -52,6 +52,8 @@ public class HUDEnemyHealthBar : MonoBehaviour
 
 	private float m_alphaSmoothing;
 
+	private bool m_subscribed;
+
 	public void Awake()
 	{
 		Utils.BindComponent<UISprite>(ref this.m_background, "Background", base.transform);
@@ -90,15 +92,17 @@ public class HUDEnemyHealthBar : MonoBehaviour
 		EventManager.OnLevelTurnStarted += new EventManager.LevelTurnStartedEventHandler(this.OnLevelTurnStarted);
 		EventManager.OnLevelTurnEnded += new EventManager.LevelTurnEndedEventHandler(this.OnLevelTurnEnded);
 		EventManager.OnPetLaunched += new EventManager.PetLaunchedEventHandler(this.OnPetLaunched);
+		this.m_subscribed = true;
 	}
 
 	public void Deactivate()
 	{
 		// Guards against removing handlers twice, or from a bar that was never activated.
-		if (!base.gameObject.activeSelf)
+		if (!this.m_subscribed)
 		{
 			return;
 		}
+		this.m_subscribed = false;
 		EventManager.OnLevelEnded -= new EventManager.LevelEndedEventHandler(this.OnLevelEnded);
 		EventManager.OnLevelTurnStarted -= new EventManager.LevelTurnStartedEventHandler(this.OnLevelTurnStarted);
 		EventManager.OnLevelTurnEnded -= new EventManager.LevelTurnEndedEventHandler(this.OnLevelTurnEnded);
