@@ -238,7 +238,7 @@ namespace HatchWrapper
 
         private IEnumerator FetchImage(string url, string id)
         {
-            // A null or empty URL ends the coroutine without counting a texture.
+            // A null or empty URL is counted as loaded without downloading a texture.
             if(url != null && url.Length > 0)
             {
                 WWW www = new WWW(url);
@@ -276,6 +276,10 @@ namespace HatchWrapper
                 www.Dispose();
                 www = null;
             }
+            else
+            {
+                m_loadedTextures++;
+            }
         }
 
         private void AttachTexturesToFriends()
@@ -306,6 +310,8 @@ namespace HatchWrapper
                 int index = 0;
                 foreach(KeyValuePair<string, GameFacebookFriend> entry in m_friends)
                 {
+                    if(!m_friendsImages.ContainsKey(entry.Key))
+                        continue;
                     entry.Value.uv = uvs[index];
                     entry.Value.texture = m_atlas;
                     index++;
