@@ -189,13 +189,12 @@ namespace HatchWrapper
 		}
 
 		/// <summary>
-		/// Only an exact empty string counts as not downloaded; a null path from Get returns true
-		/// here, unlike LoadLocal.
+		/// A null or empty path from Get counts as not downloaded, as in LoadLocal.
 		/// </summary>
 		public bool IsDownloaded(string fileName) {
 
 			string localPath = m_assetsService.Get(fileName);
-			if ( localPath != string.Empty ) {
+			if ( !string.IsNullOrEmpty(localPath) ) {
 				return true;
 			} 
 
