@@ -85,6 +85,10 @@ namespace HatchWrapper
                 m_gotItemsCallback = gotItemsCallback;
                 SetState(State.DOWNLOADING);
             }
+            else if (gotItemsCallback != null)
+            {
+                m_gotItemsCallback = gotItemsCallback;
+            }
         }
 
         public void Purchase(string id, ItemsPurchasedCallback itemsPurchasedCallback, ItemsPurchaseErrorCallback itemsPurchaseErrorCallback)
@@ -156,9 +160,10 @@ namespace HatchWrapper
                     m_items.Add(product.GetId(), item);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 SetState(State.ERROR);
+                NotifyGotItems(null, e.Message);
                 return;
             }
 
@@ -166,6 +171,7 @@ namespace HatchWrapper
             {
 			    SetState(State.READY);
 		    }
+            NotifyGotItems(m_items, message);
         }
 
         private void OnPaymentInitializeProgress(Rcs.Payment.Info info)
@@ -175,6 +181,17 @@ namespace HatchWrapper
         private void OnPaymentInitializedError(Rcs.Payment.ErrorCode status, string error)
         {
             SetState(State.ERROR);
+            NotifyGotItems(null, error);
+        }
+
+        private void NotifyGotItems(Dictionary<string, StoreItem> items, string message)
+        {
+            if (m_gotItemsCallback != null)
+            {
+                GotItemsCallback callback = m_gotItemsCallback;
+                m_gotItemsCallback = null;
+                callback.Invoke(items, message);
+            }
         }
 
         private void OnPurchaseSuccess(Rcs.Payment.Info info)
