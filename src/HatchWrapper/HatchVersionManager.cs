@@ -160,6 +160,7 @@ namespace HatchWrapper
 
                 if(www.error != null)
                 {
+                    SetState(HatchVersionManager.State.ERROR);
                 }
                 else
                 {
@@ -209,9 +210,9 @@ namespace HatchWrapper
             m_onlineVersion = XMLHelper.GetAttributeString(node, "version", string.Empty);
             
             string minAppVersion = XMLHelper.GetAttributeString(node, "minAppVersion", string.Empty);
-            // Ordinal string comparison, not numeric, so "1.0.100" sorts before "1.0.61". An empty
+            // Numeric components are compared as numbers, so "1.0.100" sorts after "1.0.61". An empty
             // or missing minAppVersion always sorts lower and never forces an update.
-            if (string.Compare("1.0.61", minAppVersion) < 0)
+            if (CompareVersions("1.0.61", minAppVersion) < 0)
             {
                 m_result = Result.MANDATORY_UPDATE;
                 SetState(State.READY);
@@ -223,7 +224,7 @@ namespace HatchWrapper
                 // otherwise, look at the cached version. assuming we don't know that the online is, if the cached version
                 // is different then the online version, download it
 
-                if (string.Compare(m_embeddedVersion, m_onlineVersion) >= 0)
+                if (CompareVersions(m_embeddedVersion, m_onlineVersion) >= 0)
                 {
                     m_result = Result.READY_EMBEDDED;
                     m_dataVersion = m_embeddedVersion;
@@ -235,7 +236,7 @@ namespace HatchWrapper
                     // update. A cached version equal to or newer than the online one is used as
                     // is.
                     if (string.IsNullOrEmpty(m_cachedVersion) || 
-                        string.Compare(m_cachedVersion, m_onlineVersion) < 0)
+                        CompareVersions(m_cachedVersion, m_onlineVersion) < 0)
                     {
                         // dataVersion is left unchanged here. It is set only after the new data is
                         // stored and WriteCachedVersion is called.
@@ -251,6 +252,23 @@ namespace HatchWrapper
                     }
                 }
             }
+        }
+
+        private static int CompareVersions(string a, string b)
+        {
+            string[] pa = (a ?? string.Empty).Split('.');
+            string[] pb = (b ?? string.Empty).Split('.');
+            int count = Math.Min(pa.Length, pb.Length);
+            for (int i = 0; i < count; i++)
+            {
+                int na, nb;
+                int cmp = (int.TryParse(pa[i], out na) && int.TryParse(pb[i], out nb)) ? na.CompareTo(nb) : string.Compare(pa[i], pb[i]);
+                if (cmp != 0)
+                {
+                    return cmp;
+                }
+            }
+            return pa.Length.CompareTo(pb.Length);
         }
 
         private void ReadCachedVersionNumber()
