@@ -132,9 +132,10 @@ public class InboxSendGiftTab : InboxTabBase
 	{
 		if (m_sendGiftsItems != null)
 		{
+			bool selectAll = m_selectAllToggle.value;
 			for (int i = 0; i < m_sendGiftsItems.Count; ++i)
 			{
-				m_sendGiftsItems[i].ChangeToggle(m_selectAllToggle.value);
+				m_sendGiftsItems[i].ChangeToggle(selectAll);
 			}
 		}
 	}
