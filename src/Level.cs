@@ -863,11 +863,13 @@ public class Level : MonoBehaviour {
 		Team team = (LevelManager.Instance.mode == LevelManager.Mode.SOLO_RAID ? LevelManager.Instance.soloRaids.team : Profile.Instance.teams.currentTeam);
 
 		var petIDs = new List<string>();
+		var petSlotIndices = new List<int>();
 		for (var i = 0; i < MAX_TEAM_SIZE; i++) {
 			// Takes pets from filled slots in slot order, up to the player's teamSize, and skips
 			// empty slots marked -1.
 			if (team.GetSlotID(i) != -1 && petIDs.Count < Profile.Instance.player.teamSize) {
 				petIDs.Add(Profile.Instance.roster.GetSlot(team.GetSlotID(i)).petID);
+				petSlotIndices.Add(i);
 			}
 		}
 
@@ -887,10 +889,9 @@ public class Level : MonoBehaviour {
 				pos = Arena.Instance.NormalizedToWorld(wavePetProperties.pos);
 			}
 
-			// Per-pet data is read through team.GetSlotID(i), not through the filtered petIDs.
-			// When an empty slot comes before a filled one the two indices differ. The leader
-			// skill always comes from slot 0.
-			m_pets[i] = PetManager.Instance.Spawn(petIDs[i], Profile.Instance.roster.GetSlot(team.GetSlotID(i)).level, m_petsContainer, pos, LeaderSkillManager.Instance.GetSkill(Profile.Instance.roster.GetSlot(team.GetSlotID(0)), null, null), Profile.Instance.roster.GetSlot(team.GetSlotID(i)).criticalHitChance, Profile.Instance.roster.GetSlot(team.GetSlotID(i)).IsIntroBonusActive());
+			// Per-pet data is read through the team slot that filled this entry of petIDs. The
+			// leader skill always comes from slot 0.
+			m_pets[i] = PetManager.Instance.Spawn(petIDs[i], Profile.Instance.roster.GetSlot(team.GetSlotID(petSlotIndices[i])).level, m_petsContainer, pos, LeaderSkillManager.Instance.GetSkill(Profile.Instance.roster.GetSlot(team.GetSlotID(0)), null, null), Profile.Instance.roster.GetSlot(team.GetSlotID(petSlotIndices[i])).criticalHitChance, Profile.Instance.roster.GetSlot(team.GetSlotID(petSlotIndices[i])).IsIntroBonusActive());
 			if (m_pets[i].activeLeaderSkill != null) {
 				// Every pet's leader skill is initialised with pet 0 as the leader.
 				m_pets[i].activeLeaderSkill.Init(m_pets[i], m_pets[0]);
