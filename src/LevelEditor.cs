@@ -43,6 +43,7 @@ public class LevelEditor : MonoBehaviour
     private Rect m_dragRect;
     private Vector3 m_previousMousePos = Vector3.zero;
     private bool m_previousMouseButton = false;
+    private bool m_addedOnPress = false;
     private LevelManager.Mode m_currentMode = LevelManager.Mode.CAMPAIGN;
     private string m_currentRegionID = null;
     private string m_currentLevelID = null;
@@ -220,6 +221,7 @@ public class LevelEditor : MonoBehaviour
     public void Open(LevelManager.Mode mode = LevelManager.Mode.CAMPAIGN, string regionID = null, string levelID = null, int waveIndex = 0)
     {
         gameObject.SetActive(true);
+        m_inputEnabled = true;
         
         if ((string.IsNullOrEmpty(regionID) == false) &&
             (string.IsNullOrEmpty(levelID) == false))
@@ -403,6 +405,10 @@ public class LevelEditor : MonoBehaviour
                     {
                         // Load clamps the index, so removing wave 0 loads the new first wave.
                         Instance.Load(Instance.currentMode, Instance.currentRegionID, Instance.currentLevelID, error.waveIndex - 1, false, true);
+                    }
+                    else if (error.waveIndex < m_currentWaveIndex)
+                    {
+                        --m_currentWaveIndex;
                     }
                 }
                 break;
@@ -592,6 +598,7 @@ public class LevelEditor : MonoBehaviour
 
         if (Input.GetMouseButtonDown(0))
         {
+            m_addedOnPress = false;
             LevelEditorEntity hitEntity = GetEntityAtScreenPosition(Input.mousePosition);
 
             if (hitEntity != null)
@@ -602,7 +609,12 @@ public class LevelEditor : MonoBehaviour
 
                 if (m_selection.Contains(hitEntity) == false)
                 {
-                    ClearSelection();
+                    m_addedOnPress = true;
+
+                    if ((Input.GetKey(KeyCode.LeftControl) == false) && (Input.GetKey(KeyCode.RightControl) == false))
+                    {
+                        ClearSelection();
+                    }
 
                     m_selection.Add(hitEntity);
                     hitEntity.selected = true;
@@ -635,7 +647,7 @@ public class LevelEditor : MonoBehaviour
             m_dragMode = DragMode.NONE;
 
             // A release with no movement counts as a click. Without Ctrl it replaces the
-            // selection. With Ctrl it toggles the clicked entity.
+            // selection. With Ctrl it toggles the clicked entity, unless the press just added it.
             if ((m_dragEnd - m_dragStart).sqrMagnitude <= 0.0f)
             {
                 if ((Input.GetKey(KeyCode.LeftControl) == false) && (Input.GetKey(KeyCode.RightControl) == false))
@@ -649,8 +661,11 @@ public class LevelEditor : MonoBehaviour
                 {
                     if (m_selection.Contains(entity))
                     {
-                        m_selection.Remove(entity);
-                        entity.selected = false;
+                        if (m_addedOnPress == false)
+                        {
+                            m_selection.Remove(entity);
+                            entity.selected = false;
+                        }
                     }
                     else
                     {
