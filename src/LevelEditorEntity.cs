@@ -88,8 +88,8 @@ public abstract class LevelEditorEntity : MonoBehaviour
         }
         else
         {
-            // Box colliders use the current bounds, not the candidate position passed in.
-            foreach (Collider2D collider in Physics2D.OverlapAreaAll(m_collider.bounds.min, m_collider.bounds.max, layerMask))
+            // Box colliders use the current bounds shifted to the candidate position passed in.
+            foreach (Collider2D collider in Physics2D.OverlapAreaAll(m_collider.bounds.min + pos - transform.position, m_collider.bounds.max + pos - transform.position, layerMask))
             {
                 if (collider != null && collider != m_collider)
                 {
