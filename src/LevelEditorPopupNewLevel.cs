@@ -34,6 +34,8 @@ public class LevelEditorPopupNewLevel : LevelEditorPopupBase
 
 		// Set up popup list callbacks.
 		m_modePopupList.onChange.Add(new EventDelegate(OnModeChanged));
+		m_modePopupList.onChange.Add(new EventDelegate(OnLevelNameInputChanged));
+		m_regionPopupList.onChange.Add(new EventDelegate(OnLevelNameInputChanged));
 
 		// Set up input callbacks.
 		m_levelNameInput.onChange.Add(new EventDelegate(OnLevelNameInputChanged));
