@@ -12,8 +12,8 @@ public class LevelEditorSettings
 
     public LevelEditorSettings()
     {
-        // Constructing the settings reads the file straight away, or creates it if it cannot be
-        // read.
+        // Constructing the settings reads the file straight away, or creates it if it does not
+        // exist.
         Load();
     }
 
@@ -33,11 +33,12 @@ public class LevelEditorSettings
         }
         catch (Exception e)
         {
-            // On any load failure, including a missing file, existing presets are discarded and an
-            // empty file is written over it.
+            // On any load failure the presets start empty; an empty file is written only when none
+            // exists yet.
             Debug.LogWarning(string.Format("Failed to load level definitions from '{0}' ({1})", path, e.Message));
             Reset();
-            Save();
+            if (!System.IO.File.Exists(path))
+                Save();
             return;
         }
 
