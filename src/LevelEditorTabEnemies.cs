@@ -167,7 +167,7 @@ public class LevelEditorTabEnemies : MenuTab {
 			LevelEditor.Instance.PushUndo();
 			m_selectedEnemies[0].waveProperties.pickups = new List<WavePickupProperties>();
 			for(int i = 0; i < m_pickupElements.Length; i++) {
-				m_selectedEnemies[0].waveProperties.pickups.Add(new WavePickupProperties(m_pickupElements[i].id, 0.25f));
+				m_selectedEnemies[0].waveProperties.pickups.Add(new WavePickupProperties(m_pickupElements[i].id, (i == index) ? probability : m_pickupElements[i].probability));
 			}
 		}
 	}
