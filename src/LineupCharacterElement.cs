@@ -293,7 +293,8 @@ public class LineupCharacterElement : MonoBehaviour
             if (m_portrait.mainTexture != null)
             {
                 // The model and portrait are mutually exclusive. Showing one hides the other.
-                m_visual.SetActive(!value);
+                if (m_visual != null)
+                    m_visual.SetActive(!value);
                 m_portrait.gameObject.SetActive(value);
             }
         }
