@@ -208,6 +208,7 @@ public class MenuEventReward : MonoBehaviour
 		{
 			m_petRewardContainer.SetActive(true);
 			m_nonPetRewardContainer.SetActive(false);
+			m_randomPetRewardContainer.SetActive(false);
 
 			if (m_petReward == null)
 			{
@@ -220,6 +221,7 @@ public class MenuEventReward : MonoBehaviour
 			int counterValue = 0;
 			m_petRewardContainer.SetActive(false);
 			m_nonPetRewardContainer.SetActive(true);
+			m_randomPetRewardContainer.SetActive(false);
 
 			// Evolution Material
 			if (props.evolutionMaterials != null && props.evolutionMaterials.Count > 0 && props.minEvolutionMaterials > 0 && !string.IsNullOrEmpty(props.evolutionMaterials[0].evolutionMaterialId))
