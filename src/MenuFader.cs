@@ -81,10 +81,11 @@ public class MenuFader : MonoBehaviour
 				m_panel.alpha = Easing.Apply(1f, 0f, m_timer, m_duration, EasingType.IN_CUBIC);
 				if(m_timer >= m_duration)
 				{
-					// The callback runs before the state changes. A fade started inside the
-					// callback is then overwritten by SetState(HIDDEN).
-					if(m_callback != null) m_callback();
+					// The state changes before the callback runs, so a fade started inside the
+					// callback is kept.
+					AnimationOverCallback callback = m_callback;
 					SetState(State.HIDDEN);
+					if(callback != null) callback();
 				}
 				break;
 				
@@ -96,8 +97,9 @@ public class MenuFader : MonoBehaviour
 				m_panel.alpha = Easing.Apply(0f, 1f, m_timer, m_duration, EasingType.OUT_CUBIC);
 				if(m_timer >= m_duration)
 				{
-					if(m_callback != null) m_callback();
+					AnimationOverCallback callback = m_callback;
 					SetState(State.SHOWING);
+					if(callback != null) callback();
 				}
 				break;
 		}
@@ -126,8 +128,8 @@ public class MenuFader : MonoBehaviour
 		// If transition duration is 0, apply instantly
 		if(m_duration <= 0f)
 		{
-			if(m_callback != null) m_callback();
 			SetState(State.HIDDEN);
+			if(callback != null) callback();
 		}
 		else
 		{
@@ -144,8 +146,8 @@ public class MenuFader : MonoBehaviour
 		// If transition duration is 0, apply immediately
 		if(m_duration <= 0f)
 		{
-			if(m_callback != null) m_callback();
 			SetState(State.SHOWING);
+			if(callback != null) callback();
 		}
 		else
 		{
