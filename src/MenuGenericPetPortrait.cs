@@ -201,7 +201,7 @@ public class MenuGenericPetPortrait : UIDragDropItem
 				}
 				else
 				{
-					this.m_levelLabel.text = string.Format(StringManager.Instance.GetString("GENERAL_PET_LEVEL_FORAMT"), this.m_petLevel + 1);
+					this.m_levelLabel.text = string.Format(StringManager.Instance.GetString("GENERAL_PET_LEVEL_FORAMT"), global::UnityEngine.Mathf.Max(this.m_petLevel, 0) + 1);
 				}
 				this.m_levelLabel.gameObject.SetActive(true);
 				if (string.IsNullOrEmpty(MenuDefinitions.PET_CATEGORY_ICONS[properties.category]))
