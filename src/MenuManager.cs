@@ -167,7 +167,9 @@ public class MenuManager : ManagerBase
 		// Take current screen out of the UI and desinstantiate if defined
 		if(currentScreen != null) {
 			// Just hide it
-			m_menuScreens[currentScreen].Hide();
+			if(m_menuScreens[currentScreen] != null) {
+				m_menuScreens[currentScreen].Hide();
+			}
 
 			// Destroy it if defined that way
 			if(m_properties[currentScreen].destructionMode == MenuScreen.DestructionMode.ON_HIDE) {
@@ -176,6 +178,9 @@ public class MenuManager : ManagerBase
 		}
 
 		// Show new screen
+		if(m_menuScreens[name] == null) {
+			CreateScreen(name);
+		}
 		m_menuScreens[name].Show(param);
 
 		// Store new screen
@@ -207,10 +212,12 @@ public class MenuManager : ManagerBase
 		// Only if navigation stack contains more than one screen
 		if(m_navigationStack.Count > 1) {
 			// Call current screen's OnBackNavigation and check if we must do anything
-			if(m_menuScreens[m_navigationStack.Peek()].OnBackNavigation()) {
+			if(m_menuScreens[m_navigationStack.Peek()] == null || m_menuScreens[m_navigationStack.Peek()].OnBackNavigation()) {
 				// Take current screen out of the UI and desinstantiate if defined
 				// Just hide it
-				m_menuScreens[m_navigationStack.Peek()].Hide();
+				if(m_menuScreens[m_navigationStack.Peek()] != null) {
+					m_menuScreens[m_navigationStack.Peek()].Hide();
+				}
 				
 				// Destroy it if defined that way
 				if(m_properties[m_navigationStack.Peek()].destructionMode == MenuScreen.DestructionMode.ON_HIDE) {
