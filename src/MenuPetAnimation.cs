@@ -72,7 +72,8 @@ public class MenuPetAnimation : MonoBehaviour {
 	}
 
 	public void Hide() {
-		foreach(Transform child in transform) {
+		for(int i = transform.childCount - 1; i >= 0; i--) {
+			Transform child = transform.GetChild(i);
             // DestroyImmediate so the children are gone at once, unlike the deferred Destroy used
             // when loading.
             if(m_spinner == null || child != m_spinner.transform) DestroyImmediate(child.gameObject);
@@ -210,11 +211,11 @@ public class MenuPetAnimation : MonoBehaviour {
 		try {
 			if (resource != null) {
 				m_visual = Instantiate(resource);
+				m_animation = m_visual.AddComponent<GAFAnimationHandler>();
+				m_animation.Init(m_visual.transform, OnAnimationSequenceOver, OnAnimationTriggerFired);
 			}
-			// On the same-pet path resource is null and the previous m_visual gets a second
+			// On the same-pet path resource is null and the previous m_visual keeps its existing
 			// handler. Any exception in this method is swallowed, leaving a partial setup.
-			m_animation = m_visual.AddComponent<GAFAnimationHandler>();
-			m_animation.Init(m_visual.transform, OnAnimationSequenceOver, OnAnimationTriggerFired);
 			m_visual.transform.parent = transform;
 			m_visual.transform.localPosition = Vector3.zero;
 			m_visual.transform.localScale = Vector3.one;
