@@ -53,8 +53,7 @@ public class MenuPetSilhouette : MonoBehaviour {
 		if(size != m_texture.width) {
 			// Resizing the existing Texture2D avoids allocating a new one; ReadPixels later copies
 			// a square of width by height pixels.
-			m_texture.width = size;
-			m_texture.height = size;
+			m_texture.Resize(size, size);
 		}
 
 		// Load pet visuals
@@ -70,9 +69,10 @@ public class MenuPetSilhouette : MonoBehaviour {
 	// OTHER METHODS													//
 	//------------------------------------------------------------------//
 	private void Load(Color tintColor, int size, bool fillWithColor) {
+		GameObject visualsGO = null;
 		try {
 			// Create pet visuals from the model
-			GameObject visualsGO = Instantiate(Utils.GetResource(m_petProperties.resources.model, true) as GameObject) as GameObject;
+			visualsGO = Instantiate(Utils.GetResource(m_petProperties.resources.model, true) as GameObject) as GameObject;
 			// Parenting to the camera places the pet at a fixed offset in front of it, whatever
 			// the camera's world position.
 			visualsGO.transform.parent = m_camera.transform;
@@ -115,7 +115,8 @@ public class MenuPetSilhouette : MonoBehaviour {
 			// Show the render in the materialized visuals texture
 			m_renderTextureVisuals.color = fillWithColor ? tintColor : Color.white;
 		} catch {
-            // Catch all and do nothing, route around
+            // Catch all, drop any partially built pet visuals and route around
+			if(visualsGO != null) DestroyImmediate(visualsGO);
 		}
 	}
 

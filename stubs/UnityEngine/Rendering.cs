@@ -155,6 +155,7 @@ namespace UnityEngine
 	{
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) { this.width = width; this.height = height; }
 		public void Apply() { }
+		public bool Resize(int width, int height) { this.width = width; this.height = height; return true; }
 		public void ReadPixels(Rect source, int destX, int destY) { }
 		// No pixels are kept here: the image is a blank (transparent) PNG of the texture's size.
 		public byte[] EncodeToPNG()
