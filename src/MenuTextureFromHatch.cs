@@ -149,10 +149,12 @@ public class MenuTextureFromHatch : MonoBehaviour {
 			} break;
 
 			case State.DONE: {
+				Texture2D requestTexture = null;
 				if(gameObject != null && m_texture != null && m_request != null) {
 					// The image is copied into a new ARGB32 texture and the request's own texture
 					// is then destroyed, so the widget keeps only the copy.
-					Texture2D tempTexture = new Texture2D(m_request.texture.width, m_request.texture.height, TextureFormat.ARGB32, false);
+					requestTexture = m_request.texture;
+					Texture2D tempTexture = new Texture2D(requestTexture.width, requestTexture.height, TextureFormat.ARGB32, false);
 					m_request.LoadImageIntoTexture(tempTexture);
 					m_texture.mainTexture = tempTexture;
 					if(m_makePixelPerfect) {
@@ -170,7 +172,9 @@ public class MenuTextureFromHatch : MonoBehaviour {
 				}
 
 				if(m_request != null) {
-					GameObject.Destroy(m_request.texture);
+					if(requestTexture != null) {
+						GameObject.Destroy(requestTexture);
+					}
 					m_request.Dispose();
 					m_request = null;
 				}
