@@ -25,6 +25,7 @@ public class MenuWWWTexture : MonoBehaviour {
 	State m_state;
 	private UITexture m_texture;
 	private WWW m_request;
+	private Texture2D m_downloadedTexture;
 
 	// Saved parameters when texture is invalid
 	private Texture m_originalTexture;
@@ -121,9 +122,14 @@ public class MenuWWWTexture : MonoBehaviour {
 
 			case State.DONE: {
 				// Request is done!
-				Texture2D tempTexture = new Texture2D(m_request.texture.width, m_request.texture.height, TextureFormat.ARGB32, false);
+				Texture2D requestTexture = m_request.texture;
+				Texture2D tempTexture = new Texture2D(requestTexture.width, requestTexture.height, TextureFormat.ARGB32, false);
 				m_request.LoadImageIntoTexture(tempTexture);
 				m_texture.mainTexture = tempTexture;
+				if(m_downloadedTexture != null) {
+					GameObject.Destroy(m_downloadedTexture);
+				}
+				m_downloadedTexture = tempTexture;
 				if(m_makePixelPerfect) {
 					m_texture.MakePixelPerfect();
 				} else {
@@ -135,7 +141,7 @@ public class MenuWWWTexture : MonoBehaviour {
 				}
 				// The rotation is always reset, since the spinner may have left the widget turned.
 				transform.localRotation = m_originalRotation;
-				GameObject.Destroy(m_request.texture);
+				GameObject.Destroy(requestTexture);
 				m_request.Dispose();
 				m_request = null;
 			} break;
