@@ -64,14 +64,14 @@ public class MeshAlphaAnimation : MonoBehaviour {
 		if(m_synchronized) {
 			m_timer = Time.time;
 		} else {
-			m_timer += Time.deltaTime;
+			m_timer = (m_timer + Time.deltaTime) % m_cycleDuration;
 		}
 		
 		// Adjust time to the cycle duration and to the offset
-		m_timer = (m_timer + m_offset * m_cycleDuration) % m_cycleDuration;
+		float time = (m_timer + m_offset * m_cycleDuration) % m_cycleDuration;
 		
 		// Calculate alpha from sinusoidal expression (from [-1, 1] to [0, 1])
-		float alpha = Mathf.Sin(2 * Mathf.PI * (m_timer / m_cycleDuration));
+		float alpha = Mathf.Sin(2 * Mathf.PI * (time / m_cycleDuration));
 		alpha = alpha / 2f + 0.5f;
 
 		// Adjust alpha to the boundaries
