@@ -204,10 +204,12 @@ public class Mission {
                 Profile.Instance.missions.SetMissionActivateConditions(m_id, activateConditions);
             }
         }
-        // Unlike the activate group, m_completeConditions is not null-checked here.
-        List<ConditionEntry> completeConditions = m_completeConditions.GetEntries();
-        if(completeConditions != null) {
-            Profile.Instance.missions.SetMissionCompleteConditions(m_id, completeConditions);
+        // Like the activate group, m_completeConditions is null-checked here.
+        if(m_completeConditions != null) {
+            List<ConditionEntry> completeConditions = m_completeConditions.GetEntries();
+            if(completeConditions != null) {
+                Profile.Instance.missions.SetMissionCompleteConditions(m_id, completeConditions);
+            }
         }
     }
 
@@ -220,7 +222,7 @@ public class Mission {
             if(entry.activateConditions != null && entry.activateConditions.Count > 0 && m_activateConditions != null) {
                 m_activateConditions.SetEntries(entry.activateConditions);
             }
-            if(entry.completeConditions != null && entry.completeConditions.Count > 0) {
+            if(entry.completeConditions != null && entry.completeConditions.Count > 0 && m_completeConditions != null) {
                 m_completeConditions.SetEntries(entry.completeConditions);
             }
             if(m_state != entry.state) {
@@ -308,8 +310,10 @@ public class Mission {
                 if(m_activateConditions != null) {
                     m_activateConditions.Deactivate();
                 }
-                // ACTIVE relies on m_completeConditions being non-null.
-                m_completeConditions.Activate();
+                // ACTIVE starts the complete group listening when there is one.
+                if(m_completeConditions != null) {
+                    m_completeConditions.Activate();
+                }
                 
                 EventManager.RaiseOnMissionActivated(this);
                 break;
