@@ -207,7 +207,7 @@ public class OnlineTimeManager : ManagerBase
 			break;
         case State.LOST_FOCUS:
             if( HatchManager.Instance != null )
-                SetToOnline( null );
+                SetToOnline( OnInitWithOnlineTime );
             else
                 SetState( State.OFFLINE );
             break;
