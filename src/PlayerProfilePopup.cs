@@ -356,13 +356,12 @@ public class PlayerProfilePopup : PopupBase
             }
         }
 
-        // Buttons appear only when both players are found in the clan, are different people, the
-        // viewer is an admin and the target is not.
+        // Buttons appear only when both players are found in the clan, are different people and the
+        // viewer is an admin.
         if(otherClanMember == null || 
            selfClanMember == null ||
            otherClanMember == selfClanMember ||
-           selfClanMember.role != ClanMember.Role.ADMIN ||
-           otherClanMember.role == ClanMember.Role.ADMIN)
+           selfClanMember.role != ClanMember.Role.ADMIN)
         {
             m_promoteButton.transform.parent.gameObject.SetActive(false);
             m_demoteButton.transform.parent.gameObject.SetActive(false);
@@ -370,8 +369,7 @@ public class PlayerProfilePopup : PopupBase
         }
         else
         {
-            // The ADMIN branch below cannot be reached because the condition above excludes admin
-            // targets, so demote is never shown.
+            // Admin targets get the demote button instead of promote.
             if(otherClanMember.role == ClanMember.Role.NONE)
             {
                 m_promoteButton.transform.parent.gameObject.SetActive(true);

@@ -82,7 +82,7 @@ public static partial class Server
 		GSServer.Handle("Clan_Kick", _request => {
 			string clanId = PlayerClanId(GSServer.UserId);
 			string userId = _request.GetString("userId");
-			if(clanId == null || userId == null || Members(clanId).GetInt(userId) == null || Role(clanId, GSServer.UserId) != ADMIN || Role(clanId, userId) == ADMIN) throw Error(3, "Not allowed");
+			if(clanId == null || userId == null || Members(clanId).GetInt(userId) == null || Role(clanId, GSServer.UserId) != ADMIN) throw Error(3, "Not allowed");
 			RemoveMember(clanId, userId);
 			Save();
 			return null;
