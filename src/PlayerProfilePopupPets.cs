@@ -79,6 +79,7 @@ public class PlayerProfilePopupPets : MonoBehaviour
 		// pets[0] is the fallback when every pet is a placeholder or unknown. In that case
 		// GetProperties(pet.id) below may return null.
 		PlayerProfile.Pet	pet = profile.pets[0];
+		bool				found = false;
 		
 		foreach (PlayerProfile.Pet item in profile.pets)
 		{
@@ -90,15 +91,16 @@ public class PlayerProfilePopupPets : MonoBehaviour
 			}
 			
 			// The >= comparison means that on equal chances the later pet in sort order wins.
-			if (item.criticalHitChance >= pet.criticalHitChance)
+			if (!found || item.criticalHitChance >= pet.criticalHitChance)
 			{
 				pet = item;
+				found = true;
 			}
 		}
 		
 		PetProperties	properties = PetManager.Instance.GetProperties(pet.id);
 		
-		m_criticalNameLabel.text = StringManager.Instance.GetString(properties.resources.name);
+		m_criticalNameLabel.text = properties != null ? StringManager.Instance.GetString(properties.resources.name) : string.Empty;
 		m_criticalPortrait.Show(pet.id, pet.level, pet.introBonus);
 		// The chance is stored as a fraction. For example, 0.125 is shown as "12.5%".
 		m_criticalValueLabel.text = string.Format("{0:0.#}%", pet.criticalHitChance * 100.0f);
@@ -134,7 +136,7 @@ public class PlayerProfilePopupPets : MonoBehaviour
 		
 		PetProperties	properties = PetManager.Instance.GetProperties(pet.id);
 		
-		m_damageNameLabel.text = StringManager.Instance.GetString(properties.resources.name);
+		m_damageNameLabel.text = properties != null ? StringManager.Instance.GetString(properties.resources.name) : string.Empty;
 		m_damagePortrait.Show(pet.id, pet.level, pet.introBonus);
 		m_damageValueLabel.text = string.Format("{0}", Mathf.RoundToInt(damage));
 	}
@@ -165,7 +167,7 @@ public class PlayerProfilePopupPets : MonoBehaviour
 		
 		PetProperties	properties = PetManager.Instance.GetProperties(pet.id);
 		
-		m_healthNameLabel.text = StringManager.Instance.GetString(properties.resources.name);
+		m_healthNameLabel.text = properties != null ? StringManager.Instance.GetString(properties.resources.name) : string.Empty;
 		m_healthPortrait.Show(pet.id, pet.level, pet.introBonus);
 		m_healthValueLabel.text = string.Format("{0}", Mathf.RoundToInt(health));
 	}
