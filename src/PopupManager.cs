@@ -240,10 +240,12 @@ public class PopupManager : ManagerBase {
 		if(m_navigationStack.Count > 0) {
 			// The previous popup is hidden before the new one shows, so only the top of the stack
 			// is ever visible.
-			m_popups[m_navigationStack.Peek()].Hide();
+			if(m_popups[m_navigationStack.Peek()] != null) {
+				m_popups[m_navigationStack.Peek()].Hide();
+			}
 
 			// Check destruction flags
-			if(m_properties[m_navigationStack.Peek()].destructionMode == PopupBase.DestructionMode.ON_HIDE) {
+			if(m_properties[m_navigationStack.Peek()].destructionMode == PopupBase.DestructionMode.ON_HIDE && m_navigationStack.Peek() != _name) {
 				// Destroy the popup
 				DestroyPopup(m_navigationStack.Peek());
 			}
@@ -309,7 +311,9 @@ public class PopupManager : ManagerBase {
 		}
 
 		// Hide current popup
-		m_popups[m_navigationStack.Peek()].Hide();
+		if(m_popups[m_navigationStack.Peek()] != null) {
+			m_popups[m_navigationStack.Peek()].Hide();
+		}
 
 		// Check destruction flags
 		if(m_properties[m_navigationStack.Peek()].destructionMode == PopupBase.DestructionMode.ON_HIDE) {
