@@ -272,8 +272,7 @@ public sealed class Profile {
 		// Send delta to cloud. Only send fields that have been changed since the last read from server
         int modified;
         // This call also records what is sent as the new previous values, before the server
-        // confirms. A failed save therefore sends nothing for those sections on retry unless they
-        // change again.
+        // confirms. A failed save clears them, so the retry sends the whole profile.
         GSRequestData data = DeltaToGSData(out modified);
         // A retry callback only reports the error; the final result arrives in OnSaved.
         GameSparksProfileManager.Instance.SetProfile(data, OnSaved, OnSaveRetry);
@@ -313,6 +312,7 @@ public sealed class Profile {
             EventManager.RaiseOnProfileSaveError();
 
             // Retry
+            m_previousValues.Clear();
             Save();
         }
     }
