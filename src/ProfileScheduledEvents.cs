@@ -256,7 +256,7 @@ public class ProfileScheduledEvents : ProfileEntryBase
 		{
 			if(evnt.Value.status != ProfileScheduledEvents.EventEntry.Status.COMPLETED)
 			{
-				bool eventFullyCompleted = true;
+				bool eventFullyCompleted = evnt.Value.levels.Count > 0;
 				foreach (KeyValuePair<string, ProfileScheduledEvents.LevelEntry> lvl in evnt.Value.levels)
 				{
 					if (lvl.Value.status != ProfileScheduledEvents.LevelEntry.Status.COMPLETED)
