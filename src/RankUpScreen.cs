@@ -715,6 +715,7 @@ public class RankUpScreen : MenuScreen {
 					m_pulseRays[i].alpha = 1f;
 					m_pulseRays[i].gameObject.SetActive(true);
 				}
+				m_pulseRays[0].transform.parent.localScale = Vector3.one;
 
 				m_titleLabel.transform.localScale = Vector3.one;
 				m_titleLabel.gameObject.SetActive(true);
