@@ -196,8 +196,11 @@ public class RevivePopup : PopupBase {
 			// Pay revive
 			// Change in the profile
 			Profile.Instance.player.credits -= m_reviveCost;
-			// This path does not raise the player-revived event, unlike the confirm button.
+			// Credits are saved before the revive event is raised, as for the confirm button.
 			Profile.Instance.Save();
+
+			// Notify game
+			EventManager.RaiseOnLevelPlayerRevived(Level.Instance);
 
 			// Analytics
 			AnalyticsManager.Instance.Report("credits-spent", new Dictionary<string, string>() {
