@@ -85,6 +85,7 @@ public class RewardsManager : ManagerBase
 			catch( System.Exception e )
 			{
 				Debug.LogWarning( string.Format( "Failed to load rewards definitions from '{0}' ({1})", path, e.Message ) );
+				m_petRewardsPool = new PetRewardsPool();
 				return;
 			}
 
