@@ -39,6 +39,7 @@ public class GeneratedReward
 		m_staminaCapacity = staminaCapacity;
 		m_rosterCapacity = rosterCapacity;
 		m_reviveCapacity = reviveCapacity;
+		m_gacha = gacha;
 		m_source = source;
 		
 		if (pets != null && pets.Count > 0)
