@@ -34,9 +34,9 @@ public class ScheduledEventProperties {
 		m_levels		= new List<LevelProperties>();
 		m_levelsByID	= new Dictionary<string, LevelProperties>();
 		
-		// Every child node is read as a level, so comment or whitespace nodes would also become
-		// levels, each with an empty path.
+		// Every element child node is read as a level; comment or whitespace nodes are skipped.
 		foreach( XmlNode line in _xml.ChildNodes) {
+			if( line.NodeType != XmlNodeType.Element ) continue;
 			// Get info for each level
 			LevelProperties level = new LevelProperties(XMLHelper.GetAttributeString(line, "path", string.Empty));
 			
@@ -57,9 +57,8 @@ public class ScheduledEventProperties {
 		_writer.WriteWhitespace("\n\t");
 		_writer.WriteStartElement("ScheduledEvent");
 		_writer.WriteAttributeString( "id",				m_id );
-		// The type is written as the lowercased enum name, such as "pet_intro", which ParseType
-		// reads back as DEFAULT because it only matches "intro".
-		_writer.WriteAttributeString( "type",			m_type.ToString().ToLower() );
+		// The type is written as the string ParseType reads back ("intro" for PET_INTRO).
+		_writer.WriteAttributeString( "type",			m_type == Type.PET_INTRO ? "intro" : m_type.ToString().ToLower() );
 		_writer.WriteAttributeString( "displayName",	m_displayName );
 		_writer.WriteAttributeString( "description",	m_description );
 		_writer.WriteAttributeString( "bannerPath",		m_bannerPath );
