@@ -310,12 +310,11 @@ public class SettingsPopup : PopupBase {
 	/// <param name="_data">Response data related to the game configuration.</param>
 	private void OnGetProfile(bool _success, GSData _data)
 	{
-		// A failed request is retried straight away with no limit, and the connecting overlay
-		// stays up meanwhile.
+		// A failed request returns to idle and hides the connecting overlay.
 		if (!_success)
 		{
-			// Request profile again!
-			SetState(State.GET_PROFILE);
+			// Back to idle so the popup can be closed
+			SetState(State.IDLE);
 		}
 		else
 		{
