@@ -164,10 +164,10 @@ public class SoloRaidsResultsPopup : PopupBase {
 	{
 		foreach (RewardTier tier in results.rewardTiers)
 		{
-			// A tier matches only when from >= position and to <= position, so a tier from 1 to 3
-			// matches none of positions 1 to 3 unless from and to are equal; with no match the
+			// A tier matches when from <= position and to >= position, so a tier from 1 to 3
+			// matches each of positions 1 to 3; with no match the
 			// rewards are null.
-			if (tier.from >= position && tier.to <= position) return tier.rewards;
+			if (tier.from <= position && tier.to >= position) return tier.rewards;
 		}
 
 		return null;
