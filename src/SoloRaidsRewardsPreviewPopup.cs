@@ -198,9 +198,11 @@ public class SoloRaidsRewardsPreviewPopup : PopupBase {
 
 				// Request data from server!
 				if(GameSparksRaidManager.Instance != null) {
-					// If no raid manager exists, no response arrives and the popup stays in
-					// RETRIEVING with the loading overlay shown.
+					// If no raid manager exists, the request is treated as failed and the
+					// popup moves to ERROR.
 					GameSparksRaidManager.Instance.QueryCycleRewards(OnCycleRewardsResponse);
+				} else {
+					OnCycleRewardsResponse(false, null);
 				}
 			} break;
 
