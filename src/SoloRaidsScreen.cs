@@ -193,8 +193,8 @@ public class SoloRaidsScreen : MenuScreen {
 				// lets find out what should be started and what ended
 				m_animateLevelCompleteEndID = Profile.Instance.soloRaids.tiers[LevelManager.Instance.soloRaids.currentTier.id].maxUnlockedLevel;
 				// The start level is the one just before the newly unlocked maximum in tier order;
-				// if the maximum is the first level (index 0) this reads index -1 and throws.
-				m_animateLevelCompleteStartID = LevelManager.Instance.soloRaids.currentTier.levels[LevelManager.Instance.soloRaids.currentTier.levelsByID[m_animateLevelCompleteEndID].index - 1].id; // assuming that the new level is unlocked with a given chanse for every level after win
+				// if the maximum is the first level (index 0) the start is that same level.
+				m_animateLevelCompleteStartID = LevelManager.Instance.soloRaids.currentTier.levels[Mathf.Max( 0, LevelManager.Instance.soloRaids.currentTier.levelsByID[m_animateLevelCompleteEndID].index - 1 )].id; // assuming that the new level is unlocked with a given chanse for every level after win
 				this.CenterOnLevel(m_animateLevelCompleteStartID);
 			} else {
 				this.CenterOnLevel(Profile.Instance.soloRaids.tiers[LevelManager.Instance.soloRaids.currentTier.id].maxUnlockedLevel);
