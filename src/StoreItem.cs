@@ -114,7 +114,7 @@ public class StoreItem
         m_category = (Category)System.Enum.Parse(typeof(Category), XMLHelper.GetAttributeString(node, "category", string.Empty), true);
         // A missing attribute becomes "default", and ToUpper maps it to DEFAULT. Because of the
         // upper-casing, this parse does not need the ignoreCase flag.
-        m_action = (Action)System.Enum.Parse(typeof(Action), XMLHelper.GetAttributeString(node, "action", "default").ToUpper());
+        m_action = (Action)System.Enum.Parse(typeof(Action), XMLHelper.GetAttributeString(node, "action", "default").ToUpperInvariant());
         m_amount = XMLHelper.GetAttributeInt(node, "amount", 0);
         m_priceValue = XMLHelper.GetAttributeInt(node, "priceValue", 0);
         // For local items the display price is just the number, so priceValue 50 gives "50".
@@ -352,7 +352,7 @@ public class StoreItem
             {
                 // The value is upper-cased because ignoreCase is not passed. An unknown name
                 // throws. A missing or empty value falls back to CREDITS.
-                m_type = (Type)System.Enum.Parse(typeof(Type), value.ToUpper());
+                m_type = (Type)System.Enum.Parse(typeof(Type), value.ToUpperInvariant());
             }
             else
             {
@@ -369,7 +369,7 @@ public class StoreItem
             string value = GetStringFromGsData(data, "category");
             if (!string.IsNullOrEmpty(value))
             {
-                m_category = (Category)System.Enum.Parse(typeof(Category), value.ToUpper());
+                m_category = (Category)System.Enum.Parse(typeof(Category), value.ToUpperInvariant());
             }
             else
             {
@@ -402,7 +402,7 @@ public class StoreItem
             string value = GetStringFromGsData(data, "action");
             if (!string.IsNullOrEmpty(value))
             {
-                m_action = (Action)System.Enum.Parse(typeof(Action), value.ToUpper(), true);
+                m_action = (Action)System.Enum.Parse(typeof(Action), value.ToUpperInvariant(), true);
             }
             else
             {
