@@ -96,7 +96,8 @@ public class StoreItemHighlight {
     /// <param name="node">Node to be parsed to extract highlight info.</param>
     public StoreItemHighlight(XmlNode node) {
         // Type
-        m_type = (Type)System.Enum.Parse(typeof(Type), XMLHelper.GetAttributeString(node, "type", string.Empty), true);
+        string typeString = XMLHelper.GetAttributeString(node, "type", string.Empty);
+        m_type = string.IsNullOrEmpty(typeString) ? Type.NONE : (Type)System.Enum.Parse(typeof(Type), typeString, true);
 
         // Texts
         // Init as empty objects, then try to fill
