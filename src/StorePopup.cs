@@ -182,6 +182,9 @@ public class StorePopup : PopupBase
 	// OTHER METHODS														  //
 	//------------------------------------------------------------------------//
 	private void SetTab(StoreItem.Type _type) {
+		// Fall back to the gold tab if the requested one has not been created yet
+		if(!m_tabs.ContainsKey(_type)) _type = StoreItem.Type.GOLD;
+
 		// Show selected panel, hide the rest
 		foreach(StoreItem.Type t in m_tabs.Keys) {
 			// Toggle visibility
