@@ -105,7 +105,7 @@ public class TargetedOfferPopup : PopupBase
                     { "offerID",    m_targetedOffer.id },
                     { "productID",  m_targetedOffer.productId },
                     { "daysLeft",   (m_targetedOffer.endDate - OnlineTimeManager.Instance.GetTime()).TotalDays.ToString() },
-                    { "firstTime",  (m_targetedOffer.state == TargetedOffer.State.SEEN).ToString() }
+                    { "firstTime",  (m_targetedOffer.state != TargetedOffer.State.SEEN).ToString() }
                 });
 
                 // Update targeted offer state
