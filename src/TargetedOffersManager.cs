@@ -16,6 +16,7 @@ public class TargetedOffersManager : ManagerBase
     private List<TargetedOffer> m_expiredTargetedOffers;
     private TargetedOffer m_availableTargetedOffer;
     private HashSet<string> m_targetedOffersIDs;
+    private bool m_allFilesLoaded;
 
     private static TargetedOffersManager m_instance = null;
     public static TargetedOffersManager Instance { get { return m_instance; } }
@@ -70,6 +71,7 @@ public class TargetedOffersManager : ManagerBase
         m_trackingTargetedOffers = new List<TargetedOffer>();
         m_expiredTargetedOffers = new List<TargetedOffer>();
         m_targetedOffersIDs = new HashSet<string>();
+        m_allFilesLoaded = true;
 
         XmlNode root = xmlDoc.SelectSingleNode("TargetedOffers");
         // Each child names a further XML file of offers.
@@ -82,11 +84,12 @@ public class TargetedOffersManager : ManagerBase
             {
                 offersXMLDoc = Utils.GetXMLDocument(path);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // A failing file stops Init entirely and skips everything after it. The manager
-                // then stays uninitialised, so HasID accepts every id.
-                return;
+                // A failing file is logged and skipped; loading continues with the next file.
+                Debug.LogWarningFormat("Failed to load targeted offers from '{0}' ({1})", path, e.Message);
+                m_allFilesLoaded = false;
+                continue;
             }
 
             XmlNodeList offerNodes = offersXMLDoc.SelectNodes("TargetedOffers/TargetedOffer");
@@ -175,8 +178,8 @@ public class TargetedOffersManager : ManagerBase
             return false;
         }
 
-        // Before initialization every non-empty id is reported as known.
-        if(!(m_initialized) ||  m_targetedOffersIDs == null)
+        // Before initialization, or when a file failed to load, every non-empty id is reported as known.
+        if(!(m_initialized) ||  m_targetedOffersIDs == null || !m_allFilesLoaded)
             return true;
 
         return m_targetedOffersIDs.Contains(id);
