@@ -58,9 +58,9 @@ public class TutorialMessage
         // Read description (used for debug only)
         m_description = XMLHelper.GetAttributeString(xml, "description", string.Empty);
 
-		// A parse failure is swallowed; fields assigned before the failure keep their values, and
-		// m_allowedButtons may stay null, which makes IsButtonAllowed throw once the message is
-		// SHOWING.
+		// A parse failure is logged; fields assigned before the failure keep their values, and
+		// m_allowedButtons falls back to an empty set so IsButtonAllowed still works once the
+		// message is SHOWING.
 		try
 		{
 			// Read message's conditions and actions
@@ -87,8 +87,13 @@ public class TutorialMessage
 				}
 			}
 		}
-		catch (Exception)
+		catch (Exception e)
 		{
+			Debug.LogError(string.Format("Error parsing tutorial message '{0}' in sequence '{1}': {2}", m_id, m_sequenceID, e));
+			if (m_allowedButtons == null)
+			{
+				m_allowedButtons = new HashSet<string>();
+			}
 		}
 
         // Puts the message in INITIAL and resets its condition groups; the reset event fires
