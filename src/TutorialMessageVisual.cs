@@ -326,7 +326,7 @@ public class TutorialMessageVisual : MonoBehaviour {
 			}
 
 			// Active visuals are turned off during the delay and turned back on when ENTERING
-			// begins.
+			// or SHOWING begins.
 			case State.DELAY: {
 				// Hide all visuals
 				foreach(TutorialVisualElement visual in m_activeVisuals) {
@@ -355,6 +355,7 @@ public class TutorialMessageVisual : MonoBehaviour {
 				foreach(TutorialVisualElement visual in m_activeVisuals) {
 					// Snaps visuals to their fully entered pose, which also covers showing without
 					// an enter animation.
+					visual.gameObject.SetActive(true);
 					visual.AnimateEnter(1);
 				}
 				break;
