@@ -68,8 +68,8 @@ public class TutorialVisualElementBlocker : TutorialVisualElement {
 			// Apply local bounds of the rect
 			m_left.transform.localPosition = new Vector3(m_properties.rect.xMin, m_left.transform.localPosition.y, m_left.transform.localPosition.z);
 			m_right.transform.localPosition = new Vector3(m_properties.rect.xMax, m_right.transform.localPosition.y, m_right.transform.localPosition.z);
-			m_top.transform.localPosition = new Vector3(m_top.transform.localPosition.x, m_properties.rect.yMin, m_top.transform.localPosition.z);
-			m_bottom.transform.localPosition = new Vector3(m_bottom.transform.localPosition.x, m_properties.rect.yMax, m_bottom.transform.localPosition.z);
+			m_top.transform.localPosition = new Vector3(m_top.transform.localPosition.x, m_properties.rect.yMax, m_top.transform.localPosition.z);
+			m_bottom.transform.localPosition = new Vector3(m_bottom.transform.localPosition.x, m_properties.rect.yMin, m_bottom.transform.localPosition.z);
 		}
 	}
 
