@@ -85,9 +85,8 @@ public class TutorialVisualElementHighlight : TutorialVisualElement
   {
     get
     {
-      // This returns ARROW, not HIGHLIGHT, even though the factory builds this class for
-      // HIGHLIGHT.
-      return Type.ARROW;
+      // The factory builds this class for HIGHLIGHT.
+      return Type.HIGHLIGHT;
     }
   }
 
