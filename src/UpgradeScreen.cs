@@ -626,9 +626,13 @@ public class UpgradeScreen : MenuScreen {
 			//------------------------------------------------------------------//
                 m_resultPanel.alpha = Easing.Apply(1, 0, m_timer, STATE_DURATION[(int)m_state], EasingType.LINEAR, 1f);
 				if(m_timer >= STATE_DURATION[(int)m_state]) {
-                    // After the results fade, the level-up path continues into LEVEL_MAX_EXITING,
-                    // which ends in DONE and leaves the screen; it does not return to IDLE.
-                    SetState(State.LEVEL_MAX_EXITING);
+                    // After the results fade, a pet at max level continues into LEVEL_MAX_EXITING,
+                    // which ends in DONE and leaves the screen; otherwise the frame slides back in.
+                    if (m_finalLevel >= m_petProperties.levels.Length - 1) {
+                        SetState(State.LEVEL_MAX_EXITING);
+                    } else {
+                        SetState(State.LEVEL_UP_FRAME_ENTERING);
+                    }
                 }
                 break;
 
