@@ -43,9 +43,9 @@ public class WaveEnemyProperties : ICloneable, IComparable {
     /// </summary>
     /// <param name="xml">A XML node with the corresponding enemy attributes.</param>
     public void FromXML(XmlNode xml) {
-        // Priority is not read from XML, so loaded enemies keep priority 0 even though ToXML
-        // writes it.
+        // Priority is read back from XML; enemies without the attribute get priority 0.
         m_id = XMLHelper.GetAttributeString(xml, "id", string.Empty);
+        m_priority = XMLHelper.GetAttributeInt(xml, "priority", 0);
         m_pos = XMLHelper.GetAttributeVector2(xml, "pos", default(Vector2));
         m_attackTotal = XMLHelper.GetAttributeInt(xml, "attackTotal", -1);
         // A negative attackOffset from the file is raised to 0; the constructor does not clamp it.
