@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -49,7 +50,7 @@ public class WavePetProperties : ICloneable {
         writer.WriteAttributeString("index", m_index.ToString());
         // The position is written as "x,y" with three decimals, the form the pos attribute is read
         // back from.
-        writer.WriteAttributeString("pos", string.Format("{0:0.000},{1:0.000}", m_pos.x, m_pos.y));
+        writer.WriteAttributeString("pos", string.Format(CultureInfo.InvariantCulture, "{0:0.000},{1:0.000}", m_pos.x, m_pos.y));
         writer.WriteEndElement();
     }
 
