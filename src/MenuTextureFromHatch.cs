@@ -26,6 +26,7 @@ public class MenuTextureFromHatch : MonoBehaviour {
 	State m_state;
 	private UITexture m_texture;
 	private WWW m_request;
+	private Texture2D m_downloadedTexture;
 
 	private string m_path;
 	private string m_bannerPath;
@@ -157,6 +158,10 @@ public class MenuTextureFromHatch : MonoBehaviour {
 					Texture2D tempTexture = new Texture2D(requestTexture.width, requestTexture.height, TextureFormat.ARGB32, false);
 					m_request.LoadImageIntoTexture(tempTexture);
 					m_texture.mainTexture = tempTexture;
+					if(m_downloadedTexture != null) {
+						GameObject.Destroy(m_downloadedTexture);
+					}
+					m_downloadedTexture = tempTexture;
 					if(m_makePixelPerfect) {
 						m_texture.MakePixelPerfect();
 					} else {
