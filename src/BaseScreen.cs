@@ -813,6 +813,10 @@ public class BaseScreen : MenuScreen
 				{	
 					GameSparksClanManager.Instance.QueryPlayerClan(OnQueryPlayerClanCallback);
 				}
+				else
+				{
+					SetState(State.CLAN_DATA_ERROR);
+				}
 				
 				break;
 			}
