@@ -31,6 +31,7 @@ public class ClanMember
 			return;
 		}
 
+		valid = true;
 		int? r = data.GetInt("role");
 		int? k = data.GetInt("rank");
 
