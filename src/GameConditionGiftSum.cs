@@ -58,9 +58,8 @@ public class GameConditionGiftSum : GameConditionEventListener {
 	/// </summary>
 	/// <returns>Whether the condition is fulfulled or not.</returns>
 	public override bool IsMatched() {
-		// Exact equality: one gift beyond the requirement before the check, or a larger restored
-		// value, never matches.
-		return (m_current == m_required);
+		// Any count at or above the requirement matches.
+		return (m_current >= m_required);
 	}
 
 	//------------------------------------------------------------------------
