@@ -74,11 +74,9 @@ public class DailyRewardsPopup : PopupBase
 		m_rewardsGrid.Reposition();
 
 		m_freeGachaID = string.Empty;
-		// The element index wraps with modulo, but the reward ID below indexes dailyRewards with
-		// daysInRow directly, so daysInRow must stay below dailyRewards.Length to avoid an out of
-		// range exception.
+		// The element index and the reward ID both wrap with modulo.
 		m_currentRewardElement = m_rewardElements[Profile.Instance.bonuses.daysInRow % m_rewardElements.Length];
-		m_currentRewardID = BonusesManager.Instance.dailyRewards[Profile.Instance.bonuses.daysInRow];
+		m_currentRewardID = BonusesManager.Instance.dailyRewards[Profile.Instance.bonuses.daysInRow % m_rewardElements.Length];
 
 		// Analytics
 		AnalyticsManager.Instance.Report("daily-reward-popup-shown", new Dictionary<string, string> {
