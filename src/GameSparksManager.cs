@@ -277,7 +277,7 @@ public class GameSparksManager : MonoBehaviour
 
 	private void OnFacebookLoginResponse( bool success, bool cancelled )
 	{
-		if( success )
+		if( success && !cancelled )
 		{
 			AuthenticateFacebook();
 		}
