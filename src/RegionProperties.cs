@@ -40,10 +40,11 @@ public class RegionProperties
 		m_levels = new List<LevelProperties>();
 		m_levelsByID = new Dictionary<string, LevelProperties>();
 
-		// Every child node is treated as a level reference, and its "path" attribute names the
-		// level file to load.
+		// Every element child node is treated as a level reference, and its "path" attribute names
+		// the level file to load; comment nodes are skipped.
 		foreach (XmlNode childNode in xml.ChildNodes)
 		{
+			if (childNode.NodeType != XmlNodeType.Element) continue;
 			LevelProperties curLevel = new LevelProperties(XMLHelper.GetAttributeString(childNode, "path", string.Empty));
 			
 			// The first level with a given ID is kept, and later duplicates are logged and

@@ -23,8 +23,9 @@ public class SoloRaidTierProperties {
 		m_levels		= new List<LevelProperties>();
 		m_levelsByID	= new Dictionary<string, LevelProperties>();
 		
-		// Every child node of the tier becomes a level built from its "path" attribute.
+		// Every element child node of the tier becomes a level built from its "path" attribute.
 		foreach(XmlNode n in _xml.ChildNodes) {
+			if(n.NodeType != XmlNodeType.Element) continue;
 			// Get info for each level
 			LevelProperties level = new LevelProperties(XMLHelper.GetAttributeString(n, "path", string.Empty));
 			
