@@ -239,6 +239,7 @@ public class LeaderboardsFriendsTab : LeaderboardsTabBase
 
                 // Request the necessary data from server
                 if (GameSparksRaidManager.Instance != null) GameSparksRaidManager.Instance.QuerySocialSoloRaidLeaderboard(OnLeaderboardRetrieved);
+                else OnLeaderboardRetrieved(false, null);
                                 
                 // Show canvas
                 gameObject.SetActive(true);                

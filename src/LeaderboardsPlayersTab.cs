@@ -527,6 +527,10 @@ public class LeaderboardsPlayersTab : LeaderboardsTabBase
                         case Mode.LOCAL: GameSparksRaidManager.Instance.QueryLocalSoloRaidLeaderboard(OnLeaderboardRetrieved); break;
                         case Mode.PREVIOUS: GameSparksRaidManager.Instance.QueryPreviousSoloRaidLeaderboard(OnLeaderboardRetrieved); break;
                     }                                        
+                }
+                else
+                {
+                    OnLeaderboardRetrieved(false, null);
                 }                      
                 // The timer label is drawn at once so it is not stale while waiting for data; it
                 // returns early if its container is hidden.
