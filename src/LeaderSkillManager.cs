@@ -92,13 +92,13 @@ public class LeaderSkillManager : ManagerBase
 			XmlDocument groupDoc;
 			try
 			{
-				// A group file that fails to load ends Init at once. Groups from earlier files
-				// stay registered, and later files are never read.
+				// A group file that fails to load is logged and skipped; later files are still read.
 				groupDoc = Utils.GetXMLDocument(path);
 			}
-			catch (Exception) 
+			catch (Exception e) 
 			{
-				return;
+				Debug.LogWarningFormat("Failed to load leader skill groups from '{0}' ({1})", path, e.Message);
+				continue;
 			}
 
 			foreach (XmlNode node2 in groupDoc.SelectNodes("LeaderSkills/LeaderSkillGroup")) {
