@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 /// <summary>
@@ -104,11 +105,11 @@ public class LevelProperties : ICloneable {
         writer.WriteAttributeString("freeRevive", m_freeRevive ? "true" : "false");
         writer.WriteAttributeString("staminaCost", m_staminaCost.ToString());
         writer.WriteAttributeString("arena", m_arena);
-        writer.WriteAttributeString("enemyDamageModifier", string.Format("{0:0.000}", m_enemyDamageModifier));
-        writer.WriteAttributeString("enemyHitPointsModifier", string.Format("{0:0.000}", m_enemyHitPointsModifier));
-        writer.WriteAttributeString("powerRatingThreshold", string.Format("{0:0.0}", m_powerRatingThreshold));
-        writer.WriteAttributeString("requiredPowerRating", string.Format("{0:0.0}", m_requiredPowerRating));
-        writer.WriteAttributeString("recommendedPowerRating", string.Format("{0:0.0}", m_recommendedPowerRating));
+        writer.WriteAttributeString("enemyDamageModifier", string.Format(CultureInfo.InvariantCulture, "{0:0.000}", m_enemyDamageModifier));
+        writer.WriteAttributeString("enemyHitPointsModifier", string.Format(CultureInfo.InvariantCulture, "{0:0.000}", m_enemyHitPointsModifier));
+        writer.WriteAttributeString("powerRatingThreshold", string.Format(CultureInfo.InvariantCulture, "{0:0.0}", m_powerRatingThreshold));
+        writer.WriteAttributeString("requiredPowerRating", string.Format(CultureInfo.InvariantCulture, "{0:0.0}", m_requiredPowerRating));
+        writer.WriteAttributeString("recommendedPowerRating", string.Format(CultureInfo.InvariantCulture, "{0:0.0}", m_recommendedPowerRating));
         writer.WriteAttributeString("reward", m_reward);
         writer.WriteAttributeString("firstTimeReward", m_firstTimeReward);
         writer.WriteAttributeString("difficulty", m_difficulty.ToString().ToLower());

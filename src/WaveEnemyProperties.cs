@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -74,11 +75,11 @@ public class WaveEnemyProperties : ICloneable, IComparable {
         if (m_pickups != null && m_pickups.Count > 0 && m_pickups[0] != null && !string.IsNullOrEmpty(m_pickups[0].id)) {
             writer.WriteAttributeString("pickup", m_pickups[0].id);
         }
-        writer.WriteAttributeString("pos", string.Format("{0:0.000},{1:0.000}", m_pos.x, m_pos.y));        
+        writer.WriteAttributeString("pos", string.Format(CultureInfo.InvariantCulture, "{0:0.000},{1:0.000}", m_pos.x, m_pos.y));        
         writer.WriteAttributeString("priority", m_priority.ToString());
         writer.WriteAttributeString("attackTotal", m_attackTotal.ToString());
         writer.WriteAttributeString("attackOffset", m_attackOffset.ToString());
-        writer.WriteAttributeString("attackDirection", string.Format("{0:0.0}", m_attackDirection));
+        writer.WriteAttributeString("attackDirection", string.Format(CultureInfo.InvariantCulture, "{0:0.0}", m_attackDirection));
 
         writer.WriteEndElement();
     }

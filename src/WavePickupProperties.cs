@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -45,7 +46,7 @@ public class WavePickupProperties : ICloneable {
         writer.WriteStartElement("Pickup");
         writer.WriteAttributeString("id", m_id);
         // The probability is written with three decimals, so 0.2504 saves as 0.250.
-        writer.WriteAttributeString("probability", string.Format("{0:0.000}", m_probability));
+        writer.WriteAttributeString("probability", string.Format(CultureInfo.InvariantCulture, "{0:0.000}", m_probability));
         writer.WriteEndElement();
     }
 
