@@ -86,8 +86,10 @@ public class PetsTests
 		// Drillbot (level 1, 0/50 XP) fed a Bubblefin (20 XP) and a Drillbot (20, half again as the
 		// same element): 50 XP, level 2 for the whole of level 1's upgrade cost, 400 gold.
 		string first = game.Run(CREATURES + "tap 00/Pet; wait 3; tap UpgradeButton; wait 3; " +
-			"tap RosterElement01; tap RosterElement02; show; tap UpgradeButton; wait 10; show");
+			"tap RosterElement01; tap RosterElement02; show; tap UpgradeButton; wait 10; show; wait 8; show");
 		Assert.Contains("screen: UpgradeScreen\nlabel: Level 2/\nlabel: 5\n", first);
+		// Below the pet's last level the screen slides its frame back in and stays.
+		Assert.StartsWith("screen: UpgradeScreen\n", first.Substring(first.LastIndexOf("screen:")));
 		Assert.Contains("upgrade-successful petID=fire-drillbot-1 goldCost=400 xpAmount=50 oldLevel=0 newLevel=1", first);
 		Assert.Equal("", game.errors);
 
