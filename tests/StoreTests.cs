@@ -35,4 +35,16 @@ public class StoreTests
 		Assert.Contains("label: 1,100\nbutton: AddGoldButton\nlabel: 5\nbutton: AddCreditsButton\nlabel: 6/10\n", last);
 		Assert.Equal("", game.errors);
 	}
+
+	/// <summary>Offline the store has no credits tab: the top bar's credits button opens it on the gold tab.</summary>
+	[Fact]
+	public void OfflineCreditsButtonOpensTheStoreOnItsGoldTab()
+	{
+		GameSession game = new GameSession();
+		game.SavePlayedProfile(profile => { });
+		string shown = game.Run("wait 8; tap PlayButton; wait 4; tap AddCreditsButton; wait 2; show");
+		Assert.Contains("popup: StorePopup", shown);
+		Assert.Contains("label: 500 gold\nlabel: Pile of gold\nbutton: BuyButton", shown);
+		Assert.Equal("", game.errors);
+	}
 }
