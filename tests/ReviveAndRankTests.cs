@@ -23,7 +23,8 @@ public class ReviveAndRankTests
 		Assert.Contains("button: TopBarPlayerRank\nlabel: 2\nlabel: 900\nbutton: AddGoldButton\nlabel: 15\n", map);
 		Assert.Equal("", game.errors);
 
-		string second = game.Run("wait 10; tap PlayButton; wait 4; tap CampaignButton; wait 4; tap TopBarPlayerRank; wait 1; show");
+		// Offline the clan button's query has no clan manager to answer it: its error ends and the base screen goes on.
+		string second = game.Run("wait 10; tap PlayButton; wait 4; tap ClanButton; wait 5; tap CampaignButton; wait 4; tap TopBarPlayerRank; wait 1; show");
 		// The rank, its XP of the next rank's 200, XP to go, stamina cap, roster capacity and revives.
 		Assert.Contains("popup: PlayerRankPopup", second);
 		Assert.Contains("label: 2\nlabel: 20/200\nlabel: 180\nlabel: 12\nlabel: 22\nlabel: 1\nbutton: CloseButton", second);
