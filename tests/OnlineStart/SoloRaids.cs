@@ -17,7 +17,7 @@ public static partial class Server
 	private const string RAID_REWARDS = "{\"rewards\": [" +
 		"{\"from\": 1, \"to\": 1, \"rewards\": {\"credits\": 20}}, " +
 		"{\"from\": 2, \"to\": 2, \"rewards\": {\"credits\": 10}}, " +
-		"{\"from\": 3, \"to\": 3, \"rewards\": {\"gold\": 500}}]}";
+		"{\"from\": 3, \"to\": 10, \"rewards\": {\"gold\": 500}}]}";
 
 	[ModuleInitializer]
 	internal static void HandleSoloRaids()
