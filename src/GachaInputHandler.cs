@@ -191,9 +191,7 @@ public class GachaInputHandler : MonoBehaviour
 		}
 
 		m_touchPosition = Vector3.zero;
-		// Despite its name, this flag is true while no touch has been found yet; it becomes false
-		// once the tracked finger or the mouse is seen.
-		bool validTouchFound = true;
+		bool noTouchFound = true;
 
 		// touch
 		if(m_touchFingerID != -1)
@@ -205,7 +203,7 @@ public class GachaInputHandler : MonoBehaviour
 					&& Input.touches[i].phase != TouchPhase.Canceled)
 				{
 					m_touchPosition = Input.touches[i].position;
-					validTouchFound = false;
+					noTouchFound = false;
 					break;
 				}
 			}
@@ -216,12 +214,12 @@ public class GachaInputHandler : MonoBehaviour
 			if(Input.GetMouseButton(0))
 			{
 				m_touchPosition = Input.mousePosition;
-				validTouchFound = false;
+				noTouchFound = false;
 			}
 		}
 
 		// Something wrong happened?
-		if(validTouchFound)
+		if(noTouchFound)
 			return false;
 
 		// We did it!
