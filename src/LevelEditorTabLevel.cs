@@ -176,8 +176,8 @@ public class LevelEditorTabLevel : MenuTab
         {
             // Same rule as the stamina field: unparseable text is ignored and negatives clamp to
             // 0; the value is echoed back with two decimals, e.g. "1.5" shows as "1.50".
-            float dmg = float.Parse(m_enemyDamageInput.value);
-            LevelEditor.Instance.currentLevelProperties.enemyDamageModifier = Mathf.Max(0, dmg);
+            float damageModifier = float.Parse(m_enemyDamageInput.value);
+            LevelEditor.Instance.currentLevelProperties.enemyDamageModifier = Mathf.Max(0, damageModifier);
             m_enemyDamageInput.value = string.Format("{0:0.00}", LevelEditor.Instance.currentLevelProperties.enemyDamageModifier);
         }
         catch { }
@@ -190,8 +190,8 @@ public class LevelEditorTabLevel : MenuTab
         try
         {
             // Same parse, clamp and two-decimal echo as the damage modifier.
-            float dmg = float.Parse(m_enemyHPInput.value);
-            LevelEditor.Instance.currentLevelProperties.enemyHitPointsModifier = Mathf.Max(0, dmg);
+            float hpModifier = float.Parse(m_enemyHPInput.value);
+            LevelEditor.Instance.currentLevelProperties.enemyHitPointsModifier = Mathf.Max(0, hpModifier);
             m_enemyHPInput.value = string.Format("{0:0.00}", LevelEditor.Instance.currentLevelProperties.enemyHitPointsModifier);
         }
         catch { }
