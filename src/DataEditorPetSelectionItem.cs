@@ -76,32 +76,32 @@ public class DataEditorPetSelectionItem : MonoBehaviour
 		m_rarityList.Clear();
 		for (int j = 0; j < Enum.GetValues(typeof(Pet.Rarity)).Length; j++)
 		{
-			string text2 = Enum.GetNames(typeof(Pet.Rarity))[j];
-			m_rarityList.AddItem(text2);
-			if (text2 == properties.rarity.ToString())
+			string rarityName = Enum.GetNames(typeof(Pet.Rarity))[j];
+			m_rarityList.AddItem(rarityName);
+			if (rarityName == properties.rarity.ToString())
 			{
-				m_rarityList.value = text2;
+				m_rarityList.value = rarityName;
 			}
 		}
 		m_rarityCapList.Clear();
 		for (int k = 0; k < Enum.GetValues(typeof(Pet.Rarity)).Length; k++)
 		{
-			string text3 = Enum.GetNames(typeof(Pet.Rarity))[k];
-			m_rarityCapList.AddItem(text3);
-			if (text3 == properties.rarityCap.ToString())
+			string rarityCapName = Enum.GetNames(typeof(Pet.Rarity))[k];
+			m_rarityCapList.AddItem(rarityCapName);
+			if (rarityCapName == properties.rarityCap.ToString())
 			{
-				m_rarityCapList.value = text3;
+				m_rarityCapList.value = rarityCapName;
 			}
 		}
 		m_dragInput.value = properties.drag.ToString();
 		m_evolvesToList.Clear();
 		string[] ids = PetManager.Instance.ids;
-		foreach (string text4 in ids)
+		foreach (string petId in ids)
 		{
-			m_evolvesToList.AddItem(text4);
-			if (properties.evolution != null && text4 == properties.evolution.evolvesTo)
+			m_evolvesToList.AddItem(petId);
+			if (properties.evolution != null && petId == properties.evolution.evolvesTo)
 			{
-				m_evolvesToList.value = text4;
+				m_evolvesToList.value = petId;
 			}
 		}
 		// A creature without evolution shows cost "0", so the field never keeps an earlier row's
