@@ -56,21 +56,21 @@ public class DataEditorPetEditScreen : MenuScreen
 			m_rarityList.Clear();
 			for (int j = 0; j < Enum.GetValues(typeof(Pet.Rarity)).Length; j++)
 			{
-				string text2 = Enum.GetNames(typeof(Pet.Rarity))[j];
-				m_rarityList.AddItem(text2);
-				if (text2 == properties.rarity.ToString())
+				string rarityName = Enum.GetNames(typeof(Pet.Rarity))[j];
+				m_rarityList.AddItem(rarityName);
+				if (rarityName == properties.rarity.ToString())
 				{
-					m_rarityList.value = text2;
+					m_rarityList.value = rarityName;
 				}
 			}
 			m_rarityCapList.Clear();
 			for (int k = 0; k < Enum.GetValues(typeof(Pet.Rarity)).Length; k++)
 			{
-				string text3 = Enum.GetNames(typeof(Pet.Rarity))[k];
-				m_rarityCapList.AddItem(text3);
-				if (text3 == properties.rarityCap.ToString())
+				string rarityCapName = Enum.GetNames(typeof(Pet.Rarity))[k];
+				m_rarityCapList.AddItem(rarityCapName);
+				if (rarityCapName == properties.rarityCap.ToString())
 				{
-					m_rarityCapList.value = text3;
+					m_rarityCapList.value = rarityCapName;
 				}
 			}
 			// Drag goes out through float.ToString and comes back through float.Parse in SaveData,
@@ -144,8 +144,7 @@ public class DataEditorPetEditScreen : MenuScreen
 		{
 			string[] ids = PetManager.Instance.ids;
 			m_evolvesList.Clear();
-			string[] array = ids;
-			foreach (string text in array)
+			foreach (string text in ids)
 			{
 				m_evolvesList.AddItem(text);
 				// The evolves-to list always lists every id. A creature with no evolution keeps
@@ -166,20 +165,19 @@ public class DataEditorPetEditScreen : MenuScreen
 			if (m_items.Count == 0)
 			{
 				m_visualPrefab.gameObject.SetActive(true);
-				string[] array2 = ids;
-				foreach (string text2 in array2)
+				foreach (string petId in ids)
 				{
-					PetProperties properties2 = PetManager.Instance.GetProperties(text2);
+					PetProperties properties2 = PetManager.Instance.GetProperties(petId);
 					GameObject gameObject = UnityEngine.Object.Instantiate(m_visualPrefab.gameObject) as GameObject;
 					PetEditScreenRequiredPet component = gameObject.GetComponent<PetEditScreenRequiredPet>();
 					gameObject.transform.parent = m_itemsGrid.transform;
 					// Every listed creature needs non-null resources here, or this line throws.
 					component.m_sprite.spriteName = properties2.resources.portrait;
-					component.m_id = text2;
-					component.m_idLabel.text = text2;
+					component.m_id = petId;
+					component.m_idLabel.text = petId;
 					// Each toggle is renamed after its id so click handlers can tell the entries
 					// apart by object name.
-					component.m_toggle.gameObject.name = $"Toggle_{text2}";
+					component.m_toggle.gameObject.name = $"Toggle_{petId}";
 					gameObject.transform.localPosition = Vector3.zero;
 					gameObject.transform.localScale = Vector3.one;
 					m_items.Add(component);
@@ -297,17 +295,17 @@ public class DataEditorPetEditScreen : MenuScreen
 		/// </summary>
 		private void OnLevelInputSubmit()
 		{
-			List<GameObject> list = new List<GameObject>();
+			List<GameObject> items = new List<GameObject>();
 			// int.Parse throws on empty or non-numeric text. A negative count gives zero levels.
-			int num = int.Parse(m_levelsInput.value);
-			List<PetLevelProperties> list2 = new List<PetLevelProperties>();
+			int levelCount = int.Parse(m_levelsInput.value);
+			List<PetLevelProperties> levelProperties = new List<PetLevelProperties>();
 			m_visualPrefab.SetActive(true);
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < levelCount; i++)
 			{
 				if (i < m_items.Count)
 				{
-					list.Add(m_items[i]);
-					list2.Add(m_levelProperties[i]);
+					items.Add(m_items[i]);
+					levelProperties.Add(m_levelProperties[i]);
 					continue;
 				}
 				GameObject gameObject = UnityEngine.Object.Instantiate(m_visualPrefab) as GameObject;
@@ -316,14 +314,14 @@ public class DataEditorPetEditScreen : MenuScreen
 				gameObject.name = $"ButtonLevel_{i + 1}";
 				gameObject.transform.localPosition = Vector3.zero;
 				gameObject.transform.localScale = Vector3.one;
-				list.Add(gameObject);
+				items.Add(gameObject);
 				gameObject.GetComponent<UIButton>().onClick.Add(m_buttonsDelegate);
 				// New levels exist only in this list and are not written into properties.levels.
-				list2.Add(new PetLevelProperties());
+				levelProperties.Add(new PetLevelProperties());
 			}
 			for (int j = 0; j < m_items.Count; j++)
 			{
-				if (j >= num)
+				if (j >= levelCount)
 				{
 					UnityEngine.Object.Destroy(m_items[j]);
 				}
@@ -331,8 +329,8 @@ public class DataEditorPetEditScreen : MenuScreen
 			// Clear runs before the reassignment, and the old list is only cleared, not reused, so
 			// the kept objects live on in the new list.
 			m_items.Clear();
-			m_items = list;
-			m_levelProperties = list2;
+			m_items = items;
+			m_levelProperties = levelProperties;
 			m_visualPrefab.gameObject.SetActive(false);
 			m_itemsGrid.Reposition();
 		}
@@ -472,11 +470,11 @@ public class DataEditorPetEditScreen : MenuScreen
 				m_attackSortingList.Clear();
 				for (int j = 0; j < Enum.GetValues(typeof(Attack.TargetSorting)).Length; j++)
 				{
-					string text2 = Enum.GetNames(typeof(Attack.TargetSorting))[j];
-					m_attackSortingList.AddItem(text2);
-					if (text2 == properties.specialAttack.targetSorting.ToString())
+					string sortingName = Enum.GetNames(typeof(Attack.TargetSorting))[j];
+					m_attackSortingList.AddItem(sortingName);
+					if (sortingName == properties.specialAttack.targetSorting.ToString())
 					{
-						m_attackSortingList.value = text2;
+						m_attackSortingList.value = sortingName;
 					}
 				}
 				m_attackIdInput.value = properties.specialAttack.id;
