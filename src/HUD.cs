@@ -62,9 +62,9 @@ public class HUD : MenuScreen {
 
     m_petElements = new HUDPetElement[4];
     for (int i = 0; i < m_petElements.Length; i++) {
-      GameObject gameObject2 = NGUITools.AddChild(gameObject);
-      gameObject2.name = string.Format("Pet{0:0}", i);
-      m_petElements[i] = gameObject2.AddComponent<HUDPetElement>();
+      GameObject petObject = NGUITools.AddChild(gameObject);
+      petObject.name = string.Format("Pet{0:0}", i);
+      m_petElements[i] = petObject.AddComponent<HUDPetElement>();
       m_petElements[i].Init(i);
     }
 
@@ -76,10 +76,10 @@ public class HUD : MenuScreen {
 
     m_enemyElements = new HUDEnemyElement[32];
     for (int j = 0; j < m_enemyElements.Length; j++) {
-      GameObject gameObject3 = NGUITools.AddChild(gameObject);
+      GameObject enemyObject = NGUITools.AddChild(gameObject);
       // Two-digit names run from Enemy00 to Enemy31.
-      gameObject3.name = string.Format("Enemy{0:00}", j);
-      m_enemyElements[j] = gameObject3.AddComponent<HUDEnemyElement>();
+      enemyObject.name = string.Format("Enemy{0:00}", j);
+      m_enemyElements[j] = enemyObject.AddComponent<HUDEnemyElement>();
       m_enemyElements[j].Init(j);
     }
 
