@@ -60,7 +60,7 @@ public class HUD : MenuScreen {
     GameObject gameObject = NGUITools.AddChild(base.gameObject);
     gameObject.name = "Pets";
 
-    m_petElements = new HUDPetElement[4];
+    m_petElements = new HUDPetElement[MAX_PETS];
     for (int i = 0; i < m_petElements.Length; i++) {
       GameObject petObject = NGUITools.AddChild(gameObject);
       petObject.name = string.Format("Pet{0:0}", i);
@@ -74,7 +74,7 @@ public class HUD : MenuScreen {
     gameObject = NGUITools.AddChild(base.gameObject);
     gameObject.name = "Enemies";
 
-    m_enemyElements = new HUDEnemyElement[32];
+    m_enemyElements = new HUDEnemyElement[MAX_ENEMIES];
     for (int j = 0; j < m_enemyElements.Length; j++) {
       GameObject enemyObject = NGUITools.AddChild(gameObject);
       // Two-digit names run from Enemy00 to Enemy31.
