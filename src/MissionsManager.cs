@@ -56,13 +56,13 @@ public class MissionsManager : ManagerBase {
         XmlNodeList pathNodes = doc.SelectSingleNode("Missions").ChildNodes;
         foreach(XmlNode pathNode in pathNodes) {
             string missionPath = XMLHelper.GetAttributeString(pathNode, "path", string.Empty);
-            XmlDocument doc2;
+            XmlDocument missionsDoc;
             try {
-                doc2 = Utils.GetXMLDocument(missionPath);
+                missionsDoc = Utils.GetXMLDocument(missionPath);
             } catch(System.Exception) {
                 return;
             }
-            XmlNodeList entries = doc2.SelectNodes("Missions/Mission");
+            XmlNodeList entries = missionsDoc.SelectNodes("Missions/Mission");
             foreach(XmlNode entry in entries) {
                 Mission mission = new Mission(entry);
                 mission.LoadProgress();
