@@ -101,10 +101,10 @@ public class LeaderSkillManager : ManagerBase
 				continue;
 			}
 
-			foreach (XmlNode node2 in groupDoc.SelectNodes("LeaderSkills/LeaderSkillGroup")) {
+			foreach (XmlNode groupNode in groupDoc.SelectNodes("LeaderSkills/LeaderSkillGroup")) {
 
 				// Convert this node into a group object
-				LeaderSkillGroupProperties group = new LeaderSkillGroupProperties(node2);
+				LeaderSkillGroupProperties group = new LeaderSkillGroupProperties(groupNode);
 
 				// Make sure the group is valid, and a group with the group ID does not exist
 				if (group == null || string.IsNullOrEmpty(group.id) || m_leaderSkillGroups.ContainsKey(group.id))
