@@ -27,10 +27,10 @@ public sealed class VisualEffectManager : ManagerBase
 
 	public override void Init()
 	{
-		System.Xml.XmlDocument xMLDocument;
+		System.Xml.XmlDocument xmlDoc;
 		try
 		{
-			xMLDocument = Utils.GetXMLDocument("XML/VisualEffects.xml");
+			xmlDoc = Utils.GetXMLDocument("XML/VisualEffects.xml");
 		}
 		catch (System.Exception ex)
 		{
@@ -39,7 +39,7 @@ public sealed class VisualEffectManager : ManagerBase
 			return;
 		}
 		m_properties = new System.Collections.Generic.Dictionary<string, VisualEffectProperties>();
-		System.Xml.XmlNodeList childNodes = xMLDocument.SelectSingleNode("VisualEffects").ChildNodes;
+		System.Xml.XmlNodeList childNodes = xmlDoc.SelectSingleNode("VisualEffects").ChildNodes;
 		foreach (System.Xml.XmlNode item in childNodes)
 		{
 			VisualEffectProperties visualEffectProperties = new VisualEffectProperties(item);
