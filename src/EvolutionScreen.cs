@@ -496,17 +496,17 @@ public class EvolutionScreen : MenuScreen {
 		// Walks forward from the first stage until a stage has no evolvesTo. Diagrams are reused
 		// from the pool by index.
 		string currentStageId = petId;
-		int i2 = 0;
+		int stageIndex = 0;
 		while(!string.IsNullOrEmpty(currentStageId)) {
 			EvolutionScreenDiagram diagramScript = null;
 			GameObject diagram;
-			if(i2 >= m_diagrams.Count) {    // Aren't there enough?
+			if(stageIndex >= m_diagrams.Count) {    // Aren't there enough?
                 diagram = GameObject.Instantiate(Utils.GetResource(PREFAB_PATH) as GameObject) as GameObject;
                 diagramScript = diagram.GetComponent<EvolutionScreenDiagram>();
 				m_diagrams.Add(diagramScript);
 			} else {
-				diagram = m_diagrams[i2].gameObject;
-				diagramScript = m_diagrams[i2];
+				diagram = m_diagrams[stageIndex].gameObject;
+				diagramScript = m_diagrams[stageIndex];
 			}
 
 			//Setup the diagram
@@ -520,7 +520,7 @@ public class EvolutionScreen : MenuScreen {
 			if(currentStageId == m_petProperties.id) {
 				slotLevel = m_slot.level;
 				slotXp = m_slot.xp;
-				indexOwned = i2;
+				indexOwned = stageIndex;
 			}
 
 
@@ -535,9 +535,9 @@ public class EvolutionScreen : MenuScreen {
 
 			diagram.transform.parent = m_diagramContainerGrid.transform;
 			diagram.transform.localScale = Vector3.one;
-			diagram.transform.localPosition = new Vector3(i2 * m_diagramContainerGrid.cellWidth, 0, 0);
+			diagram.transform.localPosition = new Vector3(stageIndex * m_diagramContainerGrid.cellWidth, 0, 0);
 
-			i2++;
+			stageIndex++;
 		}
 
 		// Move collider
