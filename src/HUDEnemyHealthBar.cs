@@ -172,15 +172,15 @@ public class HUDEnemyHealthBar : MonoBehaviour
 				if (Launcher.Instance.aiming)
 				{
 					// Both sprites share the background's alpha, so they fade as one.
-					float a = Mathf.SmoothDamp(this.m_background.alpha, 1f, ref this.m_alphaSmoothing, 0.1f, float.PositiveInfinity, Time.unscaledDeltaTime);
-					this.m_background.alpha = a;
-					this.m_fill.alpha = a;
+					float alpha = Mathf.SmoothDamp(this.m_background.alpha, 1f, ref this.m_alphaSmoothing, 0.1f, float.PositiveInfinity, Time.unscaledDeltaTime);
+					this.m_background.alpha = alpha;
+					this.m_fill.alpha = alpha;
 				}
 				else
 				{
-					float a2 = Mathf.SmoothDamp(this.m_background.alpha, 0f, ref this.m_alphaSmoothing, 0.1f, float.PositiveInfinity, Time.unscaledDeltaTime);
-					this.m_background.alpha = a2;
-					this.m_fill.alpha = a2;
+					float alpha = Mathf.SmoothDamp(this.m_background.alpha, 0f, ref this.m_alphaSmoothing, 0.1f, float.PositiveInfinity, Time.unscaledDeltaTime);
+					this.m_background.alpha = alpha;
+					this.m_fill.alpha = alpha;
 				}
 			}
 			break;
