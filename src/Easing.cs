@@ -31,174 +31,174 @@ public class Easing
 		{
 			return end;
 		}
-		float num = end - start;
+		float change = end - start;
 		switch (easingType)
 		{
 			case Easing.EasingType.IN_QUADRATIC:
 			{
 				// The compound assignment turns currentTime into a fraction from 0 to 1 in place;
 				// later uses in the same expression read that fraction.
-				return num * (currentTime /= totalTime) * currentTime + start;
+				return change * (currentTime /= totalTime) * currentTime + start;
 			}
 			case Easing.EasingType.OUT_QUADRATIC:
 			{
-				return -num * (currentTime /= totalTime) * (currentTime - 2f) + start;
+				return -change * (currentTime /= totalTime) * (currentTime - 2f) + start;
 			}
 			case Easing.EasingType.IN_OUT_QUADRATIC:
 			{
 				// IN_OUT curves scale time to 0..2. Each half covers half the change, so at the
-				// midpoint the value is start + num/2.
+				// midpoint the value is start + change/2.
 				if ((currentTime /= totalTime / 2f) < 1f)
 				{
-					return num / 2f * currentTime * currentTime + start;
+					return change / 2f * currentTime * currentTime + start;
 				}
-				return -num / 2f * ((currentTime -= 1f) * (currentTime - 2f) - 1f) + start;
+				return -change / 2f * ((currentTime -= 1f) * (currentTime - 2f) - 1f) + start;
 			}
 			case Easing.EasingType.IN_CUBIC:
 			{
-				return num * (currentTime /= totalTime) * currentTime * currentTime + start;
+				return change * (currentTime /= totalTime) * currentTime * currentTime + start;
 			}
 			case Easing.EasingType.OUT_CUBIC:
 			{
 				// Time is shifted to run from -1 to 0 here, so the cubic gives 0 at the start and
 				// 1 at the end. At t=0.5 that is (-0.5)^3+1 = 0.875.
-				return num * ((currentTime = currentTime / totalTime - 1f) * currentTime * currentTime + 1f) + start;
+				return change * ((currentTime = currentTime / totalTime - 1f) * currentTime * currentTime + 1f) + start;
 			}
 			case Easing.EasingType.IN_OUT_CUBIC:
 			{
 				if ((currentTime /= totalTime / 2f) < 1f)
 				{
-					return num / 2f * currentTime * currentTime * currentTime + start;
+					return change / 2f * currentTime * currentTime * currentTime + start;
 				}
-				return num / 2f * ((currentTime -= 2f) * currentTime * currentTime + 2f) + start;
+				return change / 2f * ((currentTime -= 2f) * currentTime * currentTime + 2f) + start;
 			}
 			case Easing.EasingType.IN_SINE:
 			{
-				return num * (1f - Mathf.Cos(currentTime / totalTime * 1.57079637f)) + start;
+				return change * (1f - Mathf.Cos(currentTime / totalTime * 1.57079637f)) + start;
 			}
 			case Easing.EasingType.OUT_SINE:
 			{
-				return num * Mathf.Sin(currentTime / totalTime * 1.57079637f) + start;
+				return change * Mathf.Sin(currentTime / totalTime * 1.57079637f) + start;
 			}
 			case Easing.EasingType.IN_OUT_SINE:
 			{
-				return num / 2f * (1f - Mathf.Cos(3.14159274f * currentTime / totalTime)) + start;
+				return change / 2f * (1f - Mathf.Cos(3.14159274f * currentTime / totalTime)) + start;
 			}
 			case Easing.EasingType.IN_EXPONENTIAL:
 			{
-				return num * Mathf.Pow(2f, 10f * (currentTime / totalTime - 1f)) + start;
+				return change * Mathf.Pow(2f, 10f * (currentTime / totalTime - 1f)) + start;
 			}
 			case Easing.EasingType.OUT_EXPONENTIAL:
 			{
 				// At the last instant before the end this is 1 - 2^-10, about 0.999, and the early
 				// return above supplies the exact end value.
-				return num * (-Mathf.Pow(2f, -10f * currentTime / totalTime) + 1f) + start;
+				return change * (-Mathf.Pow(2f, -10f * currentTime / totalTime) + 1f) + start;
 			}
 			case Easing.EasingType.IN_OUT_EXPONENTIAL:
 			{
 				if ((currentTime /= totalTime / 2f) < 1f)
 				{
-					return num / 2f * Mathf.Pow(2f, 10f * (currentTime - 1f)) + start;
+					return change / 2f * Mathf.Pow(2f, 10f * (currentTime - 1f)) + start;
 				}
 				currentTime -= 1f;
-				return num / 2f * (-Mathf.Pow(2f, -10f * currentTime) + 2f) + start;
+				return change / 2f * (-Mathf.Pow(2f, -10f * currentTime) + 2f) + start;
 			}
 			case Easing.EasingType.IN_CIRCULAR:
 			{
-				return num * (1f - Mathf.Sqrt(1f - (currentTime /= totalTime) * currentTime)) + start;
+				return change * (1f - Mathf.Sqrt(1f - (currentTime /= totalTime) * currentTime)) + start;
 			}
 			case Easing.EasingType.OUT_CIRCULAR:
 			{
 				// The fraction minus 1 runs from -1 to 0, so the square root grows from 0 to 1.
-				return num * Mathf.Sqrt(1f - (currentTime = currentTime / totalTime - 1f) * currentTime) + start;
+				return change * Mathf.Sqrt(1f - (currentTime = currentTime / totalTime - 1f) * currentTime) + start;
 			}
 			case Easing.EasingType.IN_OUT_CIRCULAR:
 			{
 				if ((currentTime /= totalTime / 2f) < 1f)
 				{
-					return num / 2f * (1f - Mathf.Sqrt(1f - currentTime * currentTime)) + start;
+					return change / 2f * (1f - Mathf.Sqrt(1f - currentTime * currentTime)) + start;
 				}
-				return num / 2f * (Mathf.Sqrt(1f - (currentTime -= 2f) * currentTime) + 1f) + start;
+				return change / 2f * (Mathf.Sqrt(1f - (currentTime -= 2f) * currentTime) + 1f) + start;
 			}
 			case Easing.EasingType.IN_ELASTIC:
 			{
 				// The period is 0.3 of the duration times param, and the phase shift is a quarter
 				// of that period.
-				float single = totalTime * 0.3f * param;
-				float single1 = num;
-				float single2 = single / 4f;
+				float period = totalTime * 0.3f * param;
+				float amplitude = change;
+				float shift = period / 4f;
 				// Like the other curves, the ELASTIC cases divide currentTime by totalTime, so
 				// their output follows the textbook curve for any totalTime.
-				return -(single1 * Mathf.Pow(2f, 10f * (currentTime = currentTime / totalTime - 1f)) * Mathf.Sin((currentTime * totalTime - single2) * 6.28318548f / single)) + start;
+				return -(amplitude * Mathf.Pow(2f, 10f * (currentTime = currentTime / totalTime - 1f)) * Mathf.Sin((currentTime * totalTime - shift) * 6.28318548f / period)) + start;
 			}
 			case Easing.EasingType.OUT_ELASTIC:
 			{
-				float single3 = totalTime * 0.3f * param;
-				float single4 = num;
-				float single5 = single3 / 4f;
-				return single4 * Mathf.Pow(2f, -10f * (currentTime /= totalTime)) * Mathf.Sin((currentTime * totalTime - single5) * 6.28318548f / single3) + num + start;
+				float period = totalTime * 0.3f * param;
+				float amplitude = change;
+				float shift = period / 4f;
+				return amplitude * Mathf.Pow(2f, -10f * (currentTime /= totalTime)) * Mathf.Sin((currentTime * totalTime - shift) * 6.28318548f / period) + change + start;
 			}
 			case Easing.EasingType.IN_OUT_ELASTIC:
 			{
-				float single6 = totalTime * 0.3f * 1.5f * param;
-				float single7 = num;
-				float single8 = single6 / 4f;
+				float period = totalTime * 0.3f * 1.5f * param;
+				float amplitude = change;
+				float shift = period / 4f;
 				// This test compares the time scaled to 0..2 with 1.
 				if ((currentTime /= totalTime / 2f) < 1f)
 				{
 					float single9 = -0.5f;
-					float single10 = single7;
+					float single10 = amplitude;
 					float single11 = 2f;
 					float single12 = 10f;
 					float single13 = currentTime - 1f;
 					currentTime = single13;
-					return single9 * (single10 * Mathf.Pow(single11, single12 * single13) * Mathf.Sin((currentTime * totalTime - single8) * 6.28318548f / single6)) + start;
+					return single9 * (single10 * Mathf.Pow(single11, single12 * single13) * Mathf.Sin((currentTime * totalTime - shift) * 6.28318548f / period)) + start;
 				}
-				float single14 = single7;
+				float single14 = amplitude;
 				float single15 = 2f;
 				float single16 = -10f;
 				float single17 = currentTime - 1f;
 				currentTime = single17;
-				return single14 * Mathf.Pow(single15, single16 * single17) * Mathf.Sin((currentTime * totalTime - single8) * 6.28318548f / single6) * 0.5f + num + start;
+				return single14 * Mathf.Pow(single15, single16 * single17) * Mathf.Sin((currentTime * totalTime - shift) * 6.28318548f / period) * 0.5f + change + start;
 			}
 			case Easing.EasingType.IN_BACK:
 			{
 				// A param of 1 gives the usual overshoot constant of 1.70158, which dips about 10%
 				// below start before rising.
-				float single18 = 1.70158f * param;
-				return num * (currentTime /= totalTime) * currentTime * ((single18 + 1f) * currentTime - single18) + start;
+				float overshoot = 1.70158f * param;
+				return change * (currentTime /= totalTime) * currentTime * ((overshoot + 1f) * currentTime - overshoot) + start;
 			}
 			case Easing.EasingType.OUT_BACK:
 			{
-				float single19 = 1.70158f * param;
-				return num * ((currentTime = currentTime / totalTime - 1f) * currentTime * ((single19 + 1f) * currentTime + single19) + 1f) + start;
+				float overshoot = 1.70158f * param;
+				return change * ((currentTime = currentTime / totalTime - 1f) * currentTime * ((overshoot + 1f) * currentTime + overshoot) + 1f) + start;
 			}
 			case Easing.EasingType.IN_OUT_BACK:
 			{
-				float single20 = 1.70158f * param;
+				float overshoot = 1.70158f * param;
 				if ((currentTime /= totalTime / 2f) < 1f)
 				{
-					float single21 = num / 2f;
+					float single21 = change / 2f;
 					float single22 = currentTime * currentTime;
 					// The IN_OUT variant multiplies the overshoot by 1.525, and both branches
 					// apply it the same way.
-					float single23 = single20 * 1.525f;
-					single20 = single23;
-					return single21 * (single22 * ((single23 + 1f) * currentTime - single20)) + start;
+					float single23 = overshoot * 1.525f;
+					overshoot = single23;
+					return single21 * (single22 * ((single23 + 1f) * currentTime - overshoot)) + start;
 				}
-				float single24 = num / 2f;
+				float single24 = change / 2f;
 				float single25 = currentTime - 2f;
 				currentTime = single25;
 				float single26 = single25 * currentTime;
-				float single27 = single20 * 1.525f;
-				single20 = single27;
-				return single24 * (single26 * ((single27 + 1f) * currentTime + single20) + 2f) + start;
+				float single27 = overshoot * 1.525f;
+				overshoot = single27;
+				return single24 * (single26 * ((single27 + 1f) * currentTime + overshoot) + 2f) + start;
 			}
 			case Easing.EasingType.IN_BOUNCE:
 			{
-				// IN_BOUNCE mirrors OUT_BOUNCE in time and value: the bounce from 0 to num is run
-				// backwards and subtracted from num.
-				return num - Easing.Apply(0f, num, totalTime - currentTime, totalTime, Easing.EasingType.OUT_BOUNCE, param) + start;
+				// IN_BOUNCE mirrors OUT_BOUNCE in time and value: the bounce from 0 to change is run
+				// backwards and subtracted from change.
+				return change - Easing.Apply(0f, change, totalTime - currentTime, totalTime, Easing.EasingType.OUT_BOUNCE, param) + start;
 			}
 			case Easing.EasingType.OUT_BOUNCE:
 			{
@@ -207,11 +207,11 @@ public class Easing
 				// reaches 1 at t=4/11.
 				if ((currentTime /= totalTime) < 0.363636374f)
 				{
-					return num * (param * 7.5625f * currentTime * currentTime) + start;
+					return change * (param * 7.5625f * currentTime * currentTime) + start;
 				}
 				if (currentTime < 0.7272727f)
 				{
-					float single28 = num;
+					float single28 = change;
 					float single29 = param * 7.5625f;
 					float single30 = currentTime - 0.545454562f;
 					currentTime = single30;
@@ -219,13 +219,13 @@ public class Easing
 				}
 				if (currentTime < 0.909090936f)
 				{
-					float single31 = num;
+					float single31 = change;
 					float single32 = param * 7.5625f;
 					float single33 = currentTime - 0.818181813f;
 					currentTime = single33;
 					return single31 * (single32 * single33 * currentTime + 0.9375f) + start;
 				}
-				float single34 = num;
+				float single34 = change;
 				float single35 = param * 7.5625f;
 				float single36 = currentTime - 0.954545438f;
 				currentTime = single36;
@@ -234,16 +234,16 @@ public class Easing
 			case Easing.EasingType.IN_OUT_BOUNCE:
 			{
 				// Each half calls the full-duration bounce at doubled time. The recursive calls
-				// return values from 0 to num, which are halved and offset here.
+				// return values from 0 to change, which are halved and offset here.
 				if (currentTime < totalTime / 2f)
 				{
-					return Easing.Apply(0f, num, currentTime * 2f, totalTime, Easing.EasingType.IN_BOUNCE, param) * 0.5f + start;
+					return Easing.Apply(0f, change, currentTime * 2f, totalTime, Easing.EasingType.IN_BOUNCE, param) * 0.5f + start;
 				}
-				return Easing.Apply(0f, num, currentTime * 2f - totalTime, totalTime, Easing.EasingType.OUT_BOUNCE, param) * 0.5f + num * 0.5f + start;
+				return Easing.Apply(0f, change, currentTime * 2f - totalTime, totalTime, Easing.EasingType.OUT_BOUNCE, param) * 0.5f + change * 0.5f + start;
 			}
 			case Easing.EasingType.LINEAR:
 			{
-				return num * (currentTime / totalTime) + start;
+				return change * (currentTime / totalTime) + start;
 			}
 			default:
 			{
