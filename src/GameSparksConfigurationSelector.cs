@@ -146,7 +146,7 @@ public class GameSparksConfigurationSelector : MonoBehaviour
 		public bool Match()
 		{
 			// check app version
-			if( version != "1.0.61" ) return false;
+			if( version != Game.VERSION ) return false;
 
 			// check os 
 			if( os != Application.platform ) return false;

@@ -882,9 +882,7 @@ public class Loader : MonoBehaviour
 		style.normal.textColor	= VERSION_NUMBER_COLOR;
 		style.alignment		= TextAnchor.MiddleRight;
 
-		string versionText	= "1.0.61";
-
-		GUI.Label(new Rect(VERSION_NUMBER_POS.x * scaleFactor, VERSION_NUMBER_POS.y * scaleFactor, Screen.width, Screen.height), versionText, style);
+		GUI.Label(new Rect(VERSION_NUMBER_POS.x * scaleFactor, VERSION_NUMBER_POS.y * scaleFactor, Screen.width, Screen.height), Game.VERSION, style);
 	}
 
 	void DrawLoadingTips()

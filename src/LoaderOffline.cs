@@ -643,7 +643,7 @@ public class LoaderOffline : MonoBehaviour
 		textStyle.alignment = TextAnchor.MiddleRight;
 
 		// The version string is fixed here and does not come from the application settings.
-		string versionNumber = String.Format("{0} (OFFLINE)", "1.0.61");
+		string versionNumber = String.Format("{0} (OFFLINE)", Game.VERSION);
 
 		GUI.Label(new Rect(VERSION_NUMBER_POS.x * scale, VERSION_NUMBER_POS.y * scale, Screen.width, Screen.height),
 			versionNumber, textStyle);

@@ -73,7 +73,7 @@ public class SettingsPopup : PopupBase {
 		m_sendNotificationsToggle.onChange.Add(new EventDelegate(OnSendNotificationsToggleChanged));
 		
 		// Initialize texts		
-		m_versionLabel.text = "1.0.61";
+		m_versionLabel.text = Game.VERSION;
 	}
 
 	/// <summary>
@@ -466,7 +466,7 @@ public class SettingsPopup : PopupBase {
 			builder.AppendFormat("deviceOS: {0} | ", SystemInfo.operatingSystem);
 
 			// Version
-			builder.AppendFormat("binaryVersion: {0} | ", "1.0.61");
+			builder.AppendFormat("binaryVersion: {0} | ", Game.VERSION);
 			builder.AppendFormat("dataVersion: {0} | ", (HatchWrapper.HatchVersionManager.Instance == null || string.IsNullOrEmpty(HatchWrapper.HatchVersionManager.Instance.dataVersion)) ? "<offline>" : HatchWrapper.HatchVersionManager.Instance.dataVersion);
 
 			// Player stats (GS requests were already done at this point)

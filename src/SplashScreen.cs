@@ -194,7 +194,7 @@ private static Dictionary<string, int> ns;
 		versionNumberStyle.normal.textColor = VERSION_NUMBER_COLOR;
 		versionNumberStyle.alignment = TextAnchor.MiddleRight;
 
-		string label = "1.0.61";
+		string label = Game.VERSION;
 		
 		GUI.Label(new Rect(VERSION_NUMBER_POS.x * resolutionScale, VERSION_NUMBER_POS.y * resolutionScale,
 		                    Screen.width, Screen.height), label, versionNumberStyle);

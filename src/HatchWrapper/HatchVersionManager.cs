@@ -212,7 +212,7 @@ namespace HatchWrapper
             string minAppVersion = XMLHelper.GetAttributeString(node, "minAppVersion", string.Empty);
             // Numeric components are compared as numbers, so "1.0.100" sorts after "1.0.61". An empty
             // or missing minAppVersion always sorts lower and never forces an update.
-            if (CompareVersions("1.0.61", minAppVersion) < 0)
+            if (CompareVersions(Game.VERSION, minAppVersion) < 0)
             {
                 m_result = Result.MANDATORY_UPDATE;
                 SetState(State.READY);
