@@ -54,7 +54,7 @@ public class LeaderboardsClansTab : LeaderboardsTabBase
         Utils.BindTransform(ref m_table, "Table", m_scrollPanel.transform);
 
         // Create elements
-        m_elements = new LeaderboardsPopupClanElement[(int)MAX_ELEMENTS];
+        m_elements = new LeaderboardsPopupClanElement[MAX_ELEMENTS];
         for(int i=0; i<m_elements.Length; i++)
         {
             // Each row is placed once here; the layout never changes, unlike the players tab,

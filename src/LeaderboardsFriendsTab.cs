@@ -55,7 +55,7 @@ public class LeaderboardsFriendsTab : LeaderboardsTabBase
         Utils.BindTransform(ref m_table, "Table", m_scrollPanel.transform);
 
         // Create elements
-        m_elements = new LeaderboardsPopupPlayerElement[(int)MAX_ELEMENTS];
+        m_elements = new LeaderboardsPopupPlayerElement[MAX_ELEMENTS];
         for (int i = 0; i < m_elements.Length; i++)
         {
             m_elements[i] = LeaderboardsPopupPlayerElement.Create(m_table);

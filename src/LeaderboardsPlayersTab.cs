@@ -124,7 +124,7 @@ public class LeaderboardsPlayersTab : LeaderboardsTabBase
         m_selfElement = LeaderboardsPopupPlayerElement.Create(m_selfElementLocator);
 
         // Create elements
-        m_elements = new LeaderboardsPopupPlayerElement[(int)MAX_ELEMENTS];
+        m_elements = new LeaderboardsPopupPlayerElement[MAX_ELEMENTS];
         for(int i=0; i<m_elements.Length; i++)
         {
             // Rows are not placed here; SetMode places them, because their heights depend on the

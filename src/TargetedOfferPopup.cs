@@ -256,7 +256,7 @@ public class TargetedOfferPopup : PopupBase
 		System.TimeSpan _remainingTime = m_targetedOffer.endDate - OnlineTimeManager.Instance.GetTime();
 		// An expired offer shows zero minutes and zero seconds instead of a negative time.
 		if(_remainingTime.TotalSeconds <= 0) {
-			m_timerLabel.text = string.Format(StringManager.Instance.GetString("SOLO_RAIDS_TIME_REMAINING_MINUTES"), (int)0, (int)0);
+			m_timerLabel.text = string.Format(StringManager.Instance.GetString("SOLO_RAIDS_TIME_REMAINING_MINUTES"), 0, 0);
 		} else if(_remainingTime.TotalDays >= 1) {
 			// Above one day only days and hours are shown; 1 day 5 h 30 min shows as 1 and 5.
 			m_timerLabel.text = string.Format(StringManager.Instance.GetString("SOLO_RAIDS_TIME_REMAINING_DAYS"), _remainingTime.Days, _remainingTime.Hours);
