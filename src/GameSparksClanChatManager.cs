@@ -74,8 +74,7 @@ public class GameSparksClanChatManager
 		if( m_state != State.Connected ) return;
 
 		// Only type 0, text, is sent; other message types are silently dropped.
-		ClanChatMessage.Type type = message.type;
-		if( (int)type == 0 )
+		if( message.type == ClanChatMessage.Type.TEXT )
 		{
 			ClanChatTextMessage realMessage = message as ClanChatTextMessage;
 			
