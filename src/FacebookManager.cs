@@ -126,9 +126,7 @@ public class FacebookManager : MonoBehaviour{
 			if (missingPermissions.Count <= 0) break;
 		}
 		
-		bool result = missingPermissions.Count <= 0;
-		
-		return result;
+		return missingPermissions.Count <= 0;
 	}
     
     private void FacebookLogin() {

@@ -108,9 +108,7 @@ public class GameConditionGachaSum : GameConditionEventListener {
 	/// <returns>The condition entry parameters.</returns>
 	public override ConditionEntry GetEntry() {
 		// Generate and return generic condition entry
-		ConditionEntry pEntry = new ConditionEntry(GetTypeString(), m_current.ToString());
-
-		return pEntry;
+		return new ConditionEntry(GetTypeString(), m_current.ToString());
 	}
 
 #region GameConditionProgress

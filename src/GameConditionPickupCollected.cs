@@ -57,8 +57,7 @@ public class GameConditionPickupCollected : GameConditionEventListener
 	
 	public override ConditionEntry GetEntry() {
 		// Saved as plain text so it can be parsed back in SetEntry.
-		ConditionEntry ret = new ConditionEntry(GetTypeString(), m_current.ToString());
-		return ret;
+		return new ConditionEntry(GetTypeString(), m_current.ToString());
 	}
 
 	public override float GetRequiredCompletion() {
