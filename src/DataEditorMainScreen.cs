@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 public class DataEditorMainScreen : MenuScreen 
 {
-    static Dictionary<string,int> bt;
-
 	public override void Awake()
 	{
 		base.Awake();

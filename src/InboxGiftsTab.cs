@@ -19,10 +19,6 @@ public class InboxGiftsTab : InboxTabBase
 
 	private Tab m_currentTab = Tab.RECEIVE_GIFTS;
 
-#pragma warning disable 0219
-	private static Dictionary<string, int> kp;
-#pragma warning restore 0219
-
 	public override void Init()
 	{
 		// Slot order must match the Tab enum: index 0 is SEND_GIFTS, 1 is RECEIVE_GIFTS.

@@ -37,7 +37,6 @@ public class SplashScreen : MenuScreen
 	private UILabel m_captionLabel = null;
 
 	private GameObject m_facebookConnectButton = null;
-private static Dictionary<string, int> ns;
 
 	protected override void OnInit()
 	{
