@@ -1,836 +1,584 @@
-using UnityEngine;
-using System;
-using System.Xml;
 using System.Collections.Generic;
+using System.Xml;
+using UnityEngine;
 
-//------------------------------------------------
-
-public class GeneratedReward
+/// <summary>
+/// Loads every reward definition once and turns a reward id into rolled pets and materials that are
+/// credited to the profile.
+/// </summary>
+public class RewardsManager : ManagerBase
 {
-    /// <summary>
-    /// The GameSparks constructors leave id, xp, capacities, gacha and source at their defaults of
-    /// null or zero.
-    /// </summary>
-    private string m_id;
-    private int m_gold;
-    private int m_xp;
-    private int m_credits;
-    private int m_staminaPoints;
-    private int m_staminaCapacity;
-    private int m_rosterCapacity;
-	private int m_reviveCapacity;
-    private string m_gacha;
-    private string[] m_pets;
-	private string[] m_evolutionMaterials;
-	private int[] m_petsLevels;
-	private RewardProperties.Source m_source;
-	
+	private const float REWARD_PET_EXPIRY_DATE = 1f;		// 1 day
+
+	private const string PATH = "XML/Rewards/Rewards.xml";
+
 	/// <summary>
-	/// The list arguments become arrays only when non-empty; empty or null lists leave the arrays
-	/// null. petsLevels is only set when pets are present.
+	/// Caps the roll loops so data that can never yield an item ends the loop instead of hanging
+	/// the frame.
 	/// </summary>
-	public GeneratedReward(string id, int gold, int xp, int credits, int staminaPoints, int staminaCapacity, int rosterCapacity, int reviveCapacity, string gacha, List<string> pets, List<string> evolutionMaterials, List<int> petsXp, RewardProperties.Source source)
+	private const int MAX_ITERATION_COUNT = 100;
+	private const int WARNING_ITERATION_COUNT = 20;
+
+
+	// Internal vars
+	private Dictionary<string, RewardProperties> m_rewards;
+	private PetRewardsPool m_petRewardsPool;
+	private static RewardsManager m_instance = null;
+
+	public static RewardsManager Instance
 	{
-		m_id = id;
-		m_gold = gold;
-		m_xp = xp;
-		m_credits = credits;
-		m_staminaPoints = staminaPoints;
-		m_staminaCapacity = staminaCapacity;
-		m_rosterCapacity = rosterCapacity;
-		m_reviveCapacity = reviveCapacity;
-		m_gacha = gacha;
-		m_source = source;
-		
-		if (pets != null && pets.Count > 0)
+		get { return m_instance; }
+	}
+
+	public RewardsManager()
+	{
+	}
+	/// <summary>
+	/// The first instance wins. Later ones only log and never replace it.
+	/// </summary>
+	public void Awake()
+	{
+		// Ensures only one RewardManager is present
+		if( m_instance == null )
 		{
-			m_pets = pets.ToArray();
-			
-			if (petsXp != null && pets.Count > 0)
-			{
-				m_petsLevels = petsXp.ToArray();				
-			}
+			m_instance = this;
 		}
-		
-		if (evolutionMaterials != null && evolutionMaterials.Count > 0)
+		else
 		{
-			m_evolutionMaterials = evolutionMaterials.ToArray();
+			Debug.LogWarning( "Multiple instances of RewardsManager found" );
 		}
 	}
+	/// <summary>
+	/// The index file lists per-file paths. A failure on any listed file returns at once, so the
+	/// files after it are never read.
+	/// </summary>
+	public override void Init()
+	{
+		// Create properties
+		m_rewards = new Dictionary<string, RewardProperties>();
 
-    public GeneratedReward(List<GameSparks.Reward> rewards)
-    {
-        // A null list yields an all-zero reward with null arrays.
-        if (rewards == null)
-            return;
-
-        List<string> evoMaterials = new List<string>();
-        List<string> pets = new List<string>();
-        foreach (GameSparks.Reward reward in rewards)
-        {
-            switch (reward.type)
-            {
-                case GameSparks.RewardType.GOLD:
-                    // Scalar types assign rather than add, so a later entry of the same type
-                    // replaces an earlier one.
-                    m_gold = reward.amount;
-                    break;
-                case GameSparks.RewardType.CREDITS:
-                    m_credits = reward.amount;
-                    break;
-                case GameSparks.RewardType.STAMINA:
-                    m_staminaPoints = reward.amount;
-                    break;
-                case GameSparks.RewardType.EVOLUTION_MATERIAL:
-                    // Item rewards are expanded per unit. Amount 3 adds the same id three times,
-                    // and amount 0 or less adds none.
-                    for (int i = 0; i < reward.amount; i++)
-                    {
-                        evoMaterials.Add(reward.id);
-                    }
-                    break;
-                case GameSparks.RewardType.PET:
-                    for (int i = 0; i < reward.amount; i++)
-                    {
-                        pets.Add(reward.id);
-                    }
-                    break;
-            }
-        }
-
-        if (pets.Count > 0)
-        {
-            m_pets = pets.ToArray();
-            // The levels array runs parallel to m_pets, one zero per pet entry.
-            m_petsLevels = new int[pets.Count];
-        }
-
-        if (evoMaterials.Count > 0)
-        {
-            m_evolutionMaterials = evoMaterials.ToArray();
-        }
-    }
-
-    public GeneratedReward(List<GameSparks.Core.GSData> data)
-    {
-        if (data == null)
-            return;
-
-        List<string> evoMaterials = new List<string>();
-        List<string> pets = new List<string>();
-        foreach (GameSparks.Core.GSData bundle in data)
-        {
-            string type = bundle.GetString("type");
-            string id = bundle.GetString("id");
-            // A bundle with no amount counts as 1.
-            int amount = bundle.GetInt("amount") ?? 1;
-
-            if (string.IsNullOrEmpty(type))
-                continue;
-
-            // The type is normalized before matching, so several spellings are accepted. Unknown
-            // types are ignored, and a missing type skips the bundle.
-            switch (Utils.NormalizedString(type))
-            {
-                case "gold":
-                    m_gold = amount;
-                    break;
-                case "credits":
-                    m_credits = amount;
-                    break;
-                case "stamina":
-                    m_staminaPoints = amount;
-                    break;
-                case "evomaterial":
-                case "evo":
-                case "material":
-                    for (int i = 0; i < amount; i++)
-                    {
-                        evoMaterials.Add(id);
-                    }
-                    break;
-                case "pet":
-                case "pets":
-                    for (int i = 0; i < amount; i++)
-                    {
-                        pets.Add(id);
-                    }
-                    break;
-            }
-        }
-
-        if (pets.Count > 0)
-        {
-            m_pets = pets.ToArray();
-            m_petsLevels = new int[pets.Count];
-        }
-
-        if (evoMaterials.Count > 0)
-        {
-            m_evolutionMaterials = evoMaterials.ToArray();
-        }
-    }
-
-	public string id
-	{
-		get { return m_id; }
-	}
-	//------------------------------------------------
-    public int gold
-    {
-        get { return m_gold; }
-        set { m_gold = value; }
-    }
-    //------------------------------------------------
-	public RewardProperties.Source source
-	{
-		get { return m_source; }
-	    set { m_source = value; }
-	}
-	//------------------------------------------------
-	public int xp
-	{
-		get { return m_xp; }
-	}
-	//------------------------------------------------
-	public int credits
-	{
-		get { return m_credits; }
-	}
-	//------------------------------------------------
-	public int staminaPoints
-	{
-		get { return m_staminaPoints; }
-	}
-	//------------------------------------------------
-	public int staminaCapacity
-	{
-		get { return m_staminaCapacity; }
-	}
-	//------------------------------------------------
-	public int rosterCapacity
-	{
-		get { return m_rosterCapacity; }
-	}
-	//------------------------------------------------
-	public int reviveCapacity
-	{
-		get { return m_reviveCapacity; }
-	}
-	//------------------------------------------------
-	public string gacha
-	{
-		get { return m_gacha; }
-	}
-	//------------------------------------------------
-	public string[] pets
-	{
-		get { return m_pets; }
-	}
-	//------------------------------------------------
-	public string[] evolutionMaterials
-	{
-		get { return m_evolutionMaterials; }
-	}
-	//------------------------------------------------
-	public int[] petsLevels
-	{
-		get { return m_petsLevels; }
-	}
-}
-//------------------------------------------------
-public class PetRewardsPool {
-	//------------------------------------------------
-	private const string XML_PATH = "XML/Rewards/PetRewardPool.xml";
-	//------------------------------------------------
-	private Dictionary<string, Dictionary<string, HashSet<string>>> m_petIDs;
-	//------------------------------------------------
-	public PetRewardsPool()
-	{
-		// If the XML fails to load, m_petIDs stays null.
-		XmlDocument xmlDoc;
+		// Load XML data
+		XmlDocument xml;
 		try
 		{
-			xmlDoc = Utils.GetXMLDocument(XML_PATH);
+			xml = Utils.GetXMLDocument( PATH );
 		}
-
-		catch(Exception)
-		{ 
+		catch( System.Exception e )
+		{
+			Debug.LogWarning( string.Format( "Failed to load rewards definitions from '{0}' ({1})", PATH, e.Message ) );
 			return;
 		}
 
-		// Build the rewards pool dictionary by region and level
-		m_petIDs = new Dictionary<string, Dictionary<string, HashSet<string>>>();
-		// Every region and level gets an empty set up front, so later lookups by campaign ids find
-		// a pool even when no pet is listed there.
-		foreach(RegionProperties region in LevelManager.Instance.campaign.regions)
+		// Parse Files node
+		XmlNode xmlFiles = xml.SelectSingleNode( "Files" );
+		foreach( XmlNode child in xmlFiles.ChildNodes )
 		{
-			m_petIDs.Add(region.id, new Dictionary<string, HashSet<string>>());
-			foreach(LevelProperties level in region.levels)
+			// Read the attributes
+			string path = XMLHelper.GetAttributeString( child, "path", string.Empty );
+
+			// Load file XML data
+			XmlDocument fileXml;
+			try
 			{
-				m_petIDs[region.id].Add(level.id, new HashSet<string>());
-			}    
-		}
-		
-		// Add pool of pets that we may be rewarded with
-		HashSet<string> indexedPets = new HashSet<string>();
-		foreach(XmlNode node in xmlDoc.SelectNodes("PetRewards/PetReward"))
-		{
-			string petID = XMLHelper.GetAttributeString(node, "petID", string.Empty);
-			string minRegionID = XMLHelper.GetAttributeString(node, "minRegion", string.Empty);
-			string minLevelID = XMLHelper.GetAttributeString(node, "minLevel", string.Empty);
-			if(string.IsNullOrEmpty(petID) || string.IsNullOrEmpty(minRegionID) || string.IsNullOrEmpty(minLevelID))
-			{
-				continue;
+				fileXml = Utils.GetXMLDocument( path );
 			}
-			
-			// Check if petID is associated with a valid pet
-			PetProperties properties = PetManager.Instance.GetProperties(petID);
-			if(properties == null) {
-				continue;
+			catch( System.Exception e )
+			{
+				Debug.LogWarning( string.Format( "Failed to load rewards definitions from '{0}' ({1})", path, e.Message ) );
+				m_petRewardsPool = new PetRewardsPool();
+				return;
 			}
 
-			// We only add petIDs to the pools that don't have a mandatory 
-			// single intro pet earned online
-			if(properties.introBonusDuration <= TimeSpan.Zero)
+			// Parse fileXML
+			foreach( XmlNode node in fileXml.SelectNodes( "Rewards/Reward" ) )
 			{
-				// Pets with an intro bonus are kept out of every pool. indexedPets records the
-				// listed pets so the fallback below skips them.
-				indexedPets.Add(petID);
+				// Read the attributes
+				string id = XMLHelper.GetAttributeString( node, "id", string.Empty );
 
-				// Add pet to the pool of its minimum region/level
-				m_petIDs[minRegionID][minLevelID].Add(petID);
+				// Reward ids must be unique across all files, because Dictionary.Add throws on a
+				// repeated key.
+				RewardProperties rewardProp = new RewardProperties( node );
+
+				// Save in dictionary
+				m_rewards.Add( id, rewardProp );
 			}
 		}
-		
-		// Any pets not in the xml should be added to the first
-		// level of the first region
-		
-		// Iterate through all pets that weren't in the xml
-		foreach(string petID in PetManager.Instance.ids)
-		{
-			// Eligible pets not listed in the XML fall into the pool of the campaign's first level
-			// of the first region.
-			if(!indexedPets.Contains(petID) 
-				&& PetManager.Instance.GetProperties(petID).introBonusDuration <= TimeSpan.Zero)
-			{
-				// Add pet to first level pool
-				m_petIDs[LevelManager.Instance.campaign.regions[0].id][LevelManager.Instance.campaign.regions[0].levels[0].id].Add(petID);
-			}
-		}
+
+		//Instantiate Pet Rewards Pool
+		m_petRewardsPool = new PetRewardsPool();
 	}
-	//------------------------------------------------
-	public HashSet<string> GetPool(string regionID, string levelID)
+	/// <summary>
+	/// Returns null when the id is empty, unknown, or when Init has not run.
+	/// </summary>
+	public RewardProperties GetProperties( string id )
 	{
-		// Returns null for an unknown region or level, as opposed to an empty set.
-		if(!LevelManager.Instance.campaign.regionsByID.ContainsKey(regionID))
+		if( string.IsNullOrEmpty( id ) || m_rewards == null || !m_rewards.ContainsKey( id ) )
+		{
 			return null;
-		
-		RegionProperties region = LevelManager.Instance.campaign.regionsByID[regionID];
-		if(!region.levelsByID.ContainsKey(levelID))
+		}
+		return m_rewards[id];
+	}
+	/// <summary>
+	/// Appends to the caller's lists in step, so index i of generatedPetsLevels is the level of
+	/// generatedPets[i].
+	/// </summary>
+	private void GeneratePets( RewardProperties rewardProperties, ref List<string> generatedPets, ref List<int> generatedPetsLevels )
+	{
+		// If there's no pets, no need to continue
+		if( rewardProperties.pets == null || rewardProperties.pets.Count <= 0 )
+		{
+			// With no Pet entries the min/max counts are ignored and no pets are generated.
+			return;
+		}
+
+		// First roll to know how many pets we need
+		int petsCount = Random.Range( rewardProperties.minPets, rewardProperties.maxPets );
+
+		// Get all mandatory pets
+		foreach( RewardPetProperties pet in rewardProperties.pets )
+		{
+			if( pet.mandatory && !string.IsNullOrEmpty( pet.petId ) )
+			{
+				generatedPets.Add( pet.petId );
+				generatedPetsLevels.Add( pet.initialLevel );
+
+				// Mandatory pets use up the rolled count. If they outnumber it, the count goes
+				// negative and no random pets follow.
+				petsCount--;
+			}
+		}
+
+		// Calculate probability range
+		float totalProbability = 0f;
+		foreach( RewardPetProperties pet in rewardProperties.pets )
+		{
+			// The random pool only sums non-mandatory weights; mandatory ones are added already.
+			if( !pet.mandatory )
+			{
+				totalProbability += pet.probability;
+			}
+		}
+
+		// In case something has gone bad, we don't want to be stuck in an infinite loop so let's
+		// add a maximum iteration count. Bail out of this loop if it is exceeded.
+		int iterationCount = 0;
+
+		while( petsCount > 0 )
+		{
+			iterationCount++;
+
+			// Roll range to get a single pet
+			float probabilityAccum = 0f;
+			float roll = Random.Range( 0f, totalProbability );
+			foreach( RewardPetProperties pet in rewardProperties.pets )
+			{
+				// The sum also adds mandatory weights, which the total leaves out, so a mandatory
+				// entry listed first moves the later thresholds.
+				probabilityAccum += pet.probability;
+
+				if( !pet.mandatory && probabilityAccum >= roll )
+				{
+					// Found probability, pick this pet!
+					if( !string.IsNullOrEmpty( pet.petId ) )
+					{
+						generatedPets.Add( pet.petId );
+						generatedPetsLevels.Add( pet.initialLevel );
+						petsCount--;
+						break;
+					}
+					else
+					{
+						// Get available pets that match the specified criteria
+						HashSet<string> availablePets = m_petRewardsPool.GetPool();
+
+						// Save available pets: [Probability], ID
+						Dictionary<int, List<string>> probabilities = new Dictionary<int, List<string>>();
+
+						foreach( PetProperties petProp in PetManager.Instance.properties )
+						{
+							// A null table means no filter on that trait, which counts as 1. The
+							// enum values are used directly as indexes into the table.
+							float rarityPropVal = ( pet.rarityProbabilities == null ) ? 1f : pet.rarityProbabilities[ ( int )petProp.rarity ];
+							float elementPropVal = ( pet.elementalProbabilities == null ) ? 1f : pet.elementalProbabilities[ ( int )petProp.elementalType ];
+							float categoryPropVal = ( pet.categoryProbabilities == null ) ? 1f : pet.categoryProbabilities[ ( int )petProp.category ];
+
+							// Only campaign rewards are limited to the pet rewards pool. Pets with
+							// an active intro bonus are always left out, and so are evolved forms
+							// unless they are XP category.
+							if( ( rewardProperties.source != RewardProperties.Source.CAMPAIGN || availablePets.Contains( petProp.id ) ) &&
+								rarityPropVal > 0 && elementPropVal > 0 && categoryPropVal > 0 &&
+								petProp.introBonusDuration <= System.TimeSpan.Zero &&
+								( petProp.evolutionIndex == 0 || petProp.category == Pet.Category.XP ) )
+							{
+								// The product is scaled and rounded so it can be a dictionary key.
+								// For example 0.5 * 0.4 * 1 gives 2000, which becomes 0.2 again
+								// below.
+								int key = Mathf.RoundToInt( 10000f * rarityPropVal * elementPropVal * categoryPropVal );
+
+								// Check if some pet has reached the same probability
+								// If so, we'll have to pick the pet by its ID
+								if( !probabilities.ContainsKey( key ) )
+								{
+									probabilities.Add( key, new List<string>() );
+								}
+
+								probabilities[key].Add( petProp.id );
+							}
+						}
+
+						List<string> petIDs = new List<string>();
+						List<float> probs = new List<float>();
+						
+						foreach( int key in probabilities.Keys )
+						{
+							// Pets with an equal weight share one key, so one of them is picked
+							// evenly to stand for that weight.
+							string petID = probabilities[key][Random.Range( 0, probabilities[key].Count )];
+
+							petIDs.Add( petID );
+							probs.Add( key / 10000f );
+						}
+
+						// When no pet passes the filters this pass adds nothing, and the outer
+						// loop rolls again until the iteration cap is reached.
+						if( petIDs.Count > 0 )
+						{
+							// Choose the pet
+							string petID = petIDs[Utils.GetRandomItemByProbability( probs )];
+
+							// Add to rewards
+							generatedPets.Add( petID );
+							generatedPetsLevels.Add( pet.initialLevel );
+							petsCount--;
+							break;
+						}
+
+						// Else pick another pet...
+					}
+				}
+			}
+
+			if( iterationCount >= MAX_ITERATION_COUNT )
+			{
+				petsCount = 0;
+				break;
+			}
+		}
+	}
+	/// <summary>
+	/// Same roll scheme as GeneratePets. An entry with no id is filled in from its element and size
+	/// tables.
+	/// </summary>
+	private void GenerateEvolutionMaterials( RewardProperties rewardProperties, ref List<string> generatedEvolutionMaterials )
+	{
+		// If there's no evolution materials, no need to continue
+		if( rewardProperties.evolutionMaterials == null || rewardProperties.evolutionMaterials.Count <= 0 )
+		{
+			return;
+		}
+
+		// First roll to know how many evolution materials we need
+		int evolutionMaterialsCount = Random.Range( rewardProperties.minEvolutionMaterials, rewardProperties.maxEvolutionMaterials );
+
+		// Get all mandatory evolution materials
+		foreach( RewardEvolutionMaterialProperties evolutionMaterial in rewardProperties.evolutionMaterials )
+		{
+			if( evolutionMaterial.mandatory && !string.IsNullOrEmpty( evolutionMaterial.evolutionMaterialId ) )
+			{
+				generatedEvolutionMaterials.Add( evolutionMaterial.evolutionMaterialId );
+
+				evolutionMaterialsCount--;
+			}
+		}
+
+		// Calculate probability range
+		float totalProbability = 0f;
+		foreach( RewardEvolutionMaterialProperties evolutionMaterial in rewardProperties.evolutionMaterials )
+		{
+			if( !evolutionMaterial.mandatory )
+			{
+				totalProbability += evolutionMaterial.probability;
+			}
+		}
+
+		// In case something has gone bad, we don't want to be stuck in an infinite loop so let's
+		// add a maximum iteration count. Bail out of this loop if it is exceeded.
+		int iterationCount = 0;
+
+		while( evolutionMaterialsCount > 0 )
+		{
+			iterationCount++;
+
+			// Roll range to get a single evolution material
+			float probabilityAccum = 0f;
+			float roll = Random.Range( 0f, totalProbability );
+			foreach( RewardEvolutionMaterialProperties evolutionMaterial in rewardProperties.evolutionMaterials )
+			{
+				if( evolutionMaterial.mandatory )
+				{
+					// Mandatory entries are skipped before the weight is added, so the running sum
+					// matches totalProbability.
+					continue;
+				}
+				
+				probabilityAccum += evolutionMaterial.probability;
+				
+				if( probabilityAccum >= roll )
+				{
+					// Found probability, add evolution material!
+					if( !string.IsNullOrEmpty( evolutionMaterial.evolutionMaterialId ) )
+					{
+						generatedEvolutionMaterials.Add( evolutionMaterial.evolutionMaterialId );
+						evolutionMaterialsCount--;
+						break;
+					}
+					else
+					{
+						// The keys and values are copied from the same dictionary, so index i in
+						// both arrays refers to the same element.
+						EvolutionMaterial.ElementalType[] elementalTypes = new EvolutionMaterial.ElementalType[ evolutionMaterial.elementalProbabilities.Count ];
+						evolutionMaterial.elementalProbabilities.Keys.CopyTo( elementalTypes, 0 );
+
+						float[] elementalProbabilities = new float[ evolutionMaterial.elementalProbabilities.Count ];
+						evolutionMaterial.elementalProbabilities.Values.CopyTo( elementalProbabilities, 0 );
+
+						int elementalProbIndex = Utils.GetRandomItemByProbability( elementalProbabilities );
+
+						EvolutionMaterial.Size[] sizes = new EvolutionMaterial.Size[ evolutionMaterial.sizeProbabilities.Count ];
+						evolutionMaterial.sizeProbabilities.Keys.CopyTo( sizes, 0 );
+
+						float[] sizesProbabilities = new float[ evolutionMaterial.sizeProbabilities.Count ];
+						evolutionMaterial.sizeProbabilities.Values.CopyTo( sizesProbabilities, 0 );
+
+						int sizePropIndex = Utils.GetRandomItemByProbability( sizesProbabilities );
+
+						List<string> materialIDs = EvolutionMaterialManager.Instance.GetIDsForSize( sizes[sizePropIndex] );
+
+						if( materialIDs != null )
+						{
+							List<string> probMaterialIDs = new List<string>();
+							
+							foreach( string id in materialIDs )
+							{
+								// Only materials of the rolled element count. If none exists for
+								// that size and element, the pass adds nothing and a later pass
+								// tries again.
+								if( EvolutionMaterialManager.Instance.GetProperties( id ).elementalType == elementalTypes[elementalProbIndex] )
+								{
+									probMaterialIDs.Add( id );
+								}
+							}
+
+							if( probMaterialIDs.Count > 0 )
+							{
+								int index = UnityEngine.Random.Range( 0, probMaterialIDs.Count );
+								generatedEvolutionMaterials.Add( probMaterialIDs[index] );
+								evolutionMaterialsCount--;
+								break;
+							}
+						}
+					}
+				}
+			}
+
+			if( iterationCount >= MAX_ITERATION_COUNT )
+			{
+				evolutionMaterialsCount = 0;
+				break;
+			}
+		}
+	}
+	/// <summary>
+	/// Returns null for an empty or unknown id. Gold, xp and the other flat values come straight
+	/// from the definition, while pets and materials are rolled again on each call.
+	/// </summary>
+	public GeneratedReward Generate( string id )
+	{
+		if( string.IsNullOrEmpty( id ) || !m_rewards.ContainsKey( id ) )
+		{
 			return null;
+		}
 
-		HashSet<string> pool = new HashSet<string>();
+		RewardProperties rewardProperties = m_rewards[id];
 
-		// Iterate backwards through regions - include all levels
-		// of all regions but the target one.
-		for(int i = region.index; i >= 0; i--)
+		List<string> generatedPets = new List<string>();
+		List<int> generatedPetsLevels = new List<int>();
+		List<string> generatedEvolutionMaterials = new List<string>();
+
+		// Generate pets
+		GeneratePets( rewardProperties, ref generatedPets, ref generatedPetsLevels );
+
+		// Generate evolution materials
+		GenerateEvolutionMaterials( rewardProperties, ref generatedEvolutionMaterials );
+
+		GeneratedReward generatedReward = new GeneratedReward( id, rewardProperties.gold, rewardProperties.xp, rewardProperties.credits,
+			rewardProperties.staminaPoints, rewardProperties.staminaCapacity, rewardProperties.rosterCapacity, rewardProperties.reviveCapacity,
+			rewardProperties.gacha, generatedPets, generatedEvolutionMaterials, generatedPetsLevels, rewardProperties.source );
+
+		return generatedReward;
+	}
+	/// <summary>
+	/// An unknown id makes Generate return null, so this returns false and credits nothing.
+	/// </summary>
+	public bool Consume( string rewardID, List<KeyValuePair<int, bool>> petSlotIDs = null )
+	{
+		return Consume( Generate( rewardID ), petSlotIDs );
+	}
+	/// <summary>
+	/// Analytics are reported before the profile changes, and only for positive amounts. The
+	/// profile additions themselves run for any value, including negative ones.
+	/// </summary>
+	public bool Consume( GeneratedReward reward, List<KeyValuePair<int, bool>> petSlotIDs = null )
+	{
+		if( reward == null )
 		{
-			// Figure out where to start at within this region
-			int levelStartIndex = 0;
+			return false;
+		}
 
-			// If this is the same region as the target one, we need to 
-			// start at the target level
-			if(i == region.index) 
-			{
-				// In the target region, levels from the target one down to index 0 are included.
-				// For example, target region index 1, level index 3 covers region 1 levels 3..0,
-				// then every level of region 0.
-				levelStartIndex = region.levelsByID[levelID].index;
-			}
+		if( reward.gold > 0 )
+		{
+			// Analytics track
+			AnalyticsManager.Instance.Report(
+				"gold-added",
+				new Dictionary<string, string> {
+						{ "amount", reward.gold.ToString() },
+						{ "sourceButton", string.Empty },
+						{ "sourceEvent", "reward" },
+						{ "sourceType", reward.source.ToString().ToLower() },
+						{ "sourceName", string.IsNullOrEmpty( reward.id ) ? "unknown" : reward.id }
+				},
+				false
+			);
+		}
 
-			// If it's any of the other regions, just start at the last level
-			else 
-			{
-				// Earlier regions contribute all of their levels.
-				levelStartIndex = LevelManager.Instance.campaign.regions[i].levels.Count - 1;
-			}
+		if( reward.credits > 0 )
+		{
+			// Analytics track
+			AnalyticsManager.Instance.Report(
+				"credits-added",
+				new Dictionary<string, string> {
+						{ "amount", reward.credits.ToString() },
+						{ "sourceButton", string.Empty },
+						{ "sourceEvent", "reward" },
+						{ "sourceType", reward.source.ToString().ToLower() },
+						{ "sourceName", string.IsNullOrEmpty( reward.id ) ? "unknown" : reward.id }
+				},
+				false
+			);
+		}
 
-			// Iterate through levels. If everything went as planned, we will include:
-			// - All levels from target region's levelIndex -- ie,
-			//   top region 1-10's rewards can appear in the 2-10 pool.
-			// - All levels from all regions < targetRegionIndex
-			for(int j = levelStartIndex; j >= 0; j--)
+		if( reward.staminaPoints > 0 )
+		{
+			// Analytics track
+			AnalyticsManager.Instance.Report(
+				"stamina-added",
+				new Dictionary<string, string> {
+						{ "amount", reward.staminaPoints.ToString() },
+						{ "sourceButton", string.Empty },
+						{ "sourceEvent", "reward" },
+						{ "sourceType", reward.source.ToString().ToLower() },
+						{ "sourceName", reward.id }
+				},
+				false
+			);
+		}
+
+		if( reward.xp > 0 )
+		{
+			// Analytics track
+			AnalyticsManager.Instance.Report(
+				"player-xp-added",
+				new Dictionary<string, string> {
+						{ "amount", reward.xp.ToString() },
+						{ "sourceEvent", "reward" },
+						{ "sourceType", reward.source.ToString().ToLower() },
+						{ "sourceName", reward.id }
+				},
+				false
+			);
+		}
+
+		Profile.Instance.player.gold += reward.gold;
+		Profile.Instance.player.credits += reward.credits;
+		Profile.Instance.stamina.currentStamina += reward.staminaPoints;
+		Profile.Instance.player.staminaCap += reward.staminaCapacity;
+		Profile.Instance.player.rosterCapacity += reward.rosterCapacity;
+		Profile.Instance.player.reviveCap += reward.reviveCapacity;
+
+		// Update player rank
+		PlayerRankManager.Instance.AddPlayerXP( reward.xp );
+
+		// Pets
+		if( reward.pets != null && reward.pets.Length > 0 )
+		{
+			for( int i = 0; i < reward.pets.Length; ++i )
 			{
-				try
+				string petID = reward.pets[i];
+				// Pets with no matching level entry are added at level 0.
+				int petLevel = ( reward.petsLevels != null && reward.petsLevels.Length > i ) ? reward.petsLevels[i] : 0;
+
+				// Check if was owned
+				bool wasOwned = Profile.Instance.roster.WasPetOwned( petID );
+
+				// Add pet
+				PetProperties petProperties = PetManager.Instance.GetProperties( petID );
+				// The intro bonus expiry is the online time plus its duration. Pets with no bonus
+				// get DateTime.MinValue.
+				int newSlotID = Profile.Instance.roster.Add( petID, LeaderSkillManager.Instance.AssignSkill( petProperties ),
+					petLevel, petProperties.baseCriticalHitChance,
+					( petProperties.introBonusDuration > System.TimeSpan.Zero ) ?
+																					( OnlineTimeManager.Instance.GetTime() + petProperties.introBonusDuration )
+																					: System.DateTime.MinValue );
+
+				// The caller's list, if given, gets one (slot, wasOwned) pair per pet, in reward
+				// order.
+				if( petSlotIDs != null )
 				{
-					// UnionWith merges the level pools, so a pet listed at several levels appears
-					// once.
-					pool.UnionWith(m_petIDs[LevelManager.Instance.campaign.regions[i].id][LevelManager.Instance.campaign.regions[i].levels[j].id]);
+					petSlotIDs.Add( new KeyValuePair<int, bool>( newSlotID, wasOwned ) );
 				}
 
-				catch(Exception)
+				LeaderSkillProperties skillProp = LeaderSkillManager.Instance.GetProperties( Profile.Instance.roster.GetSlot( newSlotID ) );
+
+				// Add to allied team if there's an empty slot and isn't enough pets already
+				if( Profile.Instance.roster.GetTotalPopulatedSlots() <= 4 )
 				{
-					Debug.LogWarning(string.Format("Failed to find pool for region {0}, level {1}",
-						i,
-						j));
+					for( int j = 0; j < 4; j++ )
+					{
+						if( Profile.Instance.teams.GetSlotID( j ) == -1 )
+						{
+							Profile.Instance.teams.SetSlotID( j, newSlotID );
+							break;
+						}
+					}
 				}
-			};
+
+				// Analytics track
+				AnalyticsManager.Instance.Report(
+					"pet-recruited",
+					new Dictionary<string, string> {
+						{ "petID", petID },
+						{ "source", reward.source.ToString().ToLower() },
+						{ "leaderSkillID", ( skillProp == null ) ? string.Empty : skillProp.groupID },
+						{ "leaderSkillTier", ( skillProp == null ) ? string.Empty : skillProp.tier.ToString() }
+					},
+					false
+				);
+
+				// Event dispatch
+				EventManager.RaiseOnRosterPetAdded( petID, newSlotID, reward.source );
+			}
 		}
 
-		return pool;
-	}
-	//------------------------------------------------
-	public HashSet<string> GetPool()
-	{
-		// Uses the furthest unlocked region and level from the profile.
-		return GetPool(Profile.Instance.campaign.maxUnlockedRegion, Profile.Instance.campaign.maxUnlockedLevelInMaxUnlockedRegion);
-	}
-	//------------------------------------------------
-}
-//------------------------------------------------
-public class RewardDisplayProperties
-{
-	// Enums
-	public enum Type
-	{
-		SPECIFIC_PET = 0,		// Actual pet
-		RANDOM_PET_STANDARD,	// Random and standard pet
-		RANDOM_PET_PREMIUM,		// Random and premium pet
-		EVOLUTION_MATERIAL,		// Evolution material
-		CREDITS,				// Credits
-		STAMINA,				// Stamina
-		GOLD,						// Gold
-		XP,						// XP
-		GACHA						// Gacha
-	};
-
-	// Members
-	private Type m_type;
-	private string m_id;
-	private int m_count;
-	
-	public RewardDisplayProperties(Type _type, string _id, int _count)
-	{
-		m_type = _type;
-		m_id = _id;
-		m_count = _count;
-	}
-
-    /// <summary>
-    /// A null reward leaves the type SPECIFIC_PET, id null and count 0. An unmapped reward type
-    /// also keeps SPECIFIC_PET, since that is the enum's zero value.
-    /// </summary>
-    public RewardDisplayProperties(GameSparks.Reward reward)
-    {
-        if (reward == null)
-            return;
-
-        switch (reward.type)
-        {
-            case GameSparks.RewardType.GOLD:
-                m_type = Type.GOLD;
-                break;
-            case GameSparks.RewardType.CREDITS:
-                m_type = Type.CREDITS;
-                break;
-            case GameSparks.RewardType.STAMINA:
-                m_type = Type.STAMINA;
-                break;
-            case GameSparks.RewardType.EVOLUTION_MATERIAL:
-                m_type = Type.EVOLUTION_MATERIAL;
-                break;
-            case GameSparks.RewardType.PET:
-                m_type = Type.SPECIFIC_PET;
-                break;
-        }
-
-        m_id = reward.id;
-        m_count = reward.amount;
-    }
-
-	public RewardDisplayProperties(XmlNode xml)
-	{
-		// Parse type
-		switch(Utils.NormalizedString(XMLHelper.GetAttributeString(xml, "type", "gold")))
+		// Evolution Materials
+		if( reward.evolutionMaterials != null && reward.evolutionMaterials.Length > 0 )
 		{
-		// The type attribute defaults to "gold". An unrecognized string leaves the type at
-		// SPECIFIC_PET. Matching is done on the normalized form, so several aliases map to each
-		// type.
-		case "pet":
-		case "specificpet":
-			m_type = RewardDisplayProperties.Type.SPECIFIC_PET;
-			break;
-
-		case "evolutionmaterial":
-		case "evomaterial":
-		case "material":
-			m_type = RewardDisplayProperties.Type.EVOLUTION_MATERIAL;
-			break;
-
-		case "credits":
-			m_type = RewardDisplayProperties.Type.CREDITS;
-			break;
-
-		case "stamina":
-			m_type = RewardDisplayProperties.Type.STAMINA;
-			break;                    
-
-		case "gold":
-			m_type = RewardDisplayProperties.Type.GOLD;
-			break;
-
-		case "xp":
-			m_type = RewardDisplayProperties.Type.XP;
-			break;
-
-		case "gacha":
-			m_type = RewardDisplayProperties.Type.GACHA;
-			break;
-
-        case "random":
-        case "randompet":
-        case "randompetsilver":
-        case "randompetnormal":
-        case "randompetstandard":
-        case "randomsilver":
-        case "randomnormal":
-        case "randomstandard":
-            m_type = RewardDisplayProperties.Type.RANDOM_PET_STANDARD;
-            break;
-
-        case "randomgold":
-        case "randompetgold":
-        case "randompetpremium":
-        case "randompremium":
-            m_type = RewardDisplayProperties.Type.RANDOM_PET_PREMIUM;
-            break;
-		}
-
-		// Load misc properties
-		m_id = XMLHelper.GetAttributeString(xml, "id", string.Empty);
-		// Count defaults to 0 when absent.
-		m_count = XMLHelper.GetAttributeInt(xml, "count", 0);
-	}
-	
-	// Query
-	public Type type { get { return m_type; }}
-	public string id { get { return m_id; }}
-	public int count { get { return m_count; }}
-}
-//------------------------------------------------
-public class RewardEvolutionMaterialProperties
-{
-	private float m_probability;
-	private string m_evolutionMaterialId;
-	private bool m_mandatory;
-	private Dictionary<EvolutionMaterial.ElementalType, float> m_elementalProbabilities;
-	private Dictionary<EvolutionMaterial.Size, float> m_sizeProbabilities;
-
-	public RewardEvolutionMaterialProperties(XmlNode xml)
-	{
-		// Each elemental or size listed with a probability keeps its raw value without
-		// normalization. When the whole section is absent, every enum value gets an equal share.
-		m_probability = XMLHelper.GetAttributeFloat(xml, "probability", 0.0f);
-		
-		m_evolutionMaterialId = XMLHelper.GetAttributeString(xml, "evolutionMaterialId", string.Empty);
-		
-		m_mandatory = XMLHelper.GetAttributeBool(xml, "mandatory", false);
-		
-		// Evolution Material elemental probabilities
-
-		m_elementalProbabilities = new Dictionary< EvolutionMaterial.ElementalType, float>();
-		
-		XmlNode elementalsNode = xml.SelectSingleNode("Elementals");
-		if(elementalsNode != null)
-		{
-			foreach(XmlNode elementalNode in elementalsNode.ChildNodes)
+			foreach( string id in reward.evolutionMaterials )
 			{
-				string elementalStr = XMLHelper.GetAttributeString(elementalNode, "type", string.Empty);
-				float probability = XMLHelper.GetAttributeFloat(elementalNode, "probability", 0.0f);					
-				EvolutionMaterial.ElementalType elemental = EvolutionMaterial.ParseElementalType(elementalStr);
-				
-				// For duplicate types, the first entry wins.
-				if(! m_elementalProbabilities.ContainsKey(elemental))
-				{
-					m_elementalProbabilities.Add(elemental, probability);
-				}
+				Profile.Instance.inventory.Add( id, 1 );
+				EventManager.RaiseOnEvolutionMaterialGained( id );
 			}
 		}
 
-		else
-		{
-			// If not specified, balance them all equally
-			int numTypes = Enum.GetValues(typeof(EvolutionMaterial.ElementalType)).Length;
-			foreach(EvolutionMaterial.ElementalType elemental in Enum.GetValues(typeof(EvolutionMaterial.ElementalType)))
-			{
-				// For example, 4 elemental types give 0.25 each.
-				m_elementalProbabilities.Add(elemental, 1.0f / numTypes);
-			}
-		}
-		
-		// Evolution Material size probabilities
-
-		m_sizeProbabilities = new Dictionary<EvolutionMaterial.Size, float>();
-		
-		XmlNode sizesNode = xml.SelectSingleNode("Sizes");
-		if(sizesNode != null)
-		{
-			foreach(XmlNode sizeNode in sizesNode)
-			{
-				string sizeStr = XMLHelper.GetAttributeString(sizeNode, "type", string.Empty);
-				float probability = XMLHelper.GetAttributeFloat(sizeNode, "probability", 0.0f);					
-				EvolutionMaterial.Size size = EvolutionMaterial.ParseSize(sizeStr);
-				
-				if(! m_sizeProbabilities.ContainsKey(size))
-				{
-					m_sizeProbabilities.Add(size, probability);
-				}
-			}
-		}
-
-		else
-		{
-			// If not specified, balance them all equally
-			int numSizes = Enum.GetValues(typeof(EvolutionMaterial.Size)).Length;
-			foreach(EvolutionMaterial.Size size in Enum.GetValues(typeof(EvolutionMaterial.Size)))
-			{
-				m_sizeProbabilities.Add(size, 1.0f / numSizes);
-			}
-		}
-	}
-
-	public float probability
-	{
-		get { return m_probability; }
-    }
-	//------------------------------------------------
-	public string evolutionMaterialId
-	{
-		get { return m_evolutionMaterialId; }
-    }
-	//------------------------------------------------
-	public bool mandatory
-	{
-		get { return m_mandatory; }
-    }
-	//------------------------------------------------
-	public Dictionary<EvolutionMaterial.ElementalType, float> elementalProbabilities
-	{
-		get { return m_elementalProbabilities; }
-    }
-	//------------------------------------------------
-	public Dictionary<EvolutionMaterial.Size, float> sizeProbabilities
-	{
-		get { return m_sizeProbabilities; }
-    }
-	//------------------------------------------------
-}
-//------------------------------------------------
-public class RewardPetProperties
-{
-	private float m_probability;
-	private string m_petId;
-	private bool m_mandatory;
-	private int m_initialLevel;
-	private float[] m_elementalProbabilities;
-	private float[] m_rarityProbabilities;
-	private float[] m_categoryProbabilities;
-	
-	public RewardPetProperties(XmlNode xml)
-	{
-		m_probability = XMLHelper.GetAttributeFloat(xml, "probability", 0.0f);
-		
-		m_petId = XMLHelper.GetAttributeString(xml, "petId", string.Empty);
-		
-		m_mandatory = XMLHelper.GetAttributeBool(xml, "mandatory", false);
-		
-		m_initialLevel = XMLHelper.GetAttributeInt(xml, "initialLevel", 0);
-		// The XML level is one-based and is stored zero-based, clamped at 0. Both 0 and 1 become
-		// 0, and 3 becomes 2.
-		m_initialLevel = Mathf.Max(m_initialLevel - 1, 0);
-		
-		m_elementalProbabilities = null;
-		
-		// The pet probability (unless overridden in case is the pet is "mandatory")
-		if(m_mandatory)
-		{
-			// A mandatory pet always has probability 0, whatever the XML says.
-			m_probability = 0.0f;
-		}
-
-		// Pet elemental probabilities
-		XmlNode elementalsNode = xml.SelectSingleNode("Elementals");
-		if(elementalsNode != null)
-		{
-			// Arrays are fixed at 5 elementals, 7 rarities and 2 categories, indexed by the parsed
-			// enum cast to int. A duplicate type overwrites the earlier value.
-			m_elementalProbabilities = new float[5];
-			for(int i = 0; i < m_elementalProbabilities.Length; ++i)
-			{
-				m_elementalProbabilities[i] = 0.0f; 
-			}
-
-			// Find highest probability first so that we normalize values before assigning
-			// them to the array
-			float highestProbability = 0.0f;
-			foreach(XmlNode elementalNode in elementalsNode.ChildNodes)
-			{
-				string elementalStr = XMLHelper.GetAttributeString(elementalNode, "type", string.Empty);
-				float probability = XMLHelper.GetAttributeFloat(elementalNode, "probability", 0.0f);					
-				Character.ElementalType elemental = Character.ParseElementalType(elementalStr);
-
-				highestProbability = Mathf.Max(highestProbability, probability);
-				m_elementalProbabilities[(int)elemental] = probability;
-			}
-
-			// Normalize elementals only if we found a proper probability
-			if(highestProbability > 0.0f)
-			{
-				for(int i = 0; i < m_elementalProbabilities.Length; ++i)
-				{
-					// Values are divided by the largest, so the top entry becomes 1.0 rather than
-					// making them sum to 1. For example, 2 and 1 become 1.0 and 0.5.
-					m_elementalProbabilities[i] /= highestProbability;
-				}
-			}
-
-			// Otherwise lose the array, we're going to use defaults
-			else
-			{
-				// If every value is zero or missing, the array is dropped, and null tells callers
-				// to use defaults.
-				m_elementalProbabilities = null;
-			}
-		}
-
-		// Rarity probabilities
-		m_rarityProbabilities = null;
-		
-		// Find element
-		XmlNode raritiesNode = xml.SelectSingleNode("Rarities");
-		if(raritiesNode != null)
-		{
-			m_rarityProbabilities = new float[7];
-			for(int i = 0; i < m_rarityProbabilities.Length; ++i)
-			{
-				m_rarityProbabilities[i] = 0.0f; 
-			}
-
-			// Find highest probability first so that we normalize values before assigning
-			// them to the array
-			float highestProbability = 0.0f;
-			foreach(XmlNode rarityNode in raritiesNode)
-			{
-				string rarityStr = XMLHelper.GetAttributeString(rarityNode, "type", string.Empty);
-				float probability = XMLHelper.GetAttributeFloat(rarityNode, "probability", 0.0f);					
-				Pet.Rarity rarity = Pet.ParseRarity(rarityStr);
-
-				highestProbability = Mathf.Max(highestProbability, probability);
-				m_rarityProbabilities[(int)rarity] = probability;
-			}
-			
-			// Normalize rarities only if we found a proper probability
-			if(highestProbability > 0.0f)
-			{
-				for(int i = 0; i < m_rarityProbabilities.Length; ++i)
-				{
-					// Same max-based normalization as the elementals: the highest rarity becomes
-					// 1.0.
-					m_rarityProbabilities[i] /= highestProbability;
-				}
-			}
-
-			// Otherwise lose the array, we're going to use defaults
-			else
-			{
-				m_rarityProbabilities = null;
-			}
-		}
-
-		// Pet category probabilities
-		m_categoryProbabilities = null;
-
-		// Find element
-		XmlNode categoriesNode = xml.SelectSingleNode("Categories");
-		if(categoriesNode != null)
-		{
-			m_categoryProbabilities = new float[2];
-			for(int i = 0; i < m_categoryProbabilities.Length; ++i)
-			{
-				m_categoryProbabilities[i] = 0.0f; 
-			}
-
-			// Find highest probability first so that we normalize values before assigning
-			// them to the array
-			float highestProbability = 0.0f;
-			foreach(XmlNode categoryNode in categoriesNode)
-			{
-				string categoryStr = XMLHelper.GetAttributeString(categoryNode, "type", string.Empty);
-				float probability = XMLHelper.GetAttributeFloat(categoryNode, "probability", 0.0f);					
-				Pet.Category category = Pet.ParseCategory(categoryStr);
-
-				highestProbability = Mathf.Max(highestProbability, probability);
-				m_categoryProbabilities[(int)category] = probability;
-			}
-			
-			// Normalize categories only if we found a proper probability
-			if(highestProbability > 0.0f)
-			{
-				for(int i = 0; i < m_categoryProbabilities.Length; ++i)
-				{
-					// Same max-based normalization for categories.
-					m_categoryProbabilities[i] /= highestProbability;
-				}
-			}
-
-			// Otherwise lose the array, we're going to use defaults
-			else
-			{
-				m_categoryProbabilities = null;
-			}
-		}
-	}
-	
-	public float probability
-	{
-		get { return m_probability; }
-    }
-	//------------------------------------------------
-	public string petId
-	{
-		get { return m_petId; }
-    }
-	//------------------------------------------------
-	public bool mandatory
-	{
-		get { return m_mandatory; }
-	}
-	//------------------------------------------------
-	public int initialLevel
-	{
-		get { return m_initialLevel; }
-	}
-	//------------------------------------------------
-	// Returns null when we haven't defined valid probabilities for this pet
-	// => will use default
-	public float[] elementalProbabilities
-	{
-		get { return m_elementalProbabilities; }
-	}
-	//------------------------------------------------
-	// Returns null when we haven't defined valid probabilities for this pet
-	// => will use default
-	public float[] rarityProbabilities
-	{
-		get { return m_rarityProbabilities; }
-	}
-	//------------------------------------------------
-	// Returns null when we haven't defined valid probabilities for this pet
-	// => will use default
-	public float[] categoryProbabilities
-	{
-		get { return m_categoryProbabilities; }
+		return true;
 	}
 }
-//------------------------------------------------
