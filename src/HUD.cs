@@ -60,11 +60,11 @@ public class HUD : MenuScreen {
     GameObject gameObject = NGUITools.AddChild(base.gameObject);
     gameObject.name = "Pets";
 
-    m_petElements = new HUDPetElement[4];
+    m_petElements = new HUDPetElement[MAX_PETS];
     for (int i = 0; i < m_petElements.Length; i++) {
-      GameObject gameObject2 = NGUITools.AddChild(gameObject);
-      gameObject2.name = string.Format("Pet{0:0}", i);
-      m_petElements[i] = gameObject2.AddComponent<HUDPetElement>();
+      GameObject petObject = NGUITools.AddChild(gameObject);
+      petObject.name = string.Format("Pet{0:0}", i);
+      m_petElements[i] = petObject.AddComponent<HUDPetElement>();
       m_petElements[i].Init(i);
     }
 
@@ -74,12 +74,12 @@ public class HUD : MenuScreen {
     gameObject = NGUITools.AddChild(base.gameObject);
     gameObject.name = "Enemies";
 
-    m_enemyElements = new HUDEnemyElement[32];
+    m_enemyElements = new HUDEnemyElement[MAX_ENEMIES];
     for (int j = 0; j < m_enemyElements.Length; j++) {
-      GameObject gameObject3 = NGUITools.AddChild(gameObject);
+      GameObject enemyObject = NGUITools.AddChild(gameObject);
       // Two-digit names run from Enemy00 to Enemy31.
-      gameObject3.name = string.Format("Enemy{0:00}", j);
-      m_enemyElements[j] = gameObject3.AddComponent<HUDEnemyElement>();
+      enemyObject.name = string.Format("Enemy{0:00}", j);
+      m_enemyElements[j] = enemyObject.AddComponent<HUDEnemyElement>();
       m_enemyElements[j].Init(j);
     }
 
@@ -512,7 +512,7 @@ public class HUD : MenuScreen {
           Fabric.EventManager.Instance.PostEvent(BATTLE_START_SOUND_ID, Fabric.EventAction.PlaySound, base.gameObject);
         }
         Fabric.EventManager.Instance.PostEvent(m_levelMusicID, Fabric.EventAction.PlaySound);
-        Fabric.EventManager.Instance.PostEvent(m_levelAmbientID, Fabric.EventAction.StopSound);
+        Fabric.EventManager.Instance.PostEvent(m_levelAmbientID, Fabric.EventAction.PlaySound);
         break;
       }
       case State.GAME_ON: {

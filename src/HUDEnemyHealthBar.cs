@@ -52,6 +52,8 @@ public class HUDEnemyHealthBar : MonoBehaviour
 
 	private float m_alphaSmoothing;
 
+	private bool m_subscribed;
+
 	public void Awake()
 	{
 		Utils.BindComponent<UISprite>(ref this.m_background, "Background", base.transform);
@@ -90,15 +92,17 @@ public class HUDEnemyHealthBar : MonoBehaviour
 		EventManager.OnLevelTurnStarted += new EventManager.LevelTurnStartedEventHandler(this.OnLevelTurnStarted);
 		EventManager.OnLevelTurnEnded += new EventManager.LevelTurnEndedEventHandler(this.OnLevelTurnEnded);
 		EventManager.OnPetLaunched += new EventManager.PetLaunchedEventHandler(this.OnPetLaunched);
+		this.m_subscribed = true;
 	}
 
 	public void Deactivate()
 	{
 		// Guards against removing handlers twice, or from a bar that was never activated.
-		if (!base.gameObject.activeSelf)
+		if (!this.m_subscribed)
 		{
 			return;
 		}
+		this.m_subscribed = false;
 		EventManager.OnLevelEnded -= new EventManager.LevelEndedEventHandler(this.OnLevelEnded);
 		EventManager.OnLevelTurnStarted -= new EventManager.LevelTurnStartedEventHandler(this.OnLevelTurnStarted);
 		EventManager.OnLevelTurnEnded -= new EventManager.LevelTurnEndedEventHandler(this.OnLevelTurnEnded);
@@ -168,15 +172,15 @@ public class HUDEnemyHealthBar : MonoBehaviour
 				if (Launcher.Instance.aiming)
 				{
 					// Both sprites share the background's alpha, so they fade as one.
-					float a = Mathf.SmoothDamp(this.m_background.alpha, 1f, ref this.m_alphaSmoothing, 0.1f, float.PositiveInfinity, Time.unscaledDeltaTime);
-					this.m_background.alpha = a;
-					this.m_fill.alpha = a;
+					float alpha = Mathf.SmoothDamp(this.m_background.alpha, 1f, ref this.m_alphaSmoothing, 0.1f, float.PositiveInfinity, Time.unscaledDeltaTime);
+					this.m_background.alpha = alpha;
+					this.m_fill.alpha = alpha;
 				}
 				else
 				{
-					float a2 = Mathf.SmoothDamp(this.m_background.alpha, 0f, ref this.m_alphaSmoothing, 0.1f, float.PositiveInfinity, Time.unscaledDeltaTime);
-					this.m_background.alpha = a2;
-					this.m_fill.alpha = a2;
+					float alpha = Mathf.SmoothDamp(this.m_background.alpha, 0f, ref this.m_alphaSmoothing, 0.1f, float.PositiveInfinity, Time.unscaledDeltaTime);
+					this.m_background.alpha = alpha;
+					this.m_fill.alpha = alpha;
 				}
 			}
 			break;

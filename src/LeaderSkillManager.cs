@@ -92,19 +92,19 @@ public class LeaderSkillManager : ManagerBase
 			XmlDocument groupDoc;
 			try
 			{
-				// A group file that fails to load ends Init at once. Groups from earlier files
-				// stay registered, and later files are never read.
+				// A group file that fails to load is logged and skipped; later files are still read.
 				groupDoc = Utils.GetXMLDocument(path);
 			}
-			catch (Exception) 
+			catch (Exception e) 
 			{
-				return;
+				Debug.LogWarningFormat("Failed to load leader skill groups from '{0}' ({1})", path, e.Message);
+				continue;
 			}
 
-			foreach (XmlNode node2 in groupDoc.SelectNodes("LeaderSkills/LeaderSkillGroup")) {
+			foreach (XmlNode groupNode in groupDoc.SelectNodes("LeaderSkills/LeaderSkillGroup")) {
 
 				// Convert this node into a group object
-				LeaderSkillGroupProperties group = new LeaderSkillGroupProperties(node2);
+				LeaderSkillGroupProperties group = new LeaderSkillGroupProperties(groupNode);
 
 				// Make sure the group is valid, and a group with the group ID does not exist
 				if (group == null || string.IsNullOrEmpty(group.id) || m_leaderSkillGroups.ContainsKey(group.id))

@@ -55,7 +55,7 @@ public class LeaderboardsFriendsTab : LeaderboardsTabBase
         Utils.BindTransform(ref m_table, "Table", m_scrollPanel.transform);
 
         // Create elements
-        m_elements = new LeaderboardsPopupPlayerElement[(int)MAX_ELEMENTS];
+        m_elements = new LeaderboardsPopupPlayerElement[MAX_ELEMENTS];
         for (int i = 0; i < m_elements.Length; i++)
         {
             m_elements[i] = LeaderboardsPopupPlayerElement.Create(m_table);
@@ -239,6 +239,7 @@ public class LeaderboardsFriendsTab : LeaderboardsTabBase
 
                 // Request the necessary data from server
                 if (GameSparksRaidManager.Instance != null) GameSparksRaidManager.Instance.QuerySocialSoloRaidLeaderboard(OnLeaderboardRetrieved);
+                else OnLeaderboardRetrieved(false, null);
                                 
                 // Show canvas
                 gameObject.SetActive(true);                

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -43,9 +44,9 @@ public class WaveEnemyProperties : ICloneable, IComparable {
     /// </summary>
     /// <param name="xml">A XML node with the corresponding enemy attributes.</param>
     public void FromXML(XmlNode xml) {
-        // Priority is not read from XML, so loaded enemies keep priority 0 even though ToXML
-        // writes it.
+        // Priority is read back from XML; enemies without the attribute get priority 0.
         m_id = XMLHelper.GetAttributeString(xml, "id", string.Empty);
+        m_priority = XMLHelper.GetAttributeInt(xml, "priority", 0);
         m_pos = XMLHelper.GetAttributeVector2(xml, "pos", default(Vector2));
         m_attackTotal = XMLHelper.GetAttributeInt(xml, "attackTotal", -1);
         // A negative attackOffset from the file is raised to 0; the constructor does not clamp it.
@@ -74,11 +75,11 @@ public class WaveEnemyProperties : ICloneable, IComparable {
         if (m_pickups != null && m_pickups.Count > 0 && m_pickups[0] != null && !string.IsNullOrEmpty(m_pickups[0].id)) {
             writer.WriteAttributeString("pickup", m_pickups[0].id);
         }
-        writer.WriteAttributeString("pos", string.Format("{0:0.000},{1:0.000}", m_pos.x, m_pos.y));        
+        writer.WriteAttributeString("pos", string.Format(CultureInfo.InvariantCulture, "{0:0.000},{1:0.000}", m_pos.x, m_pos.y));        
         writer.WriteAttributeString("priority", m_priority.ToString());
         writer.WriteAttributeString("attackTotal", m_attackTotal.ToString());
         writer.WriteAttributeString("attackOffset", m_attackOffset.ToString());
-        writer.WriteAttributeString("attackDirection", string.Format("{0:0.0}", m_attackDirection));
+        writer.WriteAttributeString("attackDirection", string.Format(CultureInfo.InvariantCulture, "{0:0.0}", m_attackDirection));
 
         writer.WriteEndElement();
     }
