@@ -56,6 +56,22 @@ public class LevelLoader : MonoBehaviour {
         ProjectileManager.Instance.ClearCache();
 		VisualEffectManager.Instance.ClearCache();
 
+        // calculate the hash seed
+        int hashSeed = 0;
+        // Players of the same scheduled event, or of the same raid tier and level, get the same
+        // seed and so the same wave order in ONCE mode; any other mode keeps seed 0.
+        if (LevelManager.Instance.mode == LevelManager.Mode.SCHEDULED_EVENT &&
+            ScheduleManager.Instance.activeEventsByID.ContainsKey(LevelManager.Instance.scheduledEvents.currentEvent.id)) {
+            // scheduled events
+            hashSeed = Utils.GetHash(ScheduleManager.Instance.activeEventsByID[LevelManager.Instance.scheduledEvents.currentEvent.id].startingDate.ToString("yyyyMMddhhmmss"));
+        } else if (LevelManager.Instance.mode == LevelManager.Mode.SOLO_RAID) {
+            // soloraids
+            DateTime time = LevelManager.Instance.soloRaids.endDate;
+            hashSeed = Utils.GetHash(time.ToString("yyyyMMddhhmmss") + LevelManager.Instance.soloRaids.currentTier.id + LevelManager.Instance.soloRaids.currentLevel.id);
+        }
+
+        LevelManager.Instance.currentLevel.ShuffleWaves(hashSeed);
+
         // unique pickup IDs
         HashSet<string> pickupIDs = new HashSet<string>();
         // Only the first totalWaves waves in their current order are scanned, which is fewer than
@@ -121,22 +137,7 @@ public class LevelLoader : MonoBehaviour {
             }
         }
 
-        // calculate the hash seed
-        int hashSeed = 0;
-        // Players of the same scheduled event, or of the same raid tier and level, get the same
-        // seed and so the same wave order in ONCE mode; any other mode keeps seed 0.
-        if (LevelManager.Instance.mode == LevelManager.Mode.SCHEDULED_EVENT &&
-            ScheduleManager.Instance.activeEventsByID.ContainsKey(LevelManager.Instance.scheduledEvents.currentEvent.id)) {
-            // scheduled events
-            hashSeed = Utils.GetHash(ScheduleManager.Instance.activeEventsByID[LevelManager.Instance.scheduledEvents.currentEvent.id].startingDate.ToString("yyyyMMddhhmmss"));
-        } else if (LevelManager.Instance.mode == LevelManager.Mode.SOLO_RAID) {
-            // soloraids
-            DateTime time = LevelManager.Instance.soloRaids.endDate;
-            hashSeed = Utils.GetHash(time.ToString("yyyyMMddhhmmss") + LevelManager.Instance.soloRaids.currentTier.id + LevelManager.Instance.soloRaids.currentLevel.id);
-        }
-
         // unique enemy IDs
-        LevelManager.Instance.currentLevel.ShuffleWaves(hashSeed);
         Dictionary<string, int> accumEnemyIDs = new Dictionary<string, int>();
         for (int w = 0; w < LevelManager.Instance.currentLevel.totalWaves; w++) {
             WaveProperties wave = LevelManager.Instance.currentLevel.waves[w];
