@@ -449,8 +449,8 @@ public class SlowMotionManager : ManagerBase
 	private void OnEnemyHit(Enemy enemy, Character attacker, float damage, float elementalDamageModifier, float leaderSkillDamageModifier, float critiicalHitDamageModifier) 
 	{
 
-		// Only on valid state, if the attacker is on the player's side and if critical hit sequence is enabled
-		if(m_state != State.READY || attacker.side != Character.Side.PLAYER || !m_params.ContainsKey(Event.CRITICAL_HIT) || m_params[Event.CRITICAL_HIT] == null)
+		// Only on valid state, if the attacker is on the player's side, if the hit is critical and if critical hit sequence is enabled
+		if(m_state != State.READY || attacker.side != Character.Side.PLAYER || critiicalHitDamageModifier <= 1f || !m_params.ContainsKey(Event.CRITICAL_HIT) || m_params[Event.CRITICAL_HIT] == null)
 			return;
 
 		m_currentParams = m_params[Event.CRITICAL_HIT];
