@@ -283,13 +283,13 @@ public class TargetedOffer
             }
 
             // SetState runs only when the saved state differs, so the activate/deactivate side
-            // effects are not repeated. The end date is assigned after it, so it overrides the
-            // value SetState saved.
+            // effects are not repeated. The end date is restored first, so SetState saves the
+            // stored one.
+            m_endDate = targetedOffer.endDate;
             if(m_state != targetedOffer.state)
             {
                 SetState(targetedOffer.state);
             }
-            m_endDate = targetedOffer.endDate;
         }
     }
 
