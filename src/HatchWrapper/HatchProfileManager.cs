@@ -34,8 +34,8 @@ namespace HatchWrapper
 	    #region Private
 	    private enum State { INITIAL, LOAD, SAVE, READY, ERROR }
 	    /// <summary>
-	    /// The format is key@value$key@value. For example {a:1, b:2} is stored as "a@1$b@2". Keys
-	    /// or values containing '@' or '$' do not read back intact.
+	    /// The format is key@value$key@value. For example {a:1, b:2} is stored as "a@1$b@2". A '%',
+	    /// '@' or '$' in a key or value is stored as %25, %40 or %24.
 	    /// </summary>
 	    const char ENTRY_OUTER_SEPERATOR = '$';
 	    const char ENTRY_INNER_SEPERATOR = '@';
@@ -157,7 +157,7 @@ namespace HatchWrapper
 
 	                foreach(KeyValuePair<string, string> entry in m_data)
 	                {
-						valuesToSave += string.Format("{0}{1}{2}{3}", entry.Key, ENTRY_INNER_SEPERATOR, entry.Value, ENTRY_OUTER_SEPERATOR);
+						valuesToSave += string.Format("{0}{1}{2}{3}", Escape(entry.Key), ENTRY_INNER_SEPERATOR, Escape(entry.Value), ENTRY_OUTER_SEPERATOR);
 	                }
 
 	                // Drops the trailing '$'. An empty dictionary saves an empty string.
@@ -178,6 +178,11 @@ namespace HatchWrapper
             }
         }
 
+        private static string Escape(string s)
+        {
+            return (s ?? string.Empty).Replace("%", "%25").Replace("@", "%40").Replace("$", "%24");
+        }
+
         private void OnSuccesLoadFromHatch(string key, string value)
         {
             try
@@ -191,7 +196,7 @@ namespace HatchWrapper
                 foreach(string entry in entries)
                 {
                     string[] pair = entry.Split(ENTRY_INNER_SEPERATOR);
-                    m_data.Add(pair[0], pair[1]);
+                    m_data.Add(Uri.UnescapeDataString(pair[0]), Uri.UnescapeDataString(pair[1]));
                 }
 
                 m_result = Result.SUCCESS;
