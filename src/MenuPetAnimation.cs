@@ -215,7 +215,8 @@ public class MenuPetAnimation : MonoBehaviour {
 				m_animation.Init(m_visual.transform, OnAnimationSequenceOver, OnAnimationTriggerFired);
 			}
 			// On the same-pet path resource is null and the previous m_visual keeps its existing
-			// handler. Any exception in this method is swallowed, leaving a partial setup.
+			// handler. An exception in this method is logged and leaves no handler, so the pet is not
+			// ready.
 			m_visual.transform.parent = transform;
 			m_visual.transform.localPosition = Vector3.zero;
 			m_visual.transform.localScale = Vector3.one;
@@ -267,7 +268,10 @@ public class MenuPetAnimation : MonoBehaviour {
 					m_animation.PlayQueued("idle", true);
 				}
 			}
-		} catch(Exception) {}
+		} catch(Exception e) {
+			Debug.LogWarningFormat("Failed to set up the pet animation ({0})", e.Message);
+			m_animation = null;
+		}
 	}
 
 	private void OnAnimationSequenceOver(GAFAnimationHandler handler, string id) {
