@@ -145,11 +145,10 @@ public class ProfileManager : MonoBehaviour
 
                 foreach (var key in m_data.Keys)
                 {
-                    // Keys and values are written as ToString text and are not escaped. A '$' or
-                    // '@' inside them breaks the split when loading, and values come back as
-                    // strings. Example: {a:1, b:2} gives "a@1$b@2$", and the trailing '$' is then
-                    // trimmed.
-                    entriesSummary += key + ENTRY_INNER_SEPERATOR + m_data[key] + ENTRY_OUTER_SEPERATOR;
+                    // Keys and values are written as ToString text, with '%', '@' and '$' stored as
+                    // %25, %40 and %24, and values come back as strings. Example: {a:1, b:2} gives
+                    // "a@1$b@2$", and the trailing '$' is then trimmed.
+                    entriesSummary += Escape(key) + ENTRY_INNER_SEPERATOR + Escape(string.Concat(m_data[key])) + ENTRY_OUTER_SEPERATOR;
                 }
 
                 if (entriesSummary.Length > 0)
@@ -166,6 +165,11 @@ public class ProfileManager : MonoBehaviour
         }
     }
 
+    private static string Escape(string s)
+    {
+        return s.Replace("%", "%25").Replace("@", "%40").Replace("$", "%24");
+    }
+
     #region Gamesparks
     private void OnLoadFromGamesparks(string key, string value)
     {
@@ -176,7 +180,7 @@ public class ProfileManager : MonoBehaviour
             foreach (string entry in entries)
             {
                 string[] values = entry.Split(ENTRY_INNER_SEPERATOR);
-                m_data.Add(values[0], values[1]);
+                m_data.Add(Uri.UnescapeDataString(values[0]), Uri.UnescapeDataString(values[1]));
             }
 
             m_result = Result.SUCCESS;
@@ -207,7 +211,7 @@ public class ProfileManager : MonoBehaviour
             foreach (string entry in entries)
             {
                 string[] values = entry.Split(ENTRY_INNER_SEPERATOR);
-                m_data.Add(values[0], values[1]);
+                m_data.Add(Uri.UnescapeDataString(values[0]), Uri.UnescapeDataString(values[1]));
             }
 
             m_result = Result.SUCCESS;
